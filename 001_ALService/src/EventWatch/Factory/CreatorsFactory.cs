@@ -1,0 +1,77 @@
+using System;
+using Microsoft.Win32;
+using EllaVanLib;
+using ALService.Infrastructure;
+using ALService.Properties;
+using System.ServiceModel;
+
+namespace ALService.EventWatch.Factory
+{
+    /// <summary>
+    /// Chooses how event logs are watched from values under the product's registry key in HKLM.
+    /// </summary>
+    class CreatorsFactory
+    {
+        public IEventWatcherCreator GetEventWatcherCreator()
+        {
+            IEventWatcherCreator createror;
+            if (UseWMI)
+                createror = new WMIWatcherCreator();
+            else
+                createror = new EventLogWatcherCreator();
+            // Every creator gets the same log window in hours.
+            createror.ReadLogHours = ReadLogHours;
+            return createror;
+        }
+
+
+        /// <summary>
+        /// Missing value defaults to WMI (1); any non-zero value means WMI. On a registry error WMI
+        /// is also used.
+        /// </summary>
+        private static bool UseWMI
+        {
+            get
+            {
+                try
+                {
+                    RegistryKey AL_Key = DB_Utils.GetOrCreateWorkedRegistryKey(
+                                @"Ellavan\" + Resources.ProductCode,
+                                    Registry.LocalMachine);
+                    // The cast throws if the value is not a DWORD, which lands in the catch and
+                    // returns true.
+                    int useWMI = (int)AL_Key.GetValue("UseWMI", 1);
+                    bool result = (useWMI != 0);
+                    return result;
+                }
+                catch (Exception err)
+                {
+                    TraceLog.Instance.TraceWarning(Infrastructure.TraceSubsystem.Core, err);
+                    return true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Defaults to 24 when the value is missing, but to 1 when reading fails.
+        /// </summary>
+        private static int ReadLogHours
+        {
+            get
+            {
+               int result = 1;
+               try
+                {
+                    result = (int)Registry.GetValue(
+                        DB_Utils.GetOrCreateWorkedRegistryKey(@"Ellavan\" + Resources.ProductCode, Registry.LocalMachine).Name,
+                     "ReadLogHours", 24);
+                }
+               catch (Exception err)
+               {
+                   TraceLog.Instance.TraceWarning(TraceSubsystem.Monitoring, err);
+               }
+               return result;
+            }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace ALService.Infrastructure.OldALEUpdater
+{
+	public abstract class ConfigParser
+	{
+		protected Byte[] bytes;
+		public ConfigParser(Byte[] bytes) { this.bytes = bytes; }
+
+        protected String ReadString(BinaryReader reader)
+        {
+            UInt32 length = reader.ReadUInt32();
+            if (length > 8192)
+                throw new Exception("Wrong alinfo.bin format");
+            Byte[] bytes = reader.ReadBytes((Int32)length * sizeof(Char));
+            return Encoding.Unicode.GetString(bytes);
+        }
+
+        protected DateTime ReadDate(BinaryReader reader)
+        {
+            return DateTime.FromOADate(reader.ReadDouble()).ToLocalTime();
+        }
+
+		internal abstract void Parse();
+	}
+}

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using ALService.RemoteControl.Listeners.MSExchange.ADUtils;
+
+namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParser
+{
+    public class MIMEMessageHeader : MIMEPartHeader
+    {
+        private readonly bool offlineMode;
+        private string subject = "";
+        private DateTime date = DateTime.MinValue;
+        private DateTime recived = DateTime.MinValue;
+        private string messageID = "";
+
+        protected MIMEMessageHeader(bool isOfflineMode)
+        {
+            offlineMode = isOfflineMode;
+        }
+
+        public bool IsOfflineMode
+        {
+            get
+            {
+                return offlineMode;
+            }
+        }
+
+        public virtual void SetSubject(string newSubject)
+        {
+            subject = MIMEMessageBodyContainer.DecodeString(newSubject);
+        }
+
+
+        protected override void ParseNSave(string key, string val)
+        {
+            switch (key.ToLower())
+            {
+                case "subject":
+                    subject = val;
+                    break;
+                case "message-id":
+                    // Drops the first and last characters, the angle brackets around the id; a
+                    // value shorter than two characters throws.
+                    messageID = val.Substring(1, val.Length - 2);
+                    break;
+                case "date":
+                    // DateTime.Parse throws on a date it cannot read, so one bad Date header
+                    // aborts the whole header parse.
+                    date = DateTime.Parse(val);
+                    break;
+                case "received":
+                    // Every Received header overwrites the previous date, so the value from the
+                    // last readable one is kept.
+                    ParseReceived(val);
+                    break;
+                default:
+                    base.ParseNSave(key, val);
+                    break;
+            }
+        }
+
+        public static List<string> GetEmails(string s)
+        {
+            var p = new Regex(@"[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            var _from = p.Matches(s);
+            var _fromc = new List<string>(_from.Count);
+
+
+            foreach (Match f in _from)
+            {
+                // The list is kept sorted case-insensitively so BinarySearch can reject addresses
+                // already collected in any letter case.
+                if (_fromc.BinarySearch(f.Value, new StringCIComparer()) < 0)
+                {
+                    if (!_fromc.Contains(f.Value))
+                    {
+                        _fromc.Add(f.Value);
+                    }
+
+                    // Re-sorting after each add keeps the binary search valid for the next match.
+                    _fromc.Sort(new StringCIComparer());
+                }
+            }
+
+            return _fromc;
+        }
+
+        protected override void LoadFromLines(MIMEDocumentStreamReader lines, MIMEPartHeader parentHd)
+        {
+            base.LoadFromLines(lines, parentHd);
+            // The subject is decoded only after all header lines, including folded continuations,
+            // have been read.
+            DecodeSubject();
+        }
+
+        protected void DecodeSubject()
+        {
+            subject = MIMEMessageBodyContainer.DecodeString(subject);
+        }
+
+        private void ParseReceived(string val)
+        {
+            string[] strArr = val.Split(';');
+
+            DateTime date;
+
+            // Only a value with exactly one ';' (route info; date) yields a date; anything else
+            // leaves the Received time unchanged.
+            if ( strArr.Length == 2 && DateTime.TryParse(strArr[1], out date))
+            {
+                recived = date;
+            }
+        }
+
+        public string Subject
+        {
+            get
+            {
+                return subject;
+            }
+        }
+
+        public DateTime MsgDateField
+        {
+            get
+            {
+                // The Received time takes precedence over the sender's Date header; both are
+                // returned in UTC.
+                return recived != DateTime.MinValue ? recived.ToUniversalTime() : date.ToUniversalTime();
+            }
+        }
+
+        public string IDField 
+        {
+            get
+            {
+                // Without a Message-ID a synthetic id is built from the message time, e.g.
+                // "EmptyID" followed by the tick count; two such messages with the same time get
+                // the same id.
+                return String.IsNullOrEmpty(messageID) ? "EmptyID"+MsgDateField.Ticks: messageID;
+            }
+        }
+    }
+}

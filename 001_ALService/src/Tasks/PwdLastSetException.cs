@@ -1,0 +1,17 @@
+namespace ALService.Tasks
+{
+    using System;
+    using ALService.Security;
+
+    /// <summary>
+    /// Thrown with a message only; no error code or inner exception is carried.
+    /// </summary>
+    class PwdLastSetException : Exception
+    {
+        public PwdLastSetException(string message)
+            : base(message)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ALService.Tasks
+{
+    internal class SessionElemSerializer
+    {
+        
+    }
+}

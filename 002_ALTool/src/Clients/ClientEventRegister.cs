@@ -1,0 +1,74 @@
+using System.ServiceModel;
+using ALTool.Utils;
+using System;
+using System.Windows.Threading;
+
+namespace ALTool.Clients
+{
+	/// <summary>
+	/// Process-wide hub that funnels license exceptions from every registered service client to GUI
+	/// listeners on the dispatcher thread.
+	/// </summary>
+	internal class ClientEventRegister
+	{
+		object csObj = new object();
+
+		public static ClientEventRegister Instance { get; private set; }
+
+		public Dispatcher GuiDispatcher { get; set; }
+
+		public bool RaiseLicenseExceptions { get; set; }
+
+		private ClientEventRegister()
+		{
+			RaiseLicenseExceptions = true;
+		}
+
+		static ClientEventRegister()
+		{
+			Instance = new ClientEventRegister();
+		}
+
+		event EventHandler<LicenseInfoEventArgs> licenseListeners;
+
+		public event EventHandler<LicenseInfoEventArgs> LicenseException
+		{
+			add
+			{
+				lock (csObj) licenseListeners += value;
+			}
+			remove
+			{
+				lock (csObj) licenseListeners -= value;
+			}
+		}
+
+		void OnLicenseException(object sender, LicenseInfoEventArgs args)
+		{
+			// With no dispatcher set, license exceptions are dropped silently.
+			if (GuiDispatcher != null)
+			{
+				lock (csObj)
+				{
+					// Invoke is synchronous while csObj is held, so a handler that subscribes or
+					// unsubscribes on another thread waiting on the GUI can deadlock.
+					GuiDispatcher.Invoke(() =>
+					{
+						if (licenseListeners != null && RaiseLicenseExceptions)
+							licenseListeners(sender, args);
+					});
+				}
+			}
+		}
+
+		public void RegisterClient<T, T1>(DefaultServiceClient<T, T1> client) where T : ClientBase<T1> where T1: class
+		{
+			client.LicenseException += client_LicenseException;
+		}
+
+		void client_LicenseException(object sender, LicenseInfoEventArgs e)
+		{
+			OnLicenseException(sender, e);
+		}
+	}
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Windows.Data;
+using ALTool.ALService;
+using ALTool.Clients;
+namespace ALTool.Utils
+{
+    /// <summary>
+    /// Builds a display title that names the account that performed the action.
+    /// </summary>
+    [ValueConversion(typeof(SessionElemData), typeof(string))]
+    class SessionElemTitleConverter : IValueConverter
+    {
+        /// <summary>
+        /// Falls back to the raw SID when resolution throws.
+        /// </summary>
+        public string GetCallerName(string sid)
+        {
+            var name = sid;
+            try
+            {
+                name = ServiceUtils.ResolveSID(sid);
+            }
+            catch { }
+
+            return name;
+        }
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (!(value is SessionElemData))
+                return null;
+            var data = value as SessionElemData;
+            // Without a caller SID the text is returned as-is.
+            if (string.IsNullOrEmpty(data.CallerSid))
+                return data.Text;
+            var name = GetCallerName(data.CallerSid);
+            // Nested lines that already contain "from" are returned unchanged, even though the
+            // name has already been resolved.
+            if (data.Text != null && (!data.IsTopLevel && data.Text.Contains("from")))
+                return data.Text;
+            if (data is InvestigationResultData)
+            {
+                // Every ")" gets the suffix. For example, "Check (A)" becomes "Check (A, performed
+                // by X)".
+                if (!string.IsNullOrEmpty(data.Text))
+                    return data.Text.Replace(")", ", performed by " + name + ")");
+                else
+                    return "";
+            }
+            return data.Text + " (Performed by " + name + ")";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+    static class SessionDataExtensions
+    {
+        static SessionElemTitleConverter converter = new SessionElemTitleConverter();
+
+        /// <summary>
+        /// Copies under a lock on the target. InnerResults is assigned, so both objects then share
+        /// one collection.
+        /// </summary>
+        public static void CopyDataFrom(this SessionElemData el, SessionElemData element)
+        {
+            lock (el)
+            {
+                el.Id = element.Id;
+                el.IsTopLevel = element.IsTopLevel;
+                el.CallerSid = element.CallerSid;
+                el.ComputerName = element.ComputerName;
+                el.Description = element.Description;
+                el.ErrorText = element.ErrorText;
+                el.FinishTime = element.FinishTime;
+                el.SID = element.SID;
+                el.StartTime = element.StartTime;
+                el.Status = element.Status;
+                el.Type = element.Type;
+                el.Text = element.Text;
+                // The investigation fields are copied only when source and target are both
+                // InvestigationResultData.
+                if (el is InvestigationResultData && element is InvestigationResultData)
+                {
+                    var investigRes = el as InvestigationResultData;
+                    var elIRes = element as InvestigationResultData;
+
+                    investigRes.ExceptionMessage = elIRes.ExceptionMessage;
+                    investigRes.InnerResults = elIRes.InnerResults;
+                    investigRes.IsShown = elIRes.IsShown;
+                    investigRes.ParentID = elIRes.ParentID;
+
+                }
+            }
+        }
+
+        public static string GetHeader(this SessionElemData el)
+        {
+            // A null culture and target type are acceptable because Convert does not read them.
+            return converter.Convert(el, null, null, null) as string;
+        }
+    }
+}
