@@ -5,12 +5,12 @@ namespace ALService.Contracts
     using System.Linq;
     using System.ServiceModel;
     using System.Security.Principal;
-    using ALService.Contracts.SessionExtensions;
-    using ALService.Entities.ALInfos;
-    using ALService.Examination.Results;
-    using ALService.Infrastructure;
-    using ALService.License;
-    using ALService.Tasks;
+    using global::ALService.Contracts.SessionExtensions;
+    using global::ALService.Entities.ALInfos;
+    using global::ALService.Examination.Results;
+    using global::ALService.Infrastructure;
+    using global::ALService.License;
+    using global::ALService.Tasks;
 
     /// <summary>
     /// Each call gets its own instance and calls may run at the same time, so shared state lives in

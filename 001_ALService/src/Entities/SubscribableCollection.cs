@@ -8,7 +8,7 @@ namespace ALService.Entities
     using System.ServiceModel;
     using System.Threading;
 
-    using ALService.Entities.ALInfos;
+    using global::ALService.Entities.ALInfos;
 
     /// <summary>
     /// An observable collection that forwards add, remove and replace changes to every subscribed

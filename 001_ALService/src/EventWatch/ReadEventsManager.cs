@@ -6,7 +6,7 @@ namespace ALService.EventWatch
     using System.Runtime.Serialization;
     using System.Security.Principal;
     using System.Threading;
-    using ALService.Infrastructure;
+    using global::ALService.Infrastructure;
 
     /// <summary>
     /// Process-wide store of the last event log record read from each domain controller, persisted

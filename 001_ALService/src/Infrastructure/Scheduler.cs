@@ -6,10 +6,10 @@ namespace ALService.Infrastructure
     using System.Security.Principal;
     using System.Threading;
 
-    using ALService.Contracts;
-    using ALService.Entities.ALInfos;
-    using ALService.Examination;
-    using ALService.Tasks;
+    using global::ALService.Contracts;
+    using global::ALService.Entities.ALInfos;
+    using global::ALService.Examination;
+    using global::ALService.Tasks;
 
     /// <summary>
     /// Accepts account actions on any thread and runs them so that tasks for the same SID run one

@@ -16,7 +16,7 @@ namespace ALService.RemoteControl
         private List<Listeners.IMessageListener> listeners = new List<Listeners.IMessageListener>();
         private readonly object csListeners = new object();
 
-        private ALService.RemoteControl.Listeners.Factory.ListenersFactory factory =
+        private global::ALService.RemoteControl.Listeners.Factory.ListenersFactory factory =
                 new Listeners.Factory.ListenersFactory();
 
 

@@ -1,7 +1,7 @@
 namespace ALService.Tasks
 {
     using System;
-    using ALService.Security;
+    using global::ALService.Security;
 
     /// <summary>
     /// Thrown with a message only; no error code or inner exception is carried.

@@ -55,7 +55,7 @@ namespace ALService.Tasks
                 this.Succeded = false;
 
                 this.Session.ErrorText = ex.Message;
-                this.Session.Description = String.Format(ALService.Properties.Resources.TaskError, this.Session.Text, this.Session.ErrorText);
+                this.Session.Description = String.Format(global::ALService.Properties.Resources.TaskError, this.Session.Text, this.Session.ErrorText);
                 this.Session.FinishTime = DateTime.Now;
                 this.Session.Status = TaskStatuses.Error;
 

@@ -10,6 +10,7 @@ namespace ALService.Tasks
         Done, 
         Error, 
         Warning, 
-        Text
+        Text,
+        WaitingToStart
     }
 }

@@ -1,6 +1,6 @@
 namespace ALService.EventWatch.Factory
 {
-  using ALService.Infrastructure;
+  using global::ALService.Infrastructure;
 
 
   internal class EventLogWatcherCreator : IEventWatcherCreator
@@ -21,7 +21,7 @@ namespace ALService.EventWatch.Factory
       TraceLog.Instance.TraceInformation(TraceSubsystem.Monitoring, "Init Domain watcher, server: {0}", server.Name);
 
       // ReadLogHours is passed by value, so later changes do not reach watchers already created.
-      EventWatcher ew = new ALService.EventWatch.EventWatcher(ReadLogHours)
+      EventWatcher ew = new global::ALService.EventWatch.EventWatcher(ReadLogHours)
       {
         ServerState = server,
         LogName = "Security",

@@ -1,6 +1,6 @@
 namespace ALService.Examination.Validators
 {
-  using ALService.Infrastructure;
+  using global::ALService.Infrastructure;
   using Microsoft.Win32;
   using EllaVanLib;
 

@@ -1,7 +1,7 @@
 namespace ALService.RemoteControl.Listeners.MSExchange
 {
-    using ALService.RemoteControl.Listeners.MSExchange.ADUtils;
-    using ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils;
+    using global::ALService.RemoteControl.Listeners.MSExchange.ADUtils;
+    using global::ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils;
     using System;
     using System.Collections.Generic;
     using System.Net;
