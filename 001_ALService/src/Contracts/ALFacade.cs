@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using ALService.Entities;
 using ALService.Entities.ALInfos;
 using ALService.Entities.ManagedObjects;
 using ALService.Entities.MonitoredServers;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using ALService.Adapters;
 using ALService.Entities.ALInfos;
 using ALService.Infrastructure;
 using EllaVanLib;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using ALService.Entities.ALInfos;
-using ALService.Entities.WmiObjects;
 using ALService.Examination.Results;
 using ALService.Infrastructure;
 using ALService.Properties;

@@ -57,7 +57,7 @@ namespace ALService.RemoteControl
         /// Runs on whichever listener raised the event and blocks that thread until the unlock task
         /// finishes.
         /// </summary>
-        private void OnMessageArrived(object sender, MessageEventArgs e)
+        private void OnMessageArrived(object source, MessageEventArgs e)
         {
             try
             {
@@ -85,7 +85,7 @@ namespace ALService.RemoteControl
                 // Logs only whether a passcode was present, never its value.
                 m_traceLog.TraceWarning(TraceSubsystem.RemoteControl, "passcode: [" + (string.IsNullOrEmpty(parsedMessage.Pascode) ? "" : "***") + "]");
 
-                if (parsedMessage.m_tasktype == TaskTypes.Unlock)
+                if (parsedMessage.m_tasktype == RemoteControlMessageParseResult.TaskType.Unlock)
                 {
                     string account = parsedMessage.AccountName;
                     string confPassword = settings.ConfirmationPassword;

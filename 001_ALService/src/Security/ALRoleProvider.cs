@@ -5,7 +5,6 @@ using System.Security.Principal;
 using System.Text.RegularExpressions;
 using System.Web.Security;
 using ALService.Infrastructure;
-using ALService.Infrastructure.Logging;
 using ALService.License;
 using ALService.Security.RoleCheckers;
 

@@ -16,7 +16,6 @@ using System.Threading;
 using ALService.Entities.ALInfos;
 using ALService.EventWatch;
 using ALService.Infrastructure;
-using ALService.PlatformCommunication;
 using ALService.Tasks;
 using System.Text.RegularExpressions;
 

@@ -6,11 +6,8 @@ using System.ServiceModel;
 using System.Threading;
 using ALService.Entities.ALInfos;
 using ALService.Entities.MonitoredServers;
-using ALService.Entities.TreeEntities.TreeComponents;
 using ALService.EventWatch;
-using ALService.Filters.EventIds;
 using ALService.Infrastructure;
-using ALService.Infrastructure.EventLogFiltering;
 using NetWrixLib;
 #endregion
 

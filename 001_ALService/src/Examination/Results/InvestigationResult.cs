@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
 using ALService.Infrastructure;
-using ALService.ManagedComputerAccess;
 using ALService.Tasks;
 
 namespace ALService.Examination.Results

@@ -7,7 +7,6 @@ using ALService.Examination.Results;
 using ALService.Infrastructure;
 using ALService.Tasks;
 using ALService.RemoteControl;
-using ALService.Tasks.Samples;
 using ALService.RemoteControl.Senders;
 using ALService.RemoteControl.Listeners.MSExchange;
 using System.Net.Mail;

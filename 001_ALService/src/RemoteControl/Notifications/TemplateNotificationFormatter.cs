@@ -4,7 +4,6 @@ using ALService.Entities.ALInfos;
 using ALService.Infrastructure;
 using System.Text.RegularExpressions;
 using ALService.EventWatch;
-using ALService.Entities.AD;
 
 namespace ALService.RemoteControl.Notifications
 {

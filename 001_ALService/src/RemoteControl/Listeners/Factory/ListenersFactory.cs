@@ -1,6 +1,5 @@
 namespace ALService.RemoteControl.Listeners.Factory
 {
-  using EllaVanModel;
   using System.Collections.Generic;
   using System.Linq;
 
