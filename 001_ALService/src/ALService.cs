@@ -31,6 +31,7 @@ namespace ALService
 
         public ALService()
         {
+            ServiceName = "alservice";
         }
 
         #region init DCSpy
@@ -153,7 +154,7 @@ namespace ALService
 
                 // Set after the loader threads have started, so code on them that uses relative
                 // paths may still see the old directory.
-                Environment.CurrentDirectory = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                Environment.CurrentDirectory = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
 
                 Program.PrintConsoleInfo("Current directory is {0}", Environment.CurrentDirectory);
 

@@ -61,10 +61,10 @@ namespace ALService
 			{ 
 				ILDataFileName = Path.Combine(
 					Path.GetDirectoryName(
-						System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName), "inv_logon.xml");
+						AppDomain.CurrentDomain.BaseDirectory), "inv_logon.xml");
 				newFileName = Path.Combine(
 					Path.GetDirectoryName(
-						System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName), "~inv_logon.xml");
+						AppDomain.CurrentDomain.BaseDirectory), "~inv_logon.xml");
 				Instance = new ILManager();
 			}
 

@@ -120,7 +120,7 @@ namespace ALService
         {
             try
             {
-                var startupPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                var startupPath = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
                 var assemblyToFind = new AssemblyName(args.Name).Name + ".dll";
                 var dllPaths = Directory.GetFiles(startupPath, "*.dll", SearchOption.AllDirectories);
                 foreach (var dllPath in dllPaths)

@@ -56,7 +56,7 @@ namespace ALService
         {
             // settings.xml sits beside the service executable, not in the working directory, which
             // for a service is usually system32.
-            strDataFile = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "settings.xml");
+            strDataFile = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "settings.xml");
             Instance = new SettingsManager();
         }
 

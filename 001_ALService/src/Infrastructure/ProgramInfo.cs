@@ -43,7 +43,7 @@ namespace ALService.Infrastructure
         {
             get
             {
-                return Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                return Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
             }
         }
 

@@ -11,5 +11,6 @@ namespace ALService.Tasks
         Error,
         Created,
         Visibility,
+        Progress,
     }
 }

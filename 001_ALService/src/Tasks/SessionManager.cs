@@ -45,8 +45,8 @@ namespace ALService.Tasks
 		#region Конструкторы
 		static SessionManager()
 		{
-			fileName = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "sessions.xml");
-			newFileName = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "~sessions.xml");
+			fileName = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "sessions.xml");
+			newFileName = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "~sessions.xml");
 			Instance = new SessionManager();
 		}
 
@@ -130,7 +130,7 @@ namespace ALService.Tasks
 						if (e.SessionElem is InvestigationResult)
 							chan.OnSessionElementChanged((InvestigationResultData)(e.SessionElem as InvestigationResult), e.ChangeType);
 						else
-							chan.OnSessionElementChanged(e.SessionElem, e.ChangeType);
+							chan.OnSessionElementChanged((SessionElemData)e.SessionElem, e.ChangeType);
 					}
 					catch (Exception)
 					{ notworkingCallbacks.Add(x); }
@@ -195,7 +195,7 @@ namespace ALService.Tasks
 		{
 			if (elem is InvestigationResult)
 				return (InvestigationResultData)(elem as InvestigationResult);
-			return elem;
+			return (SessionElemData)elem;
 		}
 		public Boolean HasDetails(String sid)
 		{

@@ -50,8 +50,8 @@ namespace ALService.Entities.ALInfos
             // The data file sits beside the running executable rather than in the working
             // directory, which for a service is usually the system folder. The temporary file uses
             // the same folder so that the later move stays on one volume.
-            strDataFile = Path.Combine(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName), "alinfo.xml");
-            newFileName = Path.Combine(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName), "~alinfo.xml");
+            strDataFile = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "alinfo.xml");
+            newFileName = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "~alinfo.xml");
             // The single instance is created here, and the private constructor keeps it the only
             // one. This matches the single-instance WCF behaviour on the class.
             Instance = new ALInfo();

@@ -8,7 +8,7 @@ namespace ALService.RemoteControl.Listeners.Factory
 		{
 			// A POP3 listener is created only when both the server address and the account are
 			// non-empty.
-			return (settings.Type == ProtocolType.Pop3) && (!string.IsNullOrEmpty(settings.ServerAddress)) && (!string.IsNullOrEmpty(settings.Account));
+			return (settings.Type == Protocol.POP3) && (!string.IsNullOrEmpty(settings.ServerAddress)) && (!string.IsNullOrEmpty(settings.Account));
 		}
 
 		public IMessageListener Create(RemoteControlSettings settings)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ALService.RemoteControl.Senders;
 
-namespace ALService.RemoteControl.Listeners
+namespace ALService.RemoteControl
 {
     /// <summary>
     /// A remote-control message that a listener received, with the sender that answers it.
