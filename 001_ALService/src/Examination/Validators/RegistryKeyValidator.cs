@@ -28,7 +28,7 @@ namespace ALService.Examination.Validators
       // An empty key name falls back to the product key under HKLM. RegistryKey.ToString gives its
       // full name, including the root.
       if (string.IsNullOrEmpty(keyName))
-        keyName = DB_Utils.GetOrCreateWorkedRegistryKey("EllaVan\\" + ALService.Properties.Resources.ProductCode, Registry.LocalMachine).ToString();
+        keyName = DB_Utils.GetOrCreateWorkedRegistryKey("EllaVan\\" + global::ALService.Properties.Resources.ProductCode, Registry.LocalMachine).ToString();
 
       this.keyName = keyName;
       this.shouldBe = shouldBe;
