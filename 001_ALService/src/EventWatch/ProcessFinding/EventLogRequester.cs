@@ -52,7 +52,7 @@ namespace ALService.EventWatch.ProcessFinding
                     }
                     using (var entry = current)
                     {
-                        if (EventWatcher.GetRecordNumber(entry) < minId)
+                        if (EventWatcher.GetRecordNumber(entry) <= minId)
                         {
                             break;
                         }
