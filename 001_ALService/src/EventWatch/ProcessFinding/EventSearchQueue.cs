@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Security.Principal;
 using System.Threading;
-using ALService.ActiveDirectory;
 using ALService.Infrastructure;
 
 namespace ALService.EventWatch.ProcessFinding
