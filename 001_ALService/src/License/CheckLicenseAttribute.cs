@@ -23,7 +23,7 @@ namespace ALService.License
 
         public void ApplyDispatchBehavior(OperationDescription operationDescription, DispatchOperation dispatchOperation)
         {
-            dispatchOperation.ParameterInspectors.Add(this);
+            dispatchOperation.Invoker = new ParameterInspectingInvoker(dispatchOperation, this);
         }
 
         public void Validate(OperationDescription operationDescription)

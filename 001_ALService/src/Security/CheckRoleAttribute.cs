@@ -39,7 +39,7 @@ namespace ALService.Security
 
 		public void ApplyDispatchBehavior(OperationDescription operationDescription, DispatchOperation dispatchOperation)
 		{
-			dispatchOperation.ParameterInspectors.Add(this);
+			dispatchOperation.Invoker = new ParameterInspectingInvoker(dispatchOperation, this);
 		}
 
 		public void Validate(OperationDescription operationDescription)
