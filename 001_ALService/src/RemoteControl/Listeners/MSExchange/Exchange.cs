@@ -4,10 +4,6 @@ using System.DirectoryServices;
 using System.Security.Principal;
 using DirectoryEntry = System.DirectoryServices.DirectoryEntry;
 
-// Exchange Server ESB API
-using ESB2007 = ALService.RemoteControl.Listeners.MSExchange.ExSoapMailbox.ExSoap2007;
-using ESB2010 = ALService.RemoteControl.Listeners.MSExchange.ExSoapMailbox.ExSoap2010;
-
 using ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils;
 using ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParser;
 

@@ -25,6 +25,14 @@ namespace ALService.RemoteControl.Listeners.MSExchange
         File
     }
 
+    public interface IMSGIndexInfo
+    {
+    }
+
+    public interface IMailAttachment
+    {
+    }
+
     public interface IMSGInfo
     {
         DateTime MsgDateField { get; }

@@ -18,8 +18,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
         protected ADNavigator CachedUser;
         protected List<string> CachedGroups = new List<string>();
 
-        protected AccessParserAType AccessRule = AccessParserAType.None;
-        protected AccessParserAType PersonalAccessRule = AccessParserAType.None;
+        protected AccessParserAType AccessRule = AccessParserAType.NotSpecified;
+        protected AccessParserAType PersonalAccessRule = AccessParserAType.NotSpecified;
 
         public AccessParser(SecurityIdentifier sid, String domain)
         {
@@ -51,7 +51,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
         /// </summary>
         public bool IsAccessAllowed()
         {
-            if (AccessRule == AccessParserAType.None && PersonalAccessRule == AccessParserAType.None)
+            if (AccessRule == AccessParserAType.NotSpecified && PersonalAccessRule == AccessParserAType.NotSpecified)
                 return false;
             else
                 if (AccessRule == AccessParserAType.Deny || PersonalAccessRule == AccessParserAType.Deny)
@@ -86,7 +86,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
                         PersonalAccessRule = AccessParserAType.Deny;
                         return;
                     }
-                    else if (ace.AccessControlType == AccessControlType.Allow && PersonalAccessRule == AccessParserAType.None)
+                    else if (ace.AccessControlType == AccessControlType.Allow && PersonalAccessRule == AccessParserAType.NotSpecified)
                     {
                         PersonalAccessRule = AccessParserAType.Allow;
                         return;
@@ -97,7 +97,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
                 if ((ace.ActiveDirectoryRights & ActiveDirectoryRights.CreateChild) == ActiveDirectoryRights.CreateChild)
                     if (ace.AccessControlType == AccessControlType.Deny)
                         AccessRule = AccessParserAType.Deny;
-                    else if (AccessRule == AccessParserAType.None)
+                    else if (AccessRule == AccessParserAType.NotSpecified)
                         AccessRule = AccessParserAType.Allow;
             }
         }

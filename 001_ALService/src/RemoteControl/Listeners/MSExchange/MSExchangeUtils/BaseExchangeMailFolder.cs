@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ExchangeSOAP;
 
 namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils
 {

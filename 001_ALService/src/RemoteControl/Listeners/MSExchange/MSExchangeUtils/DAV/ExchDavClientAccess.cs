@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.IO;
 using ALService.RemoteControl.Listeners.MSExchange.ADUtils;
-using NetWrixLib;
 using ALService.Infrastructure;
 
 namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV

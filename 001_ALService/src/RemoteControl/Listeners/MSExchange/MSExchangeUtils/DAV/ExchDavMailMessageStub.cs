@@ -4,7 +4,6 @@ using System.Net;
 using ALService.Properties;
 using ALService.RemoteControl.Listeners.MSExchange.ADUtils;
 using ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParser;
-using ALService.RemoteControl.Listeners.MSExchange.MSSMTPUtils;
 
 namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
 {

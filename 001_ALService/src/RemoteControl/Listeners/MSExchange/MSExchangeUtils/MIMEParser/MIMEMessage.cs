@@ -197,7 +197,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
                 {
                     // The new subject is written as an RFC 2047 encoded word, UTF-8 and Base64, so
                     // non-ASCII text survives in the header.
-                    var nn = "=?utf-8?B?" + MIMEMessageBase64Part.EncodeString(newSubject, Encoding.UTF8) + "?=";
+                    var nn = "=?utf-8?B?" + MIMEMessageBase64Part.EncodeString(newSubject, System.Text.Encoding.UTF8) + "?=";
                     bw.WriteLine("Subject: " + nn);
                     // Folded continuation lines of the old Subject header, those starting with a
                     // tab, are dropped; the first line that is not a continuation is kept.

@@ -203,7 +203,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 
                     // Dictionary.Add throws if two parts share a Content-ID.
                     inlines.Add(att.ContentID, att);
-                    if (att.ContentDisposition == ContentDisposition.ContentDispositionAttachment) upperLewelParts.Add(att);
+                    if (att.ContentDisposition == MIMEMessageContentDisposition.Attachment) upperLewelParts.Add(att);
 
                     break;
                 default: 
