@@ -372,7 +372,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
             }
 			catch(Exception e)
 			{
-				TraceLog.Instance.TraceWarning(ALService.Infrastructure.TraceSubsystem.RemoteControl,
+				TraceLog.Instance.TraceWarning(global::ALService.Infrastructure.TraceSubsystem.RemoteControl,
 					"Max pwd age: '" + dm.Properties["maxPWDAge"][0] + "' " + e.ToString());
 				return null;
 			}            
@@ -455,7 +455,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			}
 			catch(Exception e)
 			{
-				TraceLog.Instance.TraceError(ALService.Infrastructure.TraceSubsystem.RemoteControl, e);
+				TraceLog.Instance.TraceError(global::ALService.Infrastructure.TraceSubsystem.RemoteControl, e);
 				return e;
 			}
 			return null;
@@ -543,7 +543,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
             SearchResultCollection mdbCollection = ser.FindAll();
             foreach (string dn in mdbCollection.Cast<SearchResult>().Select(entry => entry.Properties["DistinguishedName"][0].ToString()))
             {
-                TraceLog.Instance.TraceInformation(ALService.Infrastructure.TraceSubsystem.RemoteControl, "Listed: " + dn);
+                TraceLog.Instance.TraceInformation(global::ALService.Infrastructure.TraceSubsystem.RemoteControl, "Listed: " + dn);
 				returnedValue.Add(new ADNavigator(dn));
             }
 			return returnedValue;
@@ -728,7 +728,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			// Property lookups on it can then fail.
 			if(!de.Properties.Contains("distinguishedName"))
 			{
-				TraceLog.Instance.TraceInformation(ALService.Infrastructure.TraceSubsystem.RemoteControl,
+				TraceLog.Instance.TraceInformation(global::ALService.Infrastructure.TraceSubsystem.RemoteControl,
 					"Can not read distinguished name property from " + dn);				
 			}
 			return de;
@@ -1051,7 +1051,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			}
 			catch (Exception e)
 			{
-				TraceLog.Instance.TraceWarning(ALService.Infrastructure.TraceSubsystem.RemoteControl,
+				TraceLog.Instance.TraceWarning(global::ALService.Infrastructure.TraceSubsystem.RemoteControl,
 					"Error on " + path + ": " + e);
 			}
 			return res;
