@@ -21,7 +21,6 @@ using ALTool.ALService;
 
 
 
-using ALTool.Views;
 
 using ALTool.Examination;
 

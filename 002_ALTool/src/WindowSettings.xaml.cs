@@ -172,16 +172,16 @@ namespace ALTool
             public ListViewMonitoredItem(ManagedObject mo)
             {
                 Name = mo.Name;
-                Type = mo.Kind == ManagedObjectTypes.Domain || mo.Kind == ManagedObjectTypes.PDCOnly ? "Domain" : "DC";
-                Comment = mo.Kind == ManagedObjectTypes.Domain ? "All DCs" : mo.Kind == ManagedObjectTypes.PDCOnly ? "PDC Only" : "";
+                Type = mo.Kind == ManagedObjectTypes.AllDomainControllers || mo.Kind == ManagedObjectTypes.PDCOnly ? "Domain" : "DC";
+                Comment = mo.Kind == ManagedObjectTypes.AllDomainControllers ? "All DCs" : mo.Kind == ManagedObjectTypes.PDCOnly ? "PDC Only" : "";
             }
             
             public ManagedObject ToManagedObject()
             {
                 Trace.TraceInformation("name = {0}", Name);
                 // Reverses the constructor: "DC" gives DC, "PDC Only" gives PDCOnly, and anything
-                // else gives Domain.
-                return new ManagedObject() { Name = Name, Kind = Type == "DC" ? ManagedObjectTypes.DC : Comment == "PDC Only" ? ManagedObjectTypes.PDCOnly : ManagedObjectTypes.Domain };
+                // else gives AllDomainControllers.
+                return new ManagedObject() { Name = Name, Kind = Type == "DC" ? ManagedObjectTypes.DC : Comment == "PDC Only" ? ManagedObjectTypes.PDCOnly : ManagedObjectTypes.AllDomainControllers };
             }
         }
 
@@ -307,7 +307,7 @@ namespace ALTool
                 ManagedObject mo = item.ToManagedObject();
                 // For a DC, the domain is everything after the first dot, e.g.
                 // "dc1.corp.example.com" gives "corp.example.com" and the name "dc1".
-                string domain = mo.Kind == ManagedObjectTypes.Domain || mo.Kind == ManagedObjectTypes.PDCOnly ? mo.Name : new String(mo.Name.SkipWhile(x => x != '.').Skip(1).ToArray());
+                string domain = mo.Kind == ManagedObjectTypes.AllDomainControllers || mo.Kind == ManagedObjectTypes.PDCOnly ? mo.Name : new String(mo.Name.SkipWhile(x => x != '.').Skip(1).ToArray());
                 string name = mo.Kind == ManagedObjectTypes.DC ? mo.Name.Split('.')[0] : "";
                 MonitoredServerState mss = new MonitoredServerState { AuditState = AuditStates.Unknown, ConnectionState = ConnectionStates.Connecting, Domain = domain, Name = name, Type = mo.Kind };
                 return mss;

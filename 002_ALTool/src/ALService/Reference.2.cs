@@ -196,12 +196,12 @@ namespace ALTool.ALService {
         /// <remarks/>
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IRemoteControlSettings/GetRemoteControlSettings", ReplyAction="http://tempuri.org/IRemoteControlSettings/GetRemoteControlSettingsResponse")]
         [System.ServiceModel.FaultContractAttribute(typeof(LicenseInfo), Action="http://tempuri.org/IRemoteControlSettings/GetRemoteControlSettingsLicenseInfoFault", Name="LicenseInfo", Namespace="http://schemas.datacontract.org/2004/07/ALService.License")]
-        RemoteControlSettings GetRemoteControlSettings();
+        ALTool.ALService.RemoteControlSettings GetRemoteControlSettings();
         
         /// <remarks/>
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IRemoteControlSettings/SetRemoteControlSettings", ReplyAction="http://tempuri.org/IRemoteControlSettings/SetRemoteControlSettingsResponse")]
         [System.ServiceModel.FaultContractAttribute(typeof(LicenseInfo), Action="http://tempuri.org/IRemoteControlSettings/SetRemoteControlSettingsLicenseInfoFault", Name="LicenseInfo", Namespace="http://schemas.datacontract.org/2004/07/ALService.License")]
-        void SetRemoteControlSettings(RemoteControlSettings settings);
+        void SetRemoteControlSettings(ALTool.ALService.RemoteControlSettings settings);
     }
 
     /// <remarks/>

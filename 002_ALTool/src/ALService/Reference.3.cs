@@ -40,6 +40,9 @@ namespace ALTool.ALService {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Text = 5,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        WaitingToStart = 6,
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]

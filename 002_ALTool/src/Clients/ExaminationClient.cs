@@ -258,7 +258,7 @@ namespace ALTool.Clients
 				});
 
 				// Not-started investigation results are logged but not stored or shown.
-				if (element.Status == TaskStatuses.NotStarted && element is InvestigationResultData) //nothing to do
+				if (element.Status == TaskStatuses.WaitingToStart && element is InvestigationResultData) //nothing to do
 				{
 					return;
 				}

@@ -1,7 +1,6 @@
 using System.ServiceModel;
 using System.Security.Permissions;
 using System.Windows;
-using ALTool.Examination.Data;
 using ALTool.Logs;
 using ALTool.Utils;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using ALTool.ALService;
 using ALTool.Examination.Reporting;
-using EllaVan.UserControls;
 
 namespace ALTool.Examination.TreeView
 {
