@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows;
 using ALTool.ALService;
@@ -28,6 +29,11 @@ namespace ALTool.Examination.TreeView
         public override void UpdateReport(UIElement control, InvestigationResultData topElement, InvestigationResultData changedElement)
         {
             InvResultModel.GetInvResultModelForResultData(changedElement).Update(changedElement);
+        }
+
+        protected override Action<bool> UpdateInvestigationReport(Func<UIElement> control, InvestigationResultData result)
+        {
+            return dispose => { if (!dispose) UpdateReport(control(), null, result); };
         }
 
         /// <summary>
