@@ -1,3 +1,4 @@
+using ALService;
 using ALService.Examination.Helpers;
 using ALService.Examination.Results;
 using ALService.Infrastructure;

@@ -23,5 +23,11 @@ namespace ALService.Examination.Results
         StopParentChain     = 0x10,
         /* continue investigation */
         Continue            = 0x20,
+        /* per-item failures: the investigation goes on */
+        Error                   = 0x40,
+        BrokenAgent             = 0x80,
+        SecurityDescriptorCheck = 0x100,
+        ServiceConfiguration    = 0x200,
+        JSError                 = 0x400,
     }
 }

@@ -280,6 +280,16 @@ namespace ALService.Examination.Results
                 , showResult: isShown, isWarning: isWarning);
         }
 
+        public InvestigationResult DoChildAction(Action<InvestigationResult> action, string text,
+            string finishMessage = "",
+            FailType exceptionFailType = FailType.StopChain | FailType.SendErrorToParents,
+            bool isShown = true,
+            bool isWarning = false,
+            bool canContinue = false)
+        {
+            return this.DoChildAction<InvestigationResult>(action, text, finishMessage, canContinue ? FailType.Continue : exceptionFailType, isShown, isWarning);
+        }
+
         public InvestigationResult DoChildAction(Action action, string text,
             FailType exceptionFailType = FailType.StopChain | FailType.SendErrorToParents,
             bool isShown = true,
@@ -297,6 +307,18 @@ namespace ALService.Examination.Results
         {
 
             return DoChildAction(() => { }, text, exceptionFailType, isShown: isShown, isWarning: isWarning);
+        }
+
+        public InvestigationResult DoChildAction(string text, bool _canContinue)
+        {
+            return DoChildAction(x => { }, text, canContinue: _canContinue);
+        }
+
+        public InvestigationResult DoChildAction(string text, FailType nodataType)
+        {
+            InvestigationResult child;
+            DoChildAction<InvestigationResult, InvestigationResult>(x => x, text, out child, exceptionFailType: nodataType);
+            return child;
         }
 
         protected bool CanContinue
