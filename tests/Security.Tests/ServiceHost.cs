@@ -32,7 +32,8 @@ namespace Security.Tests
             if (prepare != null)
                 prepare(Dir);
 
-            var info = new ProcessStartInfo("mono", "ALService.exe -console")
+            // Console.ReadKey waits for a key only on a terminal, so the console runs in one (script).
+            var info = new ProcessStartInfo("script", "-qfec \"mono ALService.exe -console\" /dev/null")
             {
                 WorkingDirectory = Dir,
                 UseShellExecute = false,
@@ -46,7 +47,7 @@ namespace Security.Tests
             process.OutputDataReceived += (o, e) =>
             {
                 lock (Output) Output.AppendLine(e.Data);
-                if (e.Data != null && e.Data.StartsWith("Press any key to stop"))
+                if (e.Data != null && e.Data.Contains("Press any key to stop"))
                     started.Set();
             };
             process.Start();
