@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ALTool.ALService;
+using Xunit;
+
+namespace Security.Tests
+{
+    [Collection("service")]
+    public class ServiceTests
+    {
+        const string Sid1 = "S-1-5-21-1000-2000-3000-1101";
+        const string Sid2 = "S-1-5-21-1000-2000-3000-1102";
+        const string Sid3 = "S-1-5-21-1000-2000-3000-1103";
+
+        readonly RunningService service;
+
+        public ServiceTests(RunningService service)
+        {
+            this.service = service;
+        }
+
+        class ListCallback : IALInfoCallback
+        {
+            public readonly List<Tuple<CollectionChangeTypes, string>> Changes = new List<Tuple<CollectionChangeTypes, string>>();
+            public readonly AutoResetEvent Changed = new AutoResetEvent(false);
+
+            public void OnCollectionChanged(CollectionChangeTypes type, ALObjData obj, int lockedCount, int notLockedCount)
+            {
+                lock (Changes) Changes.Add(Tuple.Create(type, obj.Sid));
+                Changed.Set();
+            }
+        }
+
+        static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+        }
+
+        [Fact]
+        public void AccountListIsLoadedTakenAndChangedWithCallbacks()
+        {
+            var callback = new ListCallback();
+            var list = Clients.Create<IALInfo>(callback);
+            list.SubscribeOnALInfo();
+            Assert.True(WaitFor(() => list.UnlockedCount() + list.LockedCount() == 3));
+            // A new subscriber is sent every account, as the console's list builds itself.
+            Assert.True(WaitFor(() => { lock (callback.Changes) return callback.Changes.Count(c => c.Item1 == CollectionChangeTypes.Modify) >= 3; }));
+
+            Assert.True(list.Contains(Sid2));
+            Assert.False(list.Contains("S-1-5-21-1000-2000-3000-9999"));
+
+            ALObjTransferModel all = list.GetAllObjects(true, true);
+            Assert.Equal(new[] { Sid1, Sid2, Sid3 }, all.Objects.Select(x => x.Sid).OrderBy(x => x).ToArray());
+            Assert.Empty(list.GetAllObjects(false, false).Objects);
+
+            ALObjTransferModel page = list.TakeALObjects(1, 1, true, true, "");
+            Assert.Single(page.Objects);
+            Assert.Equal(3, page.TotalCount);
+            // No account's lockout state could be read, so none is in the locked view.
+            Assert.Equal(0, list.TakeALObjects(0, 10, true, false, "").TotalCount);
+            Assert.Equal(3, list.TakeALObjects(0, 10, false, true, "").TotalCount);
+
+            list.RemoveALObj(Sid3);
+            Assert.False(list.Contains(Sid3));
+            Assert.True(WaitFor(() => { lock (callback.Changes) return callback.Changes.Any(c => c.Item1 == CollectionChangeTypes.Remove && c.Item2 == Sid3); }));
+        }
+
+        [Fact]
+        public void SettingsAreKeptAndReset()
+        {
+            var settings = Clients.Create<ISettingsManager>();
+            Assert.True(settings.AddManagedObject(ManagedObjectTypes.DC, "dc1.corp.test"));
+            Assert.Contains(settings.GetManagedObjects(), m => m.Name == "dc1.corp.test" && m.Kind == ManagedObjectTypes.DC);
+            Assert.True(settings.WasSetup());
+            Assert.True(settings.RemoveManagedObject(ManagedObjectTypes.DC, "dc1.corp.test"));
+            Assert.DoesNotContain(settings.GetManagedObjects(), m => m.Name == "dc1.corp.test");
+
+            var notifications = settings.GetNotificationsSettings();
+            notifications.IsEnabled = true;
+            notifications.SMTPServer = "127.0.0.1";
+            notifications.SMTPPort = 2525;
+            notifications.Emails = new List<string> { "helpdesk@corp.test" };
+            settings.SetNotificationsSettings(notifications);
+            var read = settings.GetNotificationsSettings();
+            Assert.True(read.IsEnabled);
+            Assert.Equal(2525, read.SMTPPort);
+            Assert.Equal(new[] { "helpdesk@corp.test" }, read.Emails);
+            Assert.True(File.Exists(Path.Combine(service.Dir, "settings.xml")));
+        }
+
+        [Fact]
+        public void PrintLogWritesTheUserLog()
+        {
+            var log = Clients.Create<ITasksAuditLog>(new SessionCallback());
+            log.PrintLog("examined by the test");
+            string file = Path.Combine(service.Dir, "userlog.log");
+            Assert.True(WaitFor(() => File.Exists(file) && File.ReadAllText(file).Contains("examined by the test")));
+        }
+
+        class SessionCallback : ITasksAuditLogCallback
+        {
+            public readonly List<SessionElemData> Elements = new List<SessionElemData>();
+            public void OnSessionElementChanged(SessionElemData elem, SessionChangeTypes changeType) { lock (Elements) Elements.Add(elem); }
+        }
+    }
+}
