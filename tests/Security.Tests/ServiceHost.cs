@@ -23,6 +23,11 @@ namespace Security.Tests
 
         public RunningService() : this(null) { }
 
+        public static RunningService Prepared(Action<string> prepare)
+        {
+            return new RunningService(prepare);
+        }
+
         protected RunningService(Action<string> prepare)
         {
             Dir = Path.Combine(Path.GetTempPath(), "alservice-" + Guid.NewGuid().ToString("N"));
@@ -78,7 +83,8 @@ namespace Security.Tests
         {
             if (!Stop())
                 process.Kill();
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
+            if (Environment.GetEnvironmentVariable("KEEP_SERVICE_DIR") == null)
+                try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
 
         static void Copy(string from, string to)

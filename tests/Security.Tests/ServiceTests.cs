@@ -36,7 +36,7 @@ namespace Security.Tests
 
         static bool WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 300 && !condition(); i++)
+            for (int i = 0; i < 100 && !condition(); i++)
                 Thread.Sleep(100);
             return condition();
         }

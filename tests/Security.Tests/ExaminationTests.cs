@@ -1,0 +1,46 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using ALTool.ALService;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class ExaminationTests
+    {
+        const string Sid = "S-1-5-21-1000-2000-3000-1102";
+
+        [Fact]
+        public void ExaminationRunsEveryLoadedPlugin()
+        {
+            // The loader searches Plugins/ with its subfolders and skips ALObjFilter.dll by name.
+            using (var service = RunningService.Prepared(dir =>
+            {
+                string plugins = Path.Combine(dir, "Plugins");
+                Directory.CreateDirectory(Path.Combine(plugins, "more"));
+                File.Move(Path.Combine(plugins, "LogonInvestigator.dll"), Path.Combine(plugins, "more", "LogonInvestigator.dll"));
+                File.WriteAllText(Path.Combine(plugins, "ALObjFilter.dll"), "not an assembly");
+            }))
+            {
+                Clients.Create<IScheduler>().AddTask(TaskTypes.Investigate, Sid, "PC1");
+                for (int i = 0; i < 100 && !Clients.Create<ITasksAuditLog>(new object()).HasDetails(Sid); i++)
+                    Thread.Sleep(200);
+                Thread.Sleep(3000);
+                Assert.True(service.Stop());
+
+                // The session tree as the service keeps it (sessions.xml), one node a plug-in.
+                var texts = XDocument.Load(Path.Combine(service.Dir, "sessions.xml")).Descendants()
+                                     .Where(e => e.Name.LocalName == "Text").Select(e => e.Value).ToList();
+                Assert.Contains("Examination started.", texts);
+                Assert.Contains("Querying services", texts);                        // 006
+                Assert.Contains("Get a list of scheduled tasks", texts);           // 008
+                Assert.Contains("Searching mapped drives", texts);                 // 003
+                Assert.Contains("Cannot read the HKEY_USERS registry of PC1", texts);
+                Assert.Contains("Shows user sessions (By the most recent)", texts); // 005
+                Assert.Contains("Examination stopped.", texts);
+                Assert.DoesNotContain("ALObjFilter.dll", File.ReadAllText(Path.Combine(service.Dir, "ALService.log")));
+            }
+        }
+    }
+}
