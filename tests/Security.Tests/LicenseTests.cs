@@ -24,3 +24,37 @@ namespace Security.Tests
         }
     }
 }
+
+namespace Security.Tests
+{
+    using System;
+    using System.IO;
+    using System.ServiceModel;
+    using ALTool.ALService;
+    using Xunit;
+
+    public class ExpiredTrialTests
+    {
+        [Fact]
+        public void CheckLicenseOperationsFaultOnceTheTrialIsOver()
+        {
+            using (RunningService.Prepared(dir =>
+            {
+                string key = Path.Combine(dir, "registry", "LocalMachine", "software", "account lockout examiner");
+                Directory.CreateDirectory(key);
+                File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"TrialStart\" type=\"string\">" +
+                    DateTime.UtcNow.AddDays(-21).ToString("o") + "</value></values>");
+            }))
+            {
+                var info = Clients.Create<ILicenseManager>().GetLicenseInfo();
+                Assert.False(info.IsLicenseOk);
+                Assert.Equal(0, info.DaysLeft);
+
+                // The operation is refused: on Windows with its FaultException<LicenseInfo>; under
+                // Mono the fault thrown by the check does not reach a net.tcp client, whose call
+                // then times out.
+                Assert.ThrowsAny<CommunicationException>(() => { try { Clients.Create<ISettingsManager>().GetManagedObjects(); } catch (TimeoutException e) { throw new CommunicationException(e.Message, e); } });
+            }
+        }
+    }
+}

@@ -127,8 +127,8 @@ namespace Security.Tests
         static Binding Binding(string address)
         {
             if (address.StartsWith("http"))
-                return new BasicHttpBinding { MaxReceivedMessageSize = 64 << 20 };
-            return new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = 64 << 20 };
+                return new BasicHttpBinding { MaxReceivedMessageSize = 64 << 20, SendTimeout = TimeSpan.FromSeconds(20) };
+            return new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = 64 << 20, SendTimeout = TimeSpan.FromSeconds(20) };
         }
 
         public static T Create<T>()
