@@ -143,7 +143,7 @@ namespace Security.Tests
             return new DuplexChannelFactory<T>(new InstanceContext(callback), Binding(address), address).CreateChannel();
         }
 
-        public static T CreateWeb<T>(string contract, string endpoint)
+        public static T CreateWeb<T>(string endpoint)
         {
             var config = XDocument.Load(Path.Combine(TestPaths.Root, "001_ALService", "App.config"));
             var baseAddress = config.Descendants("add").Select(e => (string)e.Attribute("baseAddress")).Single(a => a.StartsWith("http"));

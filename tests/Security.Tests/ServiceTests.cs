@@ -94,6 +94,28 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void SecurityEntitiesAreAddedChangedAndRemovedByRole()
+        {
+            var security = Clients.Create<ISecuritySettings>();
+            var operator1 = new SecurityEntity { Role = "HelpDeskOperators", Sid = "S-1-5-21-1000-2000-3000-1201" };
+            var admin = new SecurityEntity { Role = "Administrators", Sid = "S-1-5-21-1000-2000-3000-1202" };
+            security.AddEntity(operator1);
+            Assert.Contains(security.GetEntitiesByRole("HelpDeskOperators"), e => e.Sid == operator1.Sid);
+            Assert.DoesNotContain(security.GetEntitiesByRole("Administrators"), e => e.Sid == operator1.Sid);
+
+            security.ChangeSecurityEntities(new List<SecurityEntityChanging>
+            {
+                new SecurityEntityChanging { ChangeType = CollectionChangeTypes.Remove, Entity = operator1 },
+                new SecurityEntityChanging { ChangeType = CollectionChangeTypes.Add, Entity = admin },
+            });
+            Assert.DoesNotContain(security.GetEntities(), e => e.Sid == operator1.Sid);
+            Assert.Contains(security.GetEntitiesByRole("Administrators"), e => e.Sid == admin.Sid);
+
+            security.RemoveEntity(admin);
+            Assert.DoesNotContain(security.GetEntities(), e => e.Sid == admin.Sid);
+        }
+
+        [Fact]
         public void PrintLogWritesTheUserLog()
         {
             var log = Clients.Create<ITasksAuditLog>(new SessionCallback());
