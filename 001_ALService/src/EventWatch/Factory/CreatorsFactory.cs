@@ -29,7 +29,7 @@ namespace ALService.EventWatch.Factory
         /// Missing value defaults to WMI (1); any non-zero value means WMI. On a registry error WMI
         /// is also used.
         /// </summary>
-        private static bool UseWMI
+        internal static bool UseWMI
         {
             get
             {

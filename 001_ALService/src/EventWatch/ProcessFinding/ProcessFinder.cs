@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Management;
+using ALService.EventWatch.Factory;
 using ALService.Infrastructure;
-using ALService.Properties;
-using EllaVanLib;
-using Microsoft.Win32;
 using NetWrixLib.Audit;
 
 namespace ALService.EventWatch.ProcessFinding
@@ -24,35 +22,11 @@ namespace ALService.EventWatch.ProcessFinding
 
         #region Properties ---------------------------------------------------
         /// <summary>
-        /// The same UseWMI value that chooses the event watchers. Missing value defaults to WMI
-        /// (1); any non-zero value means WMI. On a registry error WMI is also used.
-        /// </summary>
-        private static bool UseWMI
-        {
-            get
-            {
-                try
-                {
-                    RegistryKey AL_Key = DB_Utils.GetOrCreateWorkedRegistryKey(
-                                @"Ellavan\" + Resources.ProductCode,
-                                    Registry.LocalMachine);
-                    int useWMI = (int)AL_Key.GetValue("UseWMI", 1);
-                    return useWMI != 0;
-                }
-                catch (Exception err)
-                {
-                    TraceLog.Instance.TraceWarning(TraceSubsystem.ProcessFinding, err);
-                    return true;
-                }
-            }
-        }
-
-        /// <summary>
         /// Read on every search, so a registry change takes effect with the next event.
         /// </summary>
         private IRequester Requester
         {
-            get { return UseWMI ? wmiRequester : eventLogRequester; }
+            get { return CreatorsFactory.UseWMI ? wmiRequester : eventLogRequester; }
         }
         #endregion
 
