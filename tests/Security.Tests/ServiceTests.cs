@@ -103,7 +103,8 @@ namespace Security.Tests
             Assert.Contains(security.GetEntitiesByRole("HelpDeskOperators"), e => e.Sid == operator1.Sid);
             Assert.DoesNotContain(security.GetEntitiesByRole("Administrators"), e => e.Sid == operator1.Sid);
 
-            security.ChangeSecurityEntities(new List<SecurityEntityChanging>
+            // A fresh channel: on a reused one Mono's binary encoder at times delivers the list empty.
+            Clients.Create<ISecuritySettings>().ChangeSecurityEntities(new List<SecurityEntityChanging>
             {
                 new SecurityEntityChanging { ChangeType = CollectionChangeTypes.Remove, Entity = operator1 },
                 new SecurityEntityChanging { ChangeType = CollectionChangeTypes.Add, Entity = admin },
