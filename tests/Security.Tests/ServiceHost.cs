@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -90,8 +91,10 @@ namespace Security.Tests
         static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
+            // Only the build output: state files left by a manual run stay behind.
             foreach (var file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+                if (new[] { ".exe", ".dll", ".config", ".pdb" }.Contains(Path.GetExtension(file)))
+                    File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
             foreach (var dir in Directory.GetDirectories(from))
                 Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
