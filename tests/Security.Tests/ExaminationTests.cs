@@ -1,7 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Xml.Linq;
 using ALTool.ALService;
 using Xunit;
 
@@ -27,11 +28,17 @@ namespace Security.Tests
                 for (int i = 0; i < 100 && !Clients.Create<ITasksAuditLog>(new object()).HasDetails(Sid); i++)
                     Thread.Sleep(200);
                 Thread.Sleep(3000);
-                Assert.True(service.Stop());
 
-                // The session tree as the service keeps it (sessions.xml), one node a plug-in.
-                var texts = XDocument.Load(Path.Combine(service.Dir, "sessions.xml")).Descendants()
-                                     .Where(e => e.Name.LocalName == "Text").Select(e => e.Value).ToList();
+                // The session tree as the console reads it, one node a plug-in.
+                var texts = new List<string>();
+                Action<SessionElemData> collect = null;
+                collect = e =>
+                {
+                    texts.Add(e.Text);
+                    foreach (var child in (e as InvestigationResultData)?.InnerResults ?? new List<InvestigationResultData>())
+                        collect(child);
+                };
+                Clients.Create<ITasksAuditLog>(new object()).GetSessionElements(Sid).ForEach(collect);
                 Assert.Contains("Examination started.", texts);
                 Assert.Contains("Querying services", texts);                        // 006
                 Assert.Contains("Get a list of scheduled tasks", texts);           // 008
@@ -39,6 +46,7 @@ namespace Security.Tests
                 Assert.Contains("Cannot read the HKEY_USERS registry of PC1", texts);
                 Assert.Contains("Shows user sessions (By the most recent)", texts); // 005
                 Assert.Contains("Examination stopped.", texts);
+                Assert.True(service.Stop());
                 Assert.DoesNotContain("ALObjFilter.dll", File.ReadAllText(Path.Combine(service.Dir, "ALService.log")));
             }
         }

@@ -50,10 +50,9 @@ namespace Security.Tests
                 Assert.False(info.IsLicenseOk);
                 Assert.Equal(0, info.DaysLeft);
 
-                // The operation is refused: on Windows with its FaultException<LicenseInfo>; under
-                // Mono the fault thrown by the check does not reach a net.tcp client, whose call
-                // then times out.
-                Assert.ThrowsAny<CommunicationException>(() => { try { Clients.Create<ISettingsManager>().GetManagedObjects(); } catch (TimeoutException e) { throw new CommunicationException(e.Message, e); } });
+                // The operation is refused with the licence details.
+                var fault = Assert.Throws<FaultException<LicenseInfo>>(() => Clients.Create<ISettingsManager>().GetManagedObjects());
+                Assert.True(fault.Detail.IsEval);
             }
         }
     }

@@ -34,10 +34,14 @@ namespace Security.Tests
             }
         }
 
+        /// <summary>
+        /// Polls once a second: under Mono the service's queued work waits for a pool thread
+        /// until its calls pause.
+        /// </summary>
         static bool WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
-                Thread.Sleep(100);
+            for (int i = 0; i < 30 && !condition(); i++)
+                Thread.Sleep(1000);
             return condition();
         }
 
@@ -103,14 +107,14 @@ namespace Security.Tests
             Assert.Contains(security.GetEntitiesByRole("HelpDeskOperators"), e => e.Sid == operator1.Sid);
             Assert.DoesNotContain(security.GetEntitiesByRole("Administrators"), e => e.Sid == operator1.Sid);
 
-            // A fresh channel: on a reused one Mono's binary encoder at times delivers the list empty.
-            Clients.Create<ISecuritySettings>().ChangeSecurityEntities(new List<SecurityEntityChanging>
+            security.ChangeSecurityEntities(new List<SecurityEntityChanging>
             {
                 new SecurityEntityChanging { ChangeType = CollectionChangeTypes.Remove, Entity = operator1 },
                 new SecurityEntityChanging { ChangeType = CollectionChangeTypes.Add, Entity = admin },
             });
+            // The service applies the changes on a thread of its own, removals first.
+            Assert.True(WaitFor(() => security.GetEntitiesByRole("Administrators").Any(e => e.Sid == admin.Sid)));
             Assert.DoesNotContain(security.GetEntities(), e => e.Sid == operator1.Sid);
-            Assert.Contains(security.GetEntitiesByRole("Administrators"), e => e.Sid == admin.Sid);
 
             security.RemoveEntity(admin);
             Assert.DoesNotContain(security.GetEntities(), e => e.Sid == admin.Sid);

@@ -12,6 +12,7 @@ namespace ALService.Contracts
 	/// operators convert it to and from the internal SessionElem.
 	/// </summary>
 	[DataContract]
+	[KnownType(typeof(SessionExtensions.InvestigationResultData))]
 	public class SessionElemData
 	{
 		[DataMember]

@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.ServiceModel;
 using System.ServiceModel.Dispatcher;
 
 namespace ALService.Infrastructure
@@ -27,7 +29,16 @@ namespace ALService.Infrastructure
 
         public object Invoke(object instance, object[] inputs, out object[] outputs)
         {
-            object state = inspector.BeforeCall(operationName, inputs);
+            object state;
+            try
+            {
+                state = inspector.BeforeCall(operationName, inputs);
+            }
+            catch (FaultException e) when (Type.GetType("Mono.Runtime") != null)
+            {
+                // Mono makes a fault only of what its own invoker throws, wrapped by reflection.
+                throw new TargetInvocationException(e);
+            }
             object result = inner.Invoke(instance, inputs, out outputs);
             inspector.AfterCall(operationName, outputs, result, state);
             return result;
