@@ -146,6 +146,20 @@ namespace Security.Tests
             return new DuplexChannelFactory<T>(new InstanceContext(callback), Binding(address), address).CreateChannel();
         }
 
+        /// <summary>
+        /// One of the console's own proxy classes (ALInfoClient, ...) on the service's endpoint,
+        /// set up by its DuplexClientBase constructor that takes a binding and an address.
+        /// </summary>
+        public static TClient ConsoleClient<TClient>(object callback)
+        {
+            var client = (TClient)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(TClient));
+            string address = Address(typeof(TClient).BaseType.GetGenericArguments()[0].Name);
+            typeof(TClient).BaseType.GetConstructor(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null,
+                new[] { typeof(InstanceContext), typeof(Binding), typeof(EndpointAddress) }, null)
+                .Invoke(client, new object[] { new InstanceContext(callback), Binding(address), new EndpointAddress(address) });
+            return client;
+        }
+
         public static T CreateWeb<T>(string endpoint)
         {
             var config = XDocument.Load(Path.Combine(TestPaths.Root, "001_ALService", "App.config"));

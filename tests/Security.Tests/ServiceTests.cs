@@ -49,7 +49,8 @@ namespace Security.Tests
         public void AccountListIsLoadedTakenAndChangedWithCallbacks()
         {
             var callback = new ListCallback();
-            var list = Clients.Create<IALInfo>(callback);
+            // The console's own proxy, as its main window's list uses it.
+            var list = Clients.ConsoleClient<ALInfoClient>(callback);
             list.SubscribeOnALInfo();
             Assert.True(WaitFor(() => list.UnlockedCount() + list.LockedCount() == 3));
             // A new subscriber is sent every account, as the console's list builds itself.
