@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using ALTool.ALService;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class RemoteControlTests
+    {
+        [Fact]
+        public void UnlockRequestsByMailAreCheckedAndAnsweredByMail()
+        {
+            using (var mail = new MailServers())
+            using (RunningService.Prepared(null))
+            {
+                // A wrong passcode, and the right one for an account that the directory cannot name.
+                mail.Deliver("admin@corp.test", "unlock", "Account Name: jdoe\r\nUNLOCK: guess");
+                mail.Deliver("admin@corp.test", "unlock", "Account Name: jroe\r\nUNLOCK: s3cret");
+
+                var settings = Clients.Create<ISettingsManager>();
+                var notifications = settings.GetNotificationsSettings();
+                notifications.IsEnabled = true;
+                notifications.SMTPServer = "127.0.0.1";
+                notifications.SMTPPort = mail.SmtpPort;
+                notifications.FromAddress = "lockouts@corp.test";
+                notifications.Emails = new List<string> { "helpdesk@corp.test" };
+                settings.SetNotificationsSettings(notifications);
+                Clients.Create<IRemoteControlSettings>().SetRemoteControlSettings(new RemoteControlSettings
+                {
+                    IsEnabled = true, Type = Protocol.POP3, ServerAddress = "127.0.0.1", Port = mail.Pop3Port,
+                    Account = "helpdesk", Password = "secret", ConfirmationPassword = "s3cret",
+                });
+
+                for (int i = 0; i < 60 && mail.Received().Length < 2; i++)
+                    Thread.Sleep(500);
+                var replies = mail.Received();
+                Assert.Equal(2, replies.Length);
+                Assert.Contains(replies, r => r.Contains("Subject: Account jdoe not unlocked") && r.Contains("Wrong passcode: account jdoe was not unlocked."));
+                Assert.Contains(replies, r => r.Contains("jroe") && r.Contains("X-RcptTo: helpdesk@corp.test"));
+                Assert.Equal(0, mail.MessagesInMailbox);
+            }
+        }
+    }
+}
