@@ -46,6 +46,16 @@ namespace Security.Tests
                 Assert.Contains("Cannot read the HKEY_USERS registry of PC1", texts);
                 Assert.Contains("Shows user sessions (By the most recent)", texts); // 005
                 Assert.Contains("Examination stopped.", texts);
+
+                // Refresh sends a subscribed console every session element again.
+                var callback = new ServiceTests.SessionCallback();
+                var log = Clients.Create<ITasksAuditLog>(callback);
+                log.SubscribeOnTasks();
+                log.Refresh();
+                Func<bool> sent = () => { lock (callback.Elements) return callback.Elements.Any(e => e.SID == Sid); };
+                for (int i = 0; i < 50 && !sent(); i++)
+                    Thread.Sleep(200);
+                Assert.True(sent());
                 Assert.True(service.Stop());
                 Assert.DoesNotContain("ALObjFilter.dll", File.ReadAllText(Path.Combine(service.Dir, "ALService.log")));
             }

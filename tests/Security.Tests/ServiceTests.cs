@@ -84,6 +84,8 @@ namespace Security.Tests
             Assert.True(settings.WasSetup());
             Assert.True(settings.RemoveManagedObject(ManagedObjectTypes.DC, "dc1.corp.test"));
             Assert.DoesNotContain(settings.GetManagedObjects(), m => m.Name == "dc1.corp.test");
+            Assert.True(settings.ResetSettings(new List<ManagedObject> { new ManagedObject { Kind = ManagedObjectTypes.DC, Name = "dc2.corp.test" } }));
+            Assert.Equal(new[] { "dc2.corp.test" }, settings.GetManagedObjects().Select(m => m.Name));
 
             var notifications = settings.GetNotificationsSettings();
             notifications.IsEnabled = true;
@@ -130,7 +132,16 @@ namespace Security.Tests
             Assert.True(WaitFor(() => File.Exists(file) && File.ReadAllText(file).Contains("examined by the test")));
         }
 
-        class SessionCallback : ITasksAuditLogCallback
+        [Fact]
+        public void UnlockTaskEndsInASessionElement()
+        {
+            // The directory that would unlock the account is not here: the task ends in error.
+            Clients.Create<IScheduler>().AddTask(TaskTypes.Unlock, Sid1, string.Empty);
+            var log = Clients.Create<ITasksAuditLog>(new SessionCallback());
+            Assert.True(WaitFor(() => log.GetSessionElements(Sid1).Any(e => e.Type == TaskTypes.Unlock && e.Status == TaskStatuses.Error)));
+        }
+
+        internal class SessionCallback : ITasksAuditLogCallback
         {
             public readonly List<SessionElemData> Elements = new List<SessionElemData>();
             public void OnSessionElementChanged(SessionElemData elem, SessionChangeTypes changeType) { lock (Elements) Elements.Add(elem); }
