@@ -133,6 +133,35 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ManagedDomainControllerIsMonitoredWithItsConnectionState()
+        {
+            var callback = new ServersCallback();
+            var servers = Clients.Create<IMonitoredServersList>(callback);
+            servers.SubscribeOnMonitoredServers();
+            Assert.True(Clients.Create<ISettingsManager>().AddManagedObject(ManagedObjectTypes.DC, "dc3.corp.test"));
+            // The DC's domain is looked up through netapi32, which is not here: the state says so.
+            Assert.True(WaitFor(() => servers.GetMonitoredServers().Any(m => m.Name == "dc3.corp.test" && m.ConnectionState == ConnectionStates.Error && m.ConnectionStateError != "")));
+            Assert.True(WaitFor(() => { lock (callback.Added) return callback.Added.Contains("dc3.corp.test"); }));
+        }
+
+        [Fact]
+        public void SidsResolveToNamesOrStayAsTheyAre()
+        {
+            var utils = Clients.Create<IUtilsService>();
+            Assert.Equal(@"BUILTIN\Administrators", utils.ResolveSID("S-1-5-32-544"));
+            Assert.Equal("not-a-sid", utils.ResolveSID("not-a-sid"));
+        }
+
+        class ServersCallback : IMonitoredServersListCallback
+        {
+            public readonly List<string> Added = new List<string>();
+            public void MonitoredServerAdded(MonitoredServerState obj) { lock (Added) Added.Add(obj.Name); }
+            public void MonitoredServerRemoved(MonitoredServerState obj) { }
+            public void MonitoredServerModify(MonitoredServerState obj) { }
+            public void MonitoredServerStateChanged(MonitoredServerState obj) { }
+        }
+
+        [Fact]
         public void UnlockTaskEndsInASessionElement()
         {
             // The directory that would unlock the account is not here: the task ends in error.
