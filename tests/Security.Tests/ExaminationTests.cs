@@ -25,8 +25,7 @@ namespace Security.Tests
             }))
             {
                 Clients.Create<IScheduler>().AddTask(TaskTypes.Investigate, Sid, "PC1");
-                for (int i = 0; i < 100 && !Clients.Create<ITasksAuditLog>(new object()).HasDetails(Sid); i++)
-                    Thread.Sleep(200);
+                ServiceTests.WaitFor(() => Clients.Create<ITasksAuditLog>(new object()).HasDetails(Sid));
                 Thread.Sleep(3000);
 
                 // The session tree as the console reads it, one node a plug-in.
@@ -52,10 +51,7 @@ namespace Security.Tests
                 var log = Clients.Create<ITasksAuditLog>(callback);
                 log.SubscribeOnTasks();
                 log.Refresh();
-                Func<bool> sent = () => { lock (callback.Elements) return callback.Elements.Any(e => e.SID == Sid); };
-                for (int i = 0; i < 50 && !sent(); i++)
-                    Thread.Sleep(200);
-                Assert.True(sent());
+                Assert.True(ServiceTests.WaitFor(() => { lock (callback.Elements) return callback.Elements.Any(e => e.SID == Sid); }));
                 Assert.True(service.Stop());
                 Assert.DoesNotContain("ALObjFilter.dll", File.ReadAllText(Path.Combine(service.Dir, "ALService.log")));
             }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using ALTool.ALService;
 using Xunit;
 
@@ -32,8 +31,7 @@ namespace Security.Tests
                     Account = "helpdesk", Password = "secret", ConfirmationPassword = "s3cret",
                 });
 
-                for (int i = 0; i < 60 && mail.Received().Length < 2; i++)
-                    Thread.Sleep(500);
+                ServiceTests.WaitFor(() => mail.Received().Length >= 2);
                 var replies = mail.Received();
                 Assert.Equal(2, replies.Length);
                 Assert.Contains(replies, r => r.Contains("Subject: Account jdoe not unlocked") && r.Contains("Wrong passcode: account jdoe was not unlocked."));

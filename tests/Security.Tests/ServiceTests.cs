@@ -38,7 +38,7 @@ namespace Security.Tests
         /// Polls once a second: under Mono the service's queued work waits for a pool thread
         /// until its calls pause.
         /// </summary>
-        static bool WaitFor(Func<bool> condition)
+        internal static bool WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 30 && !condition(); i++)
                 Thread.Sleep(1000);
