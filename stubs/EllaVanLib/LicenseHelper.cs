@@ -51,7 +51,7 @@ namespace EllaVanLib
 
         public int GetDaysLeft()
         {
-            return Math.Max(0, m_TrialDays - (int)(DateTime.UtcNow - TrialStart()).TotalDays);
+            return Math.Min(m_TrialDays, Math.Max(0, m_TrialDays - (int)(DateTime.UtcNow - TrialStart()).TotalDays));
         }
 
         /// <summary>No code is accepted, so the product is always in evaluation.</summary>

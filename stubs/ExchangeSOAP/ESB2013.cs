@@ -61,15 +61,6 @@ namespace ESB2013
 
         [SoapHeader("ExchangeImpersonation")]
         [SoapHeader("RequestServerVersionValue")]
-        [SoapDocumentMethod(Ns.M + "/CopyItem", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Bare)]
-        [return: XmlElement("CopyItemResponse", Namespace = Ns.M)]
-        public CopyItemResponseType CopyItem([XmlElement("CopyItem", Namespace = Ns.M)] CopyItemType CopyItem1)
-        {
-            return (CopyItemResponseType)Invoke("CopyItem", new object[] { CopyItem1 })[0];
-        }
-
-        [SoapHeader("ExchangeImpersonation")]
-        [SoapHeader("RequestServerVersionValue")]
         [SoapDocumentMethod(Ns.M + "/UpdateItem", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Bare)]
         [return: XmlElement("UpdateItemResponse", Namespace = Ns.M)]
         public UpdateItemResponseType UpdateItem([XmlElement("UpdateItem", Namespace = Ns.M)] UpdateItemType UpdateItem1)
@@ -199,14 +190,6 @@ namespace ESB2013
         public string Name;
         public string EmailAddress;
         public string RoutingType;
-    }
-
-    [XmlType(Namespace = Ns.T)]
-    public class TargetFolderIdType
-    {
-        [XmlElement("DistinguishedFolderId", typeof(DistinguishedFolderIdType))]
-        [XmlElement("FolderId", typeof(FolderIdType))]
-        public BaseFolderIdType Item;
     }
 
     [XmlType(Namespace = Ns.T)]
@@ -546,8 +529,6 @@ namespace ESB2013
     [XmlInclude(typeof(GetFolderType))]
     [XmlInclude(typeof(FindItemType))]
     [XmlInclude(typeof(GetItemType))]
-    [XmlInclude(typeof(BaseMoveCopyItemType))]
-    [XmlInclude(typeof(CopyItemType))]
     [XmlInclude(typeof(UpdateItemType))]
     [XmlInclude(typeof(DeleteItemType))]
     public abstract class BaseRequestType
@@ -596,20 +577,6 @@ namespace ESB2013
     }
 
     [XmlType(Namespace = Ns.M)]
-    [XmlInclude(typeof(CopyItemType))]
-    public abstract class BaseMoveCopyItemType : BaseRequestType
-    {
-        public TargetFolderIdType ToFolderId;
-        [XmlArrayItem("ItemId", typeof(ItemIdType), Namespace = Ns.T, IsNullable = false)]
-        public BaseItemIdType[] ItemIds;
-    }
-
-    [XmlType(Namespace = Ns.M)]
-    public class CopyItemType : BaseMoveCopyItemType
-    {
-    }
-
-    [XmlType(Namespace = Ns.M)]
     public class UpdateItemType : BaseRequestType
     {
         [XmlArrayItem("ItemChange", Namespace = Ns.T, IsNullable = false)]
@@ -638,7 +605,6 @@ namespace ESB2013
     [XmlInclude(typeof(GetFolderResponseType))]
     [XmlInclude(typeof(FindItemResponseType))]
     [XmlInclude(typeof(GetItemResponseType))]
-    [XmlInclude(typeof(CopyItemResponseType))]
     [XmlInclude(typeof(UpdateItemResponseType))]
     [XmlInclude(typeof(DeleteItemResponseType))]
     public class BaseResponseMessageType
@@ -667,11 +633,6 @@ namespace ESB2013
     }
 
     [XmlType(Namespace = Ns.M)]
-    public class CopyItemResponseType : BaseResponseMessageType
-    {
-    }
-
-    [XmlType(Namespace = Ns.M)]
     public class UpdateItemResponseType : BaseResponseMessageType
     {
     }
@@ -688,7 +649,6 @@ namespace ESB2013
         [XmlElement("GetFolderResponseMessage", typeof(FolderInfoResponseMessageType))]
         [XmlElement("FindItemResponseMessage", typeof(FindItemResponseMessageType))]
         [XmlElement("GetItemResponseMessage", typeof(ItemInfoResponseMessageType))]
-        [XmlElement("CopyItemResponseMessage", typeof(ItemInfoResponseMessageType))]
         [XmlElement("UpdateItemResponseMessage", typeof(UpdateItemResponseMessageType))]
         [XmlElement("DeleteItemResponseMessage", typeof(ResponseMessageType))]
         [XmlChoiceIdentifier("ItemsElementName")]
@@ -705,7 +665,6 @@ namespace ESB2013
         GetFolderResponseMessage,
         FindItemResponseMessage,
         GetItemResponseMessage,
-        CopyItemResponseMessage,
         UpdateItemResponseMessage,
         DeleteItemResponseMessage,
     }

@@ -29,15 +29,16 @@ namespace Security.Tests
                 Thread.Sleep(3000);
 
                 // The session tree as the console reads it, one node a plug-in.
-                var texts = new List<string>();
+                var nodes = new List<SessionElemData>();
                 Action<SessionElemData> collect = null;
                 collect = e =>
                 {
-                    texts.Add(e.Text);
+                    nodes.Add(e);
                     foreach (var child in (e as InvestigationResultData)?.InnerResults ?? new List<InvestigationResultData>())
                         collect(child);
                 };
                 Clients.Create<ITasksAuditLog>(new object()).GetSessionElements(Sid).ForEach(collect);
+                var texts = nodes.Select(e => e.Text).ToList();
                 Assert.Contains("Examination started.", texts);
                 Assert.Contains("Querying services", texts);                        // 006
                 Assert.Contains("Get a list of scheduled tasks", texts);           // 008
@@ -45,6 +46,8 @@ namespace Security.Tests
                 Assert.Contains("Cannot read the HKEY_USERS registry of PC1", texts);
                 Assert.Contains("Shows user sessions (By the most recent)", texts); // 005
                 Assert.Contains("Examination stopped.", texts);
+                // PC1's Task Scheduler can't be reached, so 008's connect step ends in an error.
+                Assert.Equal(TaskStatuses.Error, nodes.Single(e => e.Text == "Connecting to PC1").Status);
 
                 // Refresh sends a subscribed console every session element again.
                 var callback = new ServiceTests.SessionCallback();
