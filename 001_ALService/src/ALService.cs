@@ -137,9 +137,14 @@ namespace ALService
                 // is created.
                 if (evStop.WaitOne(0))
                     return;
+                // Set before the updater and the loader threads, which resolve relative paths.
+                Environment.CurrentDirectory = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
+
                 Program.PrintConsoleInfo("Old license checking...");
                 var updater = new Updater();
                 updater.ReplaceLicense();
+                // An old alinfo.bin becomes settings.xml and alinfo.xml before the account list loads.
+                updater.UpdateSettings();
                 Program.PrintConsoleInfo("Success");
 
                 Program.PrintConsoleInfo("ALInfo.Instance creation...");
@@ -151,10 +156,6 @@ namespace ALService
                 Program.PrintConsoleInfo("InitDCSpy...");
                 new Thread(InitDCSpy) { IsBackground = true }.Start();
                 Program.PrintConsoleInfo("Success");
-
-                // Set after the loader threads have started, so code on them that uses relative
-                // paths may still see the old directory.
-                Environment.CurrentDirectory = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
 
                 Program.PrintConsoleInfo("Current directory is {0}", Environment.CurrentDirectory);
 

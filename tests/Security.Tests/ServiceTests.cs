@@ -145,6 +145,15 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void RoleCheckedCallIsRefusedWithAFault()
+        {
+            // Without a Windows identity the role check fails; the client hears so at once.
+            var started = DateTime.UtcNow;
+            Assert.ThrowsAny<System.ServiceModel.FaultException>(() => Clients.Create<ISecuritySettings>().CheckProgramAccess());
+            Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(15));
+        }
+
+        [Fact]
         public void SidsResolveToNamesOrStayAsTheyAre()
         {
             var utils = Clients.Create<IUtilsService>();

@@ -34,7 +34,7 @@ namespace ALService.Infrastructure
             {
                 state = inspector.BeforeCall(operationName, inputs);
             }
-            catch (FaultException e) when (Type.GetType("Mono.Runtime") != null)
+            catch (Exception e) when (Type.GetType("Mono.Runtime") != null)
             {
                 // Mono makes a fault only of what its own invoker throws, wrapped by reflection.
                 throw new TargetInvocationException(e);

@@ -518,6 +518,7 @@ namespace ALService.Entities.ALInfos
             {
                 var format = new BinaryFormatter { Binder = new StringArrayBinder() };
                 var entitiesToAdd = (string[])format.Deserialize(stream);
+                AddALObjsByLDAPPath(entitiesToAdd);
             }
             catch (Exception e)
             {
@@ -535,14 +536,13 @@ namespace ALService.Entities.ALInfos
         {
             try
             {
-                // The stream is read on a pool thread after this method returns. An exception
-                // there is not caught by the catch block below.
+                // The stream is read here, before the operation disposes it; the removal runs on a
+                // pool thread after this method returns. An exception there is not caught by the
+                // catch block below.
+                var format = new BinaryFormatter { Binder = new StringArrayBinder() };
+                var deserialized = (string[])format.Deserialize(stream);
                 ThreadPool.QueueUserWorkItem(o =>
                     {
-                        string[] deserialized = null;
-                        var format = new BinaryFormatter { Binder = new StringArrayBinder() };
-                        deserialized = (string[])format.Deserialize(stream);
-
                         // Each removal skips its own event and save. Events are raised for the
                         // accounts that were actually removed, and the file is saved once at the
                         // end.
