@@ -51,7 +51,9 @@ namespace ALTool {
             // The report always sits at index 1 of groupGrid, right after the list view. Update
             // and ListViewSelectionChanged replace Children[1], so listView must stay the first
             // child.
-            groupGrid.Children.Insert(1, formatter.GetEmptyReport());
+            FrameworkElement emptyReport = formatter.GetEmptyReport();
+            Grid.SetColumn(emptyReport, 1);
+            groupGrid.Children.Insert(1, emptyReport);
             // The control stays hidden until OnLoad has a session model to show.
             this.Visibility = Visibility.Collapsed;
             LoadDetails();
@@ -174,6 +176,7 @@ namespace ALTool {
                 return;
             }
             groupGrid.Children.RemoveAt(1);
+            Grid.SetColumn(report, 1);
             groupGrid.Children.Insert(1, report);
             UpdateButtons();
         }

@@ -21,6 +21,10 @@ namespace ALTool {
         internal LicenseWindow(LicenseClient client,
             ALTool.ALService.LicenseInfo info, bool canEval) {
             this.InitializeComponent();
+            Title = ResStrings.LicenseStrings.EvaluationTitle;
+            textBlock1.Text = ResStrings.LicenseStrings.EvWelcomeText;
+            textBlock2.Text = ResStrings.LicenseStrings.EvaluationDesc;
+            textBlock4.Text = ResStrings.LicenseStrings.LoginMessage;
             aleIcon.Source = Imaging.CreateBitmapSourceFromHIcon(
                 Properties.Resources.ale.Handle,
                 System.Windows.Int32Rect.Empty, 

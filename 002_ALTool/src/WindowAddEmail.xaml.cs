@@ -13,6 +13,7 @@ namespace ALTool
         public WindowAddEmail()
         {
             InitializeComponent();
+            Title = ResStrings.Titles.AddEmail;
             textBox.Focus();
         }
 

@@ -18,6 +18,11 @@ namespace ALTool
         internal WindowResetPassword(out ClassRPParams rpParams, string username, bool isLockedOut)
         {
             InitializeComponent();
+            Title = ResStrings.ResetPasswordStrings.ResetPwd;
+            TextBlock2.Text = ResStrings.ResetPasswordStrings.EnterPwd;
+            label3.Text = ResStrings.ResetPasswordStrings.ConfirmPwd;
+            checkBoxUsrMustChngPwd.Content = ResStrings.ResetPasswordStrings.MustChangePwd;
+            checkBoxUnlock.Content = ResStrings.ResetPasswordStrings.Unlock;
             textBoxNewPwd.Focus();
             rpParams = this.rpParams;
             TextBlockResetPassword.Text = String.Format("Reset password for {0}:", username);

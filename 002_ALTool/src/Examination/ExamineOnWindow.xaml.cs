@@ -13,6 +13,7 @@ namespace ALTool.Examination
         public ExamineOnWindow( string accName )
         {
             InitializeComponent();
+            Title = ResStrings.MainWindow.ExamineOn;
             textBlock1.Text = string.Format( ResStrings.ExaminationStrings.ExamineOnAccountText, accName );
             computerTextBox.Focus();
         }

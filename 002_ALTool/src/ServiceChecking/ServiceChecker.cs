@@ -53,7 +53,7 @@ namespace ALTool.ServiceChecking
 
         {
 
-            ProcessStartInfo proc_invoke_info = new ProcessStartInfo("ServiceStarter.exe");
+            ProcessStartInfo proc_invoke_info = new ProcessStartInfo("ServiceStarter.exe") { Verb = "runas" };
             // The process id makes the pipe name unique per running instance, and the name is
             // passed to the helper as its argument.
             string pipeName = "altool"+Process.GetCurrentProcess().Id;
