@@ -487,10 +487,9 @@ namespace ALService
 									//Старые события
 									TimeSpan ts = first.TimeGenerated - sorted[i].TimeGenerated;
 									// Age is measured from the newest event of this user, not from
-									// the current time. invLogonKeepTime is logged as hours, but
-									// this compares it as minutes; a value of 0 turns the age
-									// limit off.
-									if ((ts >= TimeSpan.FromMinutes(InvLogonKeepTime)) && (invLogonKeepTime != 0))
+									// the current time, in hours; a value of 0 turns the age limit
+									// off.
+									if ((ts >= TimeSpan.FromHours(invLogonKeepTime)) && (invLogonKeepTime != 0))
 										break;
 
 									//Помещаем в чистый список

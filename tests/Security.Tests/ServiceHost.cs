@@ -93,7 +93,7 @@ namespace Security.Tests
             Directory.CreateDirectory(to);
             // Only the build output: state files left by a manual run stay behind.
             foreach (var file in Directory.GetFiles(from))
-                if (new[] { ".exe", ".dll", ".config", ".pdb" }.Contains(Path.GetExtension(file)))
+                if (new[] { ".exe", ".dll", ".config", ".pdb", ".so" }.Contains(Path.GetExtension(file)))
                     File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
             foreach (var dir in Directory.GetDirectories(from))
                 Copy(dir, Path.Combine(to, Path.GetFileName(dir)));

@@ -139,7 +139,7 @@ namespace Security.Tests
             var servers = Clients.Create<IMonitoredServersList>(callback);
             servers.SubscribeOnMonitoredServers();
             Assert.True(Clients.Create<ISettingsManager>().AddManagedObject(ManagedObjectTypes.DC, "dc3.corp.test"));
-            // The DC's domain is looked up through netapi32, which is not here: the state says so.
+            // dc3.corp.test is not this machine, so netapi32's stand-in can't reach it: the state says so.
             Assert.True(WaitFor(() => servers.GetMonitoredServers().Any(m => m.Name == "dc3.corp.test" && m.ConnectionState == ConnectionStates.Error && m.ConnectionStateError != "")));
             Assert.True(WaitFor(() => { lock (callback.Added) return callback.Added.Contains("dc3.corp.test"); }));
         }

@@ -336,11 +336,10 @@ namespace ALService.EventWatch
         
         public bool IsPDC(string compName)
         {
-            // "dc1.corp.local" gives machine "dc1" and domain "corp"; any labels after the second
-            // are dropped.
+            // "dc1.corp.local" gives machine "dc1" and domain "corp.local".
             var machineParts = compName.Split('.');
             string machine = machineParts[0];
-            string domain = machineParts.Length > 1 ? machineParts[1] : string.Empty;
+            string domain = machineParts.Length > 1 ? string.Join(".", machineParts.Skip(1)) : string.Empty;
 
             return managedObjects.IsPDC(machine, domain);
         }
@@ -405,7 +404,7 @@ namespace ALService.EventWatch
         private void DCSpyPreAuthenticationFailed(DCSpyEventArgs e)
         {
             TraceLog.Instance.TraceInformation(TraceSubsystem.EventNotifications, "Logon failure event: #{0} from {1}. sid NTAccount: {2}. Time generated: {3}",
-                e.RecordNumber, e.DCName, e.Sid.ToString(), e.TimeGenerated);
+                e.RecordNumber, e.DCName, e.Sid, e.TimeGenerated);
 
             // ILManager.Add returning false ends handling of the event.
             if (!ILManager.Instance.Add(e))

@@ -123,6 +123,8 @@ namespace ALService.EventWatch
                 var stopPoint = GetLastEvent();
                 var entries = el.Entries;
                 var index = entries.Count - 1;
+                // An empty log has no last record to start from.
+                if (index >= 0)
                 using (var entry = entries[index])
                 {
                     lastProcessedRecordNumber = GetRecordNumber(entry);

@@ -101,11 +101,11 @@ namespace ALService.Entities.ManagedObjects
                 
                 if (Kind == ManagedObjectTypes.DC)
                 {
-                    emptyServer.Domain = this.Name;
+                    emptyServer.Name = this.Name;
                 }
                 else
                 {
-                    emptyServer.Name = this.Name;
+                    emptyServer.Domain = this.Name;
                 }
 
                 // The placeholder is announced at once so subscribers see the target before the

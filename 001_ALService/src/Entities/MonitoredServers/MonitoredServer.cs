@@ -169,7 +169,7 @@ namespace ALService.Entities.MonitoredServers
             // ReSharper restore NonReadonlyFieldInGetHashCode
             {
                 TraceLog.Instance.TraceInformation(TraceSubsystem.MonitoringProfiler, "MonitoredServer, Name: {0}, MonitoredServer => [ INIT ]", Name);
-                ResourceManager.Instance.MonitoringRun(this);
+                ProgramInfo.Instance.MonitoringRun();
                 // Background threads do not keep the process alive.
                 var t1 = new Thread(ConnectionLoop) { IsBackground = true };
                 var t2 = new Thread(AuditUpdatingLoop) { IsBackground = true };
@@ -245,7 +245,7 @@ namespace ALService.Entities.MonitoredServers
                 if (State.EventWatcher != null)
                 {
                     State.EventWatcher.Stop();
-                    ResourceManager.Instance.MonitoringStopped(this);
+                    ProgramInfo.Instance.MonitoringStopped();
                 }
             }
         }
