@@ -154,7 +154,9 @@ namespace ALService.EventWatch
                 // Drops the trailing comma left by the Aggregate.
                 ldapPath = ldapPath.TrimEnd(',');
 
-                ds.SearchRoot = new DirectoryEntry(ldapPath);
+                // A monitored name with no domain part leaves the search in the default domain.
+                if (nameParts.Any())
+                    ds.SearchRoot = new DirectoryEntry(ldapPath);
                 ds.PropertiesToLoad.Add("dNSHostName");
                 ds.Filter = string.Format("(&(objectclass=computer)(name={0}))", EscapeLdapFilterValue(name));
                 // FindOne returns null when nothing matches; the resulting exception drops through
