@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -14,15 +13,6 @@ namespace Security.Tests
         const string Locked = "S-1-5-21-1000-2000-3000-1107";
         const string Admins = "S-1-5-32-544";
 
-        class AccountCallback : IALInfoCallback
-        {
-            public readonly List<ALObjData> Accounts = new List<ALObjData>();
-            public void OnCollectionChanged(CollectionChangeTypes type, ALObjData obj, int lockedCount, int notLockedCount)
-            {
-                lock (Accounts) Accounts.Add(obj);
-            }
-        }
-
         [Fact]
         public void LockoutsOfAWatchedDCAreListedTracedAndMailed()
         {
@@ -36,15 +26,9 @@ namespace Security.Tests
             }))
             {
                 var settings = Clients.Create<ISettingsManager>();
-                var notifications = settings.GetNotificationsSettings();
-                notifications.IsEnabled = true;
-                notifications.SMTPServer = "127.0.0.1";
-                notifications.SMTPPort = mail.SmtpPort;
-                notifications.FromAddress = "lockouts@corp.test";
-                notifications.Emails = new List<string> { "helpdesk@corp.test" };
-                settings.SetNotificationsSettings(notifications);
+                mail.ReceiveNotificationsOf(settings);
 
-                var callback = new AccountCallback();
+                var callback = new ServiceTests.ListCallback();
                 var list = Clients.ConsoleClient<ALInfoClient>(callback);
                 list.SubscribeOnALInfo();
 
@@ -71,7 +55,7 @@ namespace Security.Tests
 
                 // The console hears of the account; with no directory to re-check its lockout state,
                 // the service takes the lockout from the event, as its list shows.
-                Assert.True(ServiceTests.WaitFor(() => { lock (callback.Accounts) return callback.Accounts.Any(a => a.Sid == Locked); }));
+                Assert.True(ServiceTests.WaitFor(() => { lock (callback.Changes) return callback.Changes.Any(c => c.Item2 == Locked); }));
                 Func<ALObjData> account = () => list.GetAllObjects(true, true).Objects.Single(a => a.Sid == Locked);
                 Assert.True(ServiceTests.WaitFor(() => account().LockoutsCount == 1 && account().Workstation == "WS-07"));
                 Assert.True(ServiceTests.WaitFor(() => mail.Received().Any(m => m.Contains("X-RcptTo: helpdesk@corp.test") && m.Contains("Subject: Account Locked Out") && m.Contains("Workstation: WS-07"))));

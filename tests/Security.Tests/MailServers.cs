@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using ALTool.ALService;
 
 namespace Security.Tests
 {
@@ -39,6 +41,18 @@ namespace Security.Tests
             foreach (int port in new[] { Pop3Port, SmtpPort })
                 for (int i = 0; i < 100 && !Listening(port); i++)
                     Thread.Sleep(100);
+        }
+
+        /// <summary>Has the service send its notifications through this SMTP server to helpdesk@corp.test.</summary>
+        public void ReceiveNotificationsOf(ISettingsManager settings)
+        {
+            var notifications = settings.GetNotificationsSettings();
+            notifications.IsEnabled = true;
+            notifications.SMTPServer = "127.0.0.1";
+            notifications.SMTPPort = SmtpPort;
+            notifications.FromAddress = "lockouts@corp.test";
+            notifications.Emails = new List<string> { "helpdesk@corp.test" };
+            settings.SetNotificationsSettings(notifications);
         }
 
         /// <summary>Puts a message into the POP3 mailbox.</summary>

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using ALTool.ALService;
 using Xunit;
@@ -18,13 +17,7 @@ namespace Security.Tests
                 mail.Deliver("admin@corp.test", "unlock", "Account Name: jroe\r\nUNLOCK: s3cret");
 
                 var settings = Clients.Create<ISettingsManager>();
-                var notifications = settings.GetNotificationsSettings();
-                notifications.IsEnabled = true;
-                notifications.SMTPServer = "127.0.0.1";
-                notifications.SMTPPort = mail.SmtpPort;
-                notifications.FromAddress = "lockouts@corp.test";
-                notifications.Emails = new List<string> { "helpdesk@corp.test" };
-                settings.SetNotificationsSettings(notifications);
+                mail.ReceiveNotificationsOf(settings);
                 Clients.Create<IRemoteControlSettings>().SetRemoteControlSettings(new RemoteControlSettings
                 {
                     IsEnabled = true, Type = Protocol.POP3, ServerAddress = "127.0.0.1", Port = mail.Pop3Port,

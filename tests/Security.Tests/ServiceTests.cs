@@ -22,7 +22,7 @@ namespace Security.Tests
             this.service = service;
         }
 
-        class ListCallback : IALInfoCallback
+        internal class ListCallback : IALInfoCallback
         {
             public readonly List<Tuple<CollectionChangeTypes, string>> Changes = new List<Tuple<CollectionChangeTypes, string>>();
             public readonly AutoResetEvent Changed = new AutoResetEvent(false);
