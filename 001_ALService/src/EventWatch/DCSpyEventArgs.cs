@@ -152,7 +152,7 @@ namespace ALService.EventWatch
                 var nameParts = MonitoredObject.Split('.').Skip(1);
                 var ldapPath = nameParts.Aggregate("LDAP://", (str, x) => str + "DC=" + x + ",");
                 // Drops the trailing comma left by the Aggregate.
-                ldapPath = ldapPath.TrimEnd(',');
+                ldapPath = ldapPath.Remove(ldapPath.Count() - 1);
 
                 // A monitored name with no domain part leaves the search in the default domain.
                 if (nameParts.Any())
