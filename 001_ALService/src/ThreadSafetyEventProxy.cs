@@ -5,8 +5,8 @@ namespace ALService
 {
     /// <summary>
     /// An event whose handlers may be added, removed and raised from any thread. With
-    /// waitFromOtherThread the handlers run on a pool thread while the raiser waits for them, so
-    /// they never run inside the locks that the raising thread holds.
+    /// waitFromOtherThread the handlers run on a background thread of their own while the raiser
+    /// waits for them, so they never run inside the locks that the raising thread holds.
     /// </summary>
     public class ThreadSafetyEventProxy<T> where T : EventArgs
     {
@@ -40,16 +40,14 @@ namespace ALService
             }
 
             Exception error = null;
-            using (var done = new ManualResetEvent(false))
+            var thread = new Thread(() =>
             {
-                ThreadPool.QueueUserWorkItem(o =>
-                {
-                    try { current(sender, args); }
-                    catch (Exception e) { error = e; }
-                    finally { done.Set(); }
-                });
-                done.WaitOne();
-            }
+                try { current(sender, args); }
+                catch (Exception e) { error = e; }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            thread.Join();
             if (error != null)
                 throw error;
         }
