@@ -7,6 +7,8 @@ using System.IO;
 using System.Security.Permissions;
 using ALService.Infrastructure;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Security.Tests")]
+
 namespace ALService
 {
     static class Program
