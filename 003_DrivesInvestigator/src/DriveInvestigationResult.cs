@@ -89,8 +89,6 @@ namespace DrivesInvestigator
             {
                 failLoadedProfiles.Add(profile);
                 TraceLog.Instance.TraceWarning(TraceSubsystem.Examination, ex);
-                // Only this method records failed profiles in failLoadedProfiles;
-                // LoadUserKeysToRegistry calls LoadKey directly, so that list is not filled there.
                 DoChildAction(() => { throw ex; }, string.Format(Strings.LoadProfileError, profile.Sid, FailType.Error), FailType.BrokenAgent, true, false);
             }
         }
@@ -128,7 +126,7 @@ namespace DrivesInvestigator
             {
                 userKeys.Clear();
                 var hkusers = WinAPIRegistryKey.OpenRemoteBaseKey(RegistryHive.Users, ComputerName);
-                profiles.ForEach(x => hkusers.LoadKey(x.Sid, x.ProfilePath));
+                profiles.ForEach(x => LoadProfile(hkusers, x));
                 // Removal must come after the loads, since entries are added to failLoadedProfiles
                 // while loading.
                 profiles.RemoveAll(x => failLoadedProfiles.Contains(x));

@@ -146,9 +146,9 @@ namespace ALObjFilter
             if (collection == CurrentCollection) 
             {
                 T found = ObjectBySid(obj.Sid);
-                // A Modify for an account not yet shown still goes to ModifyObject, here with a
-                // null target.
-                if (found == null && changeType == ChangeTypes.Add)
+                // An account not yet shown is added, whether it came as an Add or as a Modify
+                // that moved it into this set.
+                if (found == null)
                 {
                     InvokeFunc(() => { Add(CastToData(obj)); });
                 }

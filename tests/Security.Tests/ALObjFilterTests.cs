@@ -42,11 +42,14 @@ namespace Security.Tests
 
             p.SwitchCollectionToNotLockedObjs();
             Assert.Equal(new[] { "S-1-5-21-3", "S-1-5-21-1" }, Shown(p));
-            Assert.Equal(1, p.LockedCount);
+            // A Modify that moves an account into the shown set shows it.
+            p.ChangeCollection(ChangeTypes.Modify, new Account { Sid = "S-1-5-21-2", IsLockedOut = false });
+            Assert.Equal(new[] { "S-1-5-21-3", "S-1-5-21-1", "S-1-5-21-2" }, Shown(p));
+            Assert.Equal(0, p.LockedCount);
             Assert.Equal(3, p.TotalCount);
 
             p.ChangeCollection(ChangeTypes.Remove, new Account { Sid = "S-1-5-21-3" });
-            Assert.Equal(new[] { "S-1-5-21-1" }, Shown(p));
+            Assert.Equal(new[] { "S-1-5-21-1", "S-1-5-21-2" }, Shown(p));
 
             p.SwitchCollectionToEmpty();
             Assert.Empty(p);
