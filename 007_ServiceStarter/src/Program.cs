@@ -62,14 +62,17 @@ namespace ServiceStarter
                         {
                             service.Start();
 
-                            // Start only sends the request, so poll until Running. No timeout and
-                            // no Stopped check here means a service that fails after accepting the
-                            // request keeps this loop going.
-                            while (service.Status != ServiceControllerStatus.Running)
+                            // Start only sends the request, so poll until Running, or until a
+                            // service that fails after accepting the request is Stopped again,
+                            // which is reported as an error.
+                            service.Refresh();
+                            while (service.Status != ServiceControllerStatus.Running && service.Status != ServiceControllerStatus.Stopped)
                             {
                                 Thread.Sleep(100);
                                 service.Refresh();
                             }
+                            if (service.Status == ServiceControllerStatus.Stopped)
+                                throw new InvalidOperationException("The alservice service stopped after it was started.");
                         }
 
                         return 0;
