@@ -186,9 +186,19 @@ namespace TaskSchedulerInvestigaror.TaskScheduler
         {
             var folder = scheduler.GetFolder("\\");
             var tasks = TasksFromFolderRecursive(folder);
-            // Principal.UserId is read lazily for each task, so a failure here is thrown to the
-            // caller while enumerating, not per task.
-            return tasks.Select(x => new Task { AccountName = x.Definition.Principal.UserId, MostRecentRunTime = x.LastRunTime, Name = x.Name });
+            // Each task's definition is read on its own, so a task that cannot be read is captured
+            // on its own entry instead of ending the enumeration.
+            return tasks.Select(x =>
+            {
+                try
+                {
+                    return new Task { AccountName = x.Definition.Principal.UserId, MostRecentRunTime = x.LastRunTime, Name = x.Name };
+                }
+                catch (Exception ex)
+                {
+                    return new Task { Name = x.Name, Exception = ex };
+                }
+            });
         }
 
         /// <summary>
