@@ -757,9 +757,7 @@ namespace ALService.Entities.ALInfos
 
         private void RaiseOnOperationChanged()
         {
-            // This raises the state-changed event, not the operation event, so OnOperationChanged
-            // subscribers are never notified.
-            onStateChanged.RaiseEvent(this, new StateChangedEventArgs { NewState = GetAsData(false) });
+            onOperationChanged.RaiseEvent(this, new StateChangedEventArgs { NewState = GetAsData(false) });
         }
         
 

@@ -29,11 +29,11 @@ namespace ALService.Entities.ALInfos
                 case SortingColumn.LockoutCount:
                     return x.LockoutsCount - y.LockoutsCount;
                 case SortingColumn.LockoutTime:
-                    if (x == null)
+                    if (x.LockoutTime == null)
                     {
-                        return -1;
+                        return y.LockoutTime == null ? 0 : -1;
                     }
-                    if (y == null)
+                    if (y.LockoutTime == null)
                     {
                         return 1;
                     }

@@ -1,0 +1,47 @@
+extern alias service;
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Security.Principal;
+using service::ALService.Entities.ALInfos;
+using service::ALService.Entities.MonitoredServers;
+using service::ALService.EventWatch;
+using service::ALService.Infrastructure;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class EventWatchTests
+    {
+        // Job 5: the account list.
+
+        [Fact]
+        public void OperationChangeReachesOperationSubscribers()
+        {
+            using (var account = new ALObj(new SecurityIdentifier("S-1-5-32-544")))
+            {
+                var operations = new List<string>();
+                account.OnOperationChanged += (s, e) => operations.Add(e.NewState.CurrentOperation);
+                account.CurrentOperation = "Unlocking";
+                Assert.Equal(new[] { "Unlocking" }, operations);
+            }
+        }
+
+        [Fact]
+        public void AccountsWithoutLockoutTimeSortFirst()
+        {
+            var t = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            var list = new List<ALObjData>
+            {
+                new ALObjData { Sid = "late", LockoutTime = t.AddHours(1) },
+                new ALObjData { Sid = "none" },
+                new ALObjData { Sid = "early", LockoutTime = t },
+            };
+            list.Sort(new ALObjComparer(service::ALService.Contracts.SortingColumn.LockoutTime, service::ALService.Contracts.SortingType.Asc));
+            Assert.Equal(new[] { "none", "early", "late" }, list.Select(x => x.Sid));
+        }
+    }
+}
