@@ -43,5 +43,18 @@ namespace Security.Tests
             list.Sort(new ALObjComparer(service::ALService.Contracts.SortingColumn.LockoutTime, service::ALService.Contracts.SortingType.Asc));
             Assert.Equal(new[] { "none", "early", "late" }, list.Select(x => x.Sid));
         }
+
+        // Job 6: monitored domain controllers.
+
+        [Fact]
+        public void ServersDifferingInCaseAreOneServer()
+        {
+            var servers = new[]
+            {
+                new MonitoredServer(false) { Name = "DC1", Domain = "corp.test" },
+                new MonitoredServer(false) { Name = "dc1", Domain = "CORP.test" },
+            };
+            Assert.Single(servers.Distinct(new MonitoredServersComparer()));
+        }
     }
 }

@@ -21,7 +21,7 @@ namespace ALService.Entities.MonitoredServers
 		{
 			var name = String.IsNullOrEmpty(obj.Name) ? "" : obj.Name;
 			var domain = String.IsNullOrEmpty(obj.Domain) ? "" : obj.Domain;
-			return name.GetHashCode() ^ domain.GetHashCode();
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(name) ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode(domain);
 		}
 	}
 }
