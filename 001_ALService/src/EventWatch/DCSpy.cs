@@ -295,7 +295,7 @@ namespace ALService.EventWatch
 
                     //dispose
                     results.ForEach(x => x?.Dispose());
-                    searchers.ForEach(x => x.Dispose());
+                    searchers.ForEach(x => { x.SearchRoot.Dispose(); x.Dispose(); });
                 }
                 catch (Exception ex)
                 {

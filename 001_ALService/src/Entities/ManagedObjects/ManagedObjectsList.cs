@@ -218,7 +218,7 @@ namespace ALService.Entities.ManagedObjects
         
         /// <summary>
         /// This is lazy: the domain lookups run when the result is enumerated. A domain that fails
-        /// is logged and skipped.
+        /// is logged and skipped. The caller disposes each searcher's SearchRoot with the searcher.
         /// </summary>
         public IEnumerable<System.DirectoryServices.DirectorySearcher> GetDirectorySearchers()
         {
@@ -230,13 +230,12 @@ namespace ALService.Entities.ManagedObjects
                 {
                     try
                     {
-                        // The Domain and its DirectoryEntry are disposed as the lambda returns,
-                        // while the returned searcher still refers to that entry.
+                        // The Domain is disposed as the lambda returns; its DirectoryEntry stays open
+                        // as the returned searcher's root.
                         using (var domain = System.DirectoryServices.ActiveDirectory.Domain.GetDomain(
                             new System.DirectoryServices.ActiveDirectory.DirectoryContext(System.DirectoryServices.ActiveDirectory.DirectoryContextType.Domain, x)
                         ))
-                        using (var dirEntry = domain.GetDirectoryEntry())
-                            return new System.DirectoryServices.DirectorySearcher(dirEntry);
+                            return new System.DirectoryServices.DirectorySearcher(domain.GetDirectoryEntry());
                     }
                     catch(Exception exc)
                     {
