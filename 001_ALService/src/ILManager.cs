@@ -111,9 +111,8 @@ namespace ALService
 			{
 				Func<string, bool> isEqual = c => string.Compare(serverName, c, true) == 0;
 
-				// Min on an empty sequence of uint throws InvalidOperationException, so this fails
-				// for a server with no stored events.
-				return this.AsFlatAray().Where(x => isEqual(x.DCName)).Min(x => x.RecordNumber);
+				// A server with no stored events gets 0 instead of an exception.
+				return this.AsFlatAray().Where(x => isEqual(x.DCName)).Min(x => (uint?)x.RecordNumber) ?? 0;
 			}
 
 			public EventLogRecord GetLastEvent(string serverName)

@@ -56,5 +56,48 @@ namespace Security.Tests
             };
             Assert.Single(servers.Distinct(new MonitoredServersComparer()));
         }
+
+        // Job 7: lockout monitoring.
+
+        [Fact]
+        public void ServerWithoutStoredEventsHasNoMinimumRecord()
+        {
+            Assert.Equal(0u, ILManager.Instance.MinRecordNumber("dc-without-events.corp.test"));
+        }
+
+        [Fact]
+        public void ReadPositionsSaveOverALongerSideFile()
+        {
+            var file = Path.Combine(ProgramInfo.ServiceDirectoryPath, "readEvents.xml");
+            // Left by an earlier save that failed after writing.
+            File.WriteAllText(file + ".new", new string('x', 100000));
+            try
+            {
+                ReadEventsManager.Instance.AddProcessedEvent("DC1", 42, DateTime.UtcNow);
+                ReadEventsManager.Instance.Stop();
+                using (var fs = File.OpenRead(file))
+                {
+                    var records = (Dictionary<string, EventLogRecord>)new DataContractSerializer(typeof(Dictionary<string, EventLogRecord>)).ReadObject(fs);
+                    Assert.Equal(42u, records["dc1"].RecordNumber);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+                File.Delete(file + ".new");
+            }
+        }
+
+        [Fact]
+        public void EventWorkerStopsWhenCancelled()
+        {
+            var processed = false;
+            var worker = new EventProcesser(e => processed = true);
+            worker.RunWorkerAsync();
+            worker.EnqueueEvent(null);
+            Assert.True(ServiceTests.WaitFor(() => processed));
+            worker.CancelAsync();
+            Assert.True(ServiceTests.WaitFor(() => !worker.IsBusy));
+        }
     }
 }

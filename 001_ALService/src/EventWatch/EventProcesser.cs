@@ -30,9 +30,9 @@ namespace ALService.EventWatch
             {
                 try
                 {
-                    // WaitOne with no timeout always returns true, so this loop never ends and
-                    // CancellationPending is never checked again.
-                    while (queueIsNotEmpty.WaitOne())
+                    // The wait times out every second, so a cancellation ends the loop even while
+                    // no events arrive.
+                    while (!CancellationPending && queueIsNotEmpty.WaitOne(1000))
                     {
                         queueIsNotEmpty.Reset();
 

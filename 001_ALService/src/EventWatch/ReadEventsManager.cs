@@ -83,7 +83,7 @@ namespace ALService.EventWatch
                 try
                 {
                     var serializer = new DataContractSerializer(typeof (Dictionary<string, EventLogRecord>));
-                    using (var fs = File.OpenWrite(NewFilePath))
+                    using (var fs = File.Create(NewFilePath))
                     {
                         serializer.WriteObject(fs, records);
                     }
