@@ -486,8 +486,11 @@ namespace ALService.EventWatch
                 tmp.DCName = e.DCName;
                 tmp.UpdateLockoutStatus();
                 bool? isLocked = tmp.IsLockedOut;
-                // Read without taking the lockedAccounts lock.
-                var isNotificationDone = lockedAccounts.Contains(_SID);
+                bool isNotificationDone;
+                lock (lockedAccounts)
+                {
+                    isNotificationDone = lockedAccounts.Contains(_SID);
+                }
                 TraceLog.Instance.TraceInformation(TraceSubsystem.Extended, "tmp.Obj.isLocked = {0}, sid is already locked = {1}",isLocked, isNotificationDone);
 
                 // Returns when the account is confirmed unlocked or was already reported. A null

@@ -258,7 +258,7 @@ namespace ALService.EventWatch
             {
                 TraceLog.Instance.TraceWarning(TraceSubsystem.MonitoringExtended, "Event watcher IO exception: {0}", new object[] {ioe.ToString()});
                 //Start the remote registry service on the server...
-                var sc = new ServiceController("Remote Registry", ServerState.Name);
+                var sc = new ServiceController("Remote Registry", ServerState == null ? "." : ServerState.Name);
                 sc.Start();
                 try
                 {
