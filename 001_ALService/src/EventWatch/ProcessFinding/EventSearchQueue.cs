@@ -127,7 +127,8 @@ namespace ALService.EventWatch.ProcessFinding
 
         /// <summary>
         /// Drains the queue, then clears running under the lock so the next Enqueue starts a new
-        /// loop.
+        /// loop; an event enqueued after the last count check, while running was still set, gets
+        /// a new loop here.
         /// </summary>
         private void Loop()
         {
@@ -155,7 +156,9 @@ namespace ALService.EventWatch.ProcessFinding
 
             lock (queue)
             {
-                running = false;
+                running = queue.Count > 0;
+                if (running)
+                    ThreadPool.QueueUserWorkItem(o => Loop());
             }
         }
 
