@@ -4,8 +4,8 @@ using ALService.EventWatch;
 namespace ALService
 {
     /// <summary>
-    /// Equality uses DCName and RecordNumber, but the hash comes from the object itself, so equal
-    /// events with different hashes can go unmatched in hashed collections.
+    /// Equality and the hash use DCName and RecordNumber, so one record read twice is matched in
+    /// hashed collections.
     /// </summary>
     class DCSpyEventArgsComparer : IEqualityComparer<DCSpyEventArgs>
     {
@@ -17,7 +17,7 @@ namespace ALService
 
         public int GetHashCode(DCSpyEventArgs obj)
         {
-            return obj.GetHashCode();
+            return obj.DCName.GetHashCode() ^ obj.RecordNumber.GetHashCode();
         }
     }
 }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Principal;
+using service::ALService;
 using service::ALService.Entities.ALInfos;
 using service::ALService.Entities.MonitoredServers;
 using service::ALService.EventWatch;
@@ -58,6 +59,17 @@ namespace Security.Tests
         }
 
         // Job 7: lockout monitoring.
+
+        [Fact]
+        public void OneRecordReadTwiceIsOneEvent()
+        {
+            // The same record of dc1, as the invalid-logon store keeps it, read at two times.
+            Func<string, DCSpyEventArgs> read = generated => (DCSpyEventArgs)new DataContractSerializer(typeof(DCSpyEventArgs)).ReadObject(
+                new MemoryStream(System.Text.Encoding.UTF8.GetBytes("<DCSpyEventArgs xmlns=\"http://schemas.datacontract.org/2004/07/ALService.EventWatch\">" +
+                    "<dtTimeGenerated>" + generated + "</dtTimeGenerated><nRecordNumber>7</nRecordNumber><strDCName>dc1.corp.test</strDCName></DCSpyEventArgs>")));
+            var events = new HashSet<DCSpyEventArgs>(new DCSpyEventArgsComparer()) { read("2026-12-01T10:00:00Z"), read("2026-12-01T10:00:01Z") };
+            Assert.Single(events);
+        }
 
         [Fact]
         public void ServerWithoutStoredEventsHasNoMinimumRecord()
