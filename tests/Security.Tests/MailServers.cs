@@ -12,7 +12,8 @@ namespace Security.Tests
 {
     /// <summary>
     /// Debian's mail servers on loopback, each in a folder of its own: dovecot serves one POP3
-    /// mailbox (user helpdesk, password secret) and aiosmtpd keeps what it receives in a maildir.
+    /// mailbox (user helpdesk, password secret), greeting as host mail-01, and aiosmtpd keeps what
+    /// it receives in a maildir.
     /// </summary>
     public class MailServers : IDisposable
     {
@@ -28,7 +29,7 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(dir, "dovecot.conf"), string.Join("\n",
                 "protocols = pop3", "listen = 127.0.0.1", "ssl = no", "disable_plaintext_auth = no",
                 "base_dir = " + dir + "/run", "state_dir = " + dir + "/run", "log_path = " + dir + "/dovecot.log",
-                "first_valid_uid = 1", "pop3_uidl_format = %g",
+                "first_valid_uid = 1", "pop3_uidl_format = %g", "login_greeting = mail-01 ready.",
                 "passdb {", "  driver = passwd-file", "  args = scheme=PLAIN " + dir + "/users", "}",
                 "userdb {", "  driver = static", "  args = uid=65534 gid=65534 home=" + dir + " mail=maildir:" + dir + "/mailbox", "}",
                 "service pop3-login {", "  inet_listener pop3 {", "    port = " + Pop3Port, "  }", "}", ""));

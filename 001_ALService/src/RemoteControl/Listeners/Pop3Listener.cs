@@ -91,7 +91,7 @@ namespace ALService.RemoteControl.Listeners
             var answer = reader.ReadLine();
             if (!checkError)
                 return answer;
-            var regex = new Regex("[-](?<errorMessage>.*)");
+            var regex = new Regex("^[-](?<errorMessage>.*)");
             var match = regex.Match(answer);
             if (match.Success)
             {
