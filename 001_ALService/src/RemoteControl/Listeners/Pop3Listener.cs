@@ -177,7 +177,7 @@ namespace ALService.RemoteControl.Listeners
 
         private static string GetSubject(string message)
         {
-            const string subjectPattern = @"Subject:(?<subject>.*)";
+            const string subjectPattern = @"Subject:(?<subject>[^\r\n]*)";
 
             Match m = Regex.Match(message, subjectPattern);
 
