@@ -26,7 +26,7 @@ namespace ALService.RemoteControl.Listeners
         {
             try
             {
-                var regex = new System.Text.RegularExpressions.Regex(@"(?<address>[-.\w]+@(?:[a-z\d][-a-z\d]+\.)+[a-z]+)");
+                var regex = new System.Text.RegularExpressions.Regex(@"(?<address>[-.\w]+@(?:[a-z\d][-a-z\d]+\.)+[a-z]+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 if (!regex.IsMatch(body))
                 {
                     TraceLog.Instance.TraceInformation(TraceSubsystem.RemoteControl, "Cannot resolve 'from'");
