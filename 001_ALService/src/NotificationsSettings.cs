@@ -62,12 +62,13 @@ namespace ALService
         public string GenerateDetailsLink(string sid)
         {
             string webAddr = WebAddress ?? string.Empty;
-            webAddr = webAddr.Replace("http://", string.Empty);
+            string scheme = webAddr.StartsWith("https://") ? "https://" : "http://";
+            webAddr = webAddr.Replace(scheme, string.Empty);
             const string fileRegexp = @"\.aspx[^\w]*";
             Regex exp = new Regex(fileRegexp);
             var parts = webAddr.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             webAddr = parts.TakeWhile(x => !exp.IsMatch(x)).Aggregate(string.Empty, (a, x) => a + x + "/");
-            webAddr = "http://" + webAddr;
+            webAddr = scheme + webAddr;
             var link = string.Format("user.aspx/{0}/Operations", sid);
             webAddr += link;
             return webAddr;
