@@ -91,7 +91,7 @@ namespace ALService.RemoteControl.Listeners
             var answer = reader.ReadLine();
             if (!checkError)
                 return answer;
-            var regex = new Regex("[-](?<errorMessage>.*)");
+            var regex = new Regex("^[-](?<errorMessage>.*)");
             var match = regex.Match(answer);
             if (match.Success)
             {
@@ -177,7 +177,7 @@ namespace ALService.RemoteControl.Listeners
 
         private static string GetSubject(string message)
         {
-            const string subjectPattern = @"Subject:(?<subject>.*)";
+            const string subjectPattern = @"Subject:(?<subject>[^\r\n]*)";
 
             Match m = Regex.Match(message, subjectPattern);
 
