@@ -236,8 +236,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 				SearchScope = SearchScope.Subtree,
 				Filter = "(&(objectClass=msExchPrivateMDB)(msExchOwningServer=" + EscapeLdapFilterValue(serverDN) + "))"
 			};
-            SearchResultCollection mdbCollection = ser.FindAll();
-            return mdbCollection.Cast<SearchResult>().Select(entry => new ADNavigator(entry.Properties["DistinguishedName"][0].ToString())).ToList();
+            using (SearchResultCollection mdbCollection = ser.FindAll())
+                return mdbCollection.Cast<SearchResult>().Select(entry => new ADNavigator(entry.Properties["DistinguishedName"][0].ToString())).ToList();
 
 		}
 
@@ -540,11 +540,13 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 				Filter = filter,
 				PageSize = 1000
 			};
-            SearchResultCollection mdbCollection = ser.FindAll();
-            foreach (string dn in mdbCollection.Cast<SearchResult>().Select(entry => entry.Properties["DistinguishedName"][0].ToString()))
+            using (SearchResultCollection mdbCollection = ser.FindAll())
             {
-                TraceLog.Instance.TraceInformation(global::ALService.Infrastructure.TraceSubsystem.RemoteControl, "Listed: " + dn);
-				returnedValue.Add(new ADNavigator(dn));
+                foreach (string dn in mdbCollection.Cast<SearchResult>().Select(entry => entry.Properties["DistinguishedName"][0].ToString()))
+                {
+                    TraceLog.Instance.TraceInformation(global::ALService.Infrastructure.TraceSubsystem.RemoteControl, "Listed: " + dn);
+					returnedValue.Add(new ADNavigator(dn));
+                }
             }
 			return returnedValue;
 		}
@@ -847,8 +849,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 				Filter = "(objectClass=" + className + ")",
 				PageSize = 1000
 			};
-            SearchResultCollection mdbCollection = ser.FindAll();
-            return mdbCollection.Cast<SearchResult>().Select(entry => new ADNavigator(entry.Properties["DistinguishedName"][0].ToString())).ToList();
+            using (SearchResultCollection mdbCollection = ser.FindAll())
+                return mdbCollection.Cast<SearchResult>().Select(entry => new ADNavigator(entry.Properties["DistinguishedName"][0].ToString())).ToList();
 		}
 
 		/// <summary>
@@ -866,8 +868,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 				ser.PropertiesToLoad.Add(prop);
 
 			ser.PropertiesToLoad.Add("distinguishedName"); // Required, the results are built from it
-            SearchResultCollection mdbCollection = ser.FindAll();
-            return mdbCollection.Cast<SearchResult>().Select(entry => new ADNavigator(entry.Properties["DistinguishedName"][0].ToString())).ToList();
+            using (SearchResultCollection mdbCollection = ser.FindAll())
+                return mdbCollection.Cast<SearchResult>().Select(entry => new ADNavigator(entry.Properties["DistinguishedName"][0].ToString())).ToList();
 		}		
 
 		/// <summary>
@@ -882,9 +884,9 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			ser.PropertiesToLoad.Add(propertyName);
 			ser.Filter = "(objectClass=" + className + ")";
 			ser.PageSize = 1000;
-			SearchResultCollection mdbCollection = ser.FindAll();
-            return mdbCollection.Cast<SearchResult>().Where(entry => entry.Properties.Contains(propertyName)).Select(
-                entry => entry.Properties[propertyName][0].ToString()).ToList(); 
+			using (SearchResultCollection mdbCollection = ser.FindAll())
+                return mdbCollection.Cast<SearchResult>().Where(entry => entry.Properties.Contains(propertyName)).Select(
+                    entry => entry.Properties[propertyName][0].ToString()).ToList(); 
 								
 		}
 
@@ -964,8 +966,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			{
 				Filter = "(&(objectClass=" + ClassName + ")(name=" + EscapeLdapFilterValue(Name) + "))"
 			};
-            SearchResultCollection mdbCollection = ser.FindAll();
-            return mdbCollection.Cast<SearchResult>().Select(entry => new ADNavigator(entry.Properties["DistinguishedName"][0].ToString())).ToList();
+            using (SearchResultCollection mdbCollection = ser.FindAll())
+                return mdbCollection.Cast<SearchResult>().Select(entry => new ADNavigator(entry.Properties["DistinguishedName"][0].ToString())).ToList();
         }
 
 		public bool IsExists()
@@ -980,8 +982,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 				SearchScope = SearchScope.Subtree,
 				Filter = "(objectClass=msExchRecipientPolicy)"
 			};
-            SearchResultCollection mdbCollection = ser.FindAll();
-            return mdbCollection.Cast<SearchResult>().Select(entry => new ADNavigator(entry.Properties["DistinguishedName"][0].ToString())).ToList();
+            using (SearchResultCollection mdbCollection = ser.FindAll())
+                return mdbCollection.Cast<SearchResult>().Select(entry => new ADNavigator(entry.Properties["DistinguishedName"][0].ToString())).ToList();
         }
 
 		public List<string> GetExchangeOrganizationRecipientPolicyGatewayProxySMTP()
