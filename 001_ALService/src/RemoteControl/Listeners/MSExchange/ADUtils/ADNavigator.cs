@@ -556,8 +556,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			ADNavigator adn2 = obj as ADNavigator;
 			if (adn2 == null)
 				return false;
-			// Equality is a case-insensitive DN comparison. GetHashCode keeps reference identity,
-			// so equal navigators may hash differently in dictionaries.
+			// Equality is a case-insensitive DN comparison, and GetHashCode hashes the DN the same
+			// way.
 			return(string.Compare(adn2.dn,this.dn,true) == 0);			
 		}
 
@@ -568,7 +568,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(dn ?? string.Empty);
 		}
 
 		public void Refresh()
