@@ -110,8 +110,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils
                 pageLoadThread.Start();
             }
 
-            if (pageLoadThread.ThreadState == ThreadState.Running)
-                pageLoadThread.Join();
+            pageLoadThread.Join();
 
             if (asyncEx != null)
                 throw asyncEx;
@@ -161,8 +160,13 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils
         {
             pPageNumber = -1;
             pIndex = -1;
-			// Clearing pValues makes the next MoveNext load page 0 again.
+			// Clearing pValues makes the next MoveNext load page 0 again, and a page or error
+			// prefetched by the previous enumeration is dropped once its fetch has ended.
 			pValues = null;
+			if (pageLoadThread != null)
+				pageLoadThread.Join();
+			pAsyncValues = null;
+			asyncEx = null;
 		}
 
 		IMailMessageStub IEnumerator<IMailMessageStub>.Current
