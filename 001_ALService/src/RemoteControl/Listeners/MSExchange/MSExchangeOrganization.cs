@@ -89,11 +89,13 @@ namespace ALService.RemoteControl.Listeners.MSExchange
             }
             else
             {
+                string verInfo = adnServ.ExchangeServerVersion;
                 TraceLog.Instance.TraceInformation(TraceSubsystem.RemoteControl,
-                    "ADNServ.ExchangeServerVersion: {0}", adnServ.ExchangeServerVersion.ToString());
-                // Unlike GetExchangeServer, a null version throws here, first on the trace line
-                // above.
-                if (adnServ.ExchangeServerVersion.Substring(8, 2) != "6.")
+                    "ADNServ.ExchangeServerVersion: {0}", verInfo);
+                // As in GetExchangeServer, an unreadable version gives a null result.
+                if (verInfo == null)
+                    return null;
+                if (verInfo.Substring(8, 2) != "6.")
                 {
                     string serverSiteDN = adnServ.ExchangeServerSite;
                     TraceLog.Instance.TraceInformation(TraceSubsystem.RemoteControl,

@@ -101,11 +101,13 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils
 
 		/// <summary>
 		/// Returns the first server whose probe completes without throwing, or null if none does.
-		/// Servers are tried in the given order.
+		/// Servers are tried in the given order; null Servers (none found) gives null.
 		/// </summary>
 		private  string FindFirstValidURL(string[] Servers)
 		{
 			string result = null;
+			if (Servers == null)
+				return result;
 			for (int i = 0; i < Servers.Length; i++)
 			{
 				try
