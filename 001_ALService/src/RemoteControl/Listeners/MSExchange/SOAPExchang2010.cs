@@ -196,25 +196,19 @@ namespace ALService.RemoteControl.Listeners.MSExchange
                 request.FolderShape = type5;
                 request.ParentFolderIds = new ESB2010.BaseFolderIdType[] { type2 };
                 ESB2010.ResponseMessageType[] items = this.PParent.ESB.FindFolder(request).ResponseMessages.Items;
-                try
+                num = 0;
+                while (num < items.Length)
                 {
-                    num = 0;
-                    while (num < items.Length)
+                    if (items[num].ResponseClass == ESB2010.ResponseClassType.Error)
                     {
-                        if (items[num].ResponseClass == ESB2010.ResponseClassType.Error)
-                        {
-                            throw new ExchSoap10Exception(items[num].MessageText, items[num].ResponseCode);
-                        }
-                        type = (ESB2010.FindFolderResponseMessageType) items[num];
-                        foreach (ESB2010.BaseFolderType type6 in type.RootFolder.Folders)
-                        {
-                            dictionary[type6.FolderId.Id] = new ExchSoap10Folder(this, type6);
-                        }
-                        num++;
+                        throw new ExchSoap10Exception(items[num].MessageText, items[num].ResponseCode);
                     }
-                }
-                catch
-                {
+                    type = (ESB2010.FindFolderResponseMessageType) items[num];
+                    foreach (ESB2010.BaseFolderType type6 in type.RootFolder.Folders)
+                    {
+                        dictionary[type6.FolderId.Id] = new ExchSoap10Folder(this, type6);
+                    }
+                    num++;
                 }
                 // Well-known non-mail folders are fetched by id so they can be removed from the
                 // deep listing.
