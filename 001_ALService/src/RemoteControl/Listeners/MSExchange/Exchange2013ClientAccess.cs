@@ -25,6 +25,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange
             // Stores the account's SID so SetImpersonation can skip impersonating the account
             // itself.
             var user = ADNavigator.User(PUserDomain, PUserName);
+            if (user == null)
+                throw new ADNavigatorException(string.Format("There is no user {0} in the {1}.", PUserName, PUserDomain));
             pUserSid = user.SID.ToString();
            
 		}

@@ -81,6 +81,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange
             // The SID of the connecting account is looked up so that SetImpersonation can skip
             // impersonating that same account.
             ADNavigator navigator = ADNavigator.User(base.PUserDomain, base.PUserName);
+            if (navigator == null)
+            {
+                throw new ADNavigatorException(string.Format("There is no user {0} in the {1}.", base.PUserName, base.PUserDomain));
+            }
             this.pUserSid = navigator.SID.ToString();
         }
 
