@@ -35,9 +35,9 @@ namespace ALService.Infrastructure
         private HashSet<SecurityIdentifier> examiningSids = new HashSet<SecurityIdentifier>();
 
         /// <summary>
-        /// Manual reset, so the dispatcher has to reset it before draining. A Set that lands
-        /// between the count read and the Reset is not lost, because the drain loop reads the count
-        /// again.
+        /// Manual reset, so the dispatcher has to reset it before draining. It is reset under the
+        /// tasks lock together with the count read, so a Set from Enqueue is never cleared while
+        /// its task waits.
         /// </summary>
         private readonly EventWaitHandle queueIsNotEmpty = new ManualResetEvent(false);
 
@@ -216,11 +216,11 @@ namespace ALService.Infrastructure
                     lock (tasks)
                     {
                         count = tasks.Count;
+                        // Reset together with the count read. Anything enqueued later sets the
+                        // event again and is also picked up by the count re-read inside the loop.
+                        queueIsNotEmpty.Reset();
                     }
 
-                    // Reset happens after the count is taken. Anything enqueued later is picked up
-                    // by the count re-read inside the loop.
-                    queueIsNotEmpty.Reset();
                     while (count > 0)
                     {
                         try
@@ -305,17 +305,20 @@ namespace ALService.Infrastructure
                         }
                     }
 
-                    lock (queue)
+                    // The check that the queue is empty and the removal are under the queues
+                    // lock, so the dispatcher cannot add a task to a queue no worker drains.
+                    lock (queues)
                     {
-                        count = queue.Count;
-                    }
-                }
+                        lock (queue)
+                        {
+                            count = queue.Count;
+                        }
 
-                // The check that the queue is empty and this removal are under different locks. A
-                // task the dispatcher adds in between can be left in a queue no worker drains.
-                lock (queues)
-                {
-                    queues.Remove(sid);
+                        if (count == 0)
+                        {
+                            queues.Remove(sid);
+                        }
+                    }
                 }
             })
                          { IsBackground = true };
