@@ -170,6 +170,7 @@ namespace ALService.Tasks
 			try
 			{
 				lock (csObj)
+				lock (csCallback)
 				{
 					using (var writer = File.Open(newFileName, FileMode.Create))
 					{
@@ -202,7 +203,7 @@ namespace ALService.Tasks
 			try
 			{
 				var _sid = new SecurityIdentifier(sid);
-				lock (csObj)
+				lock (csCallback)
 					return elems.ContainsKey(_sid) && elems[_sid].Count != 0;
 			}
 			catch (Exception e)
@@ -214,13 +215,13 @@ namespace ALService.Tasks
 		/// <summary>Получить записи</summary>
 		public SessionElemData[] GetSessionElements(DateTime from, DateTime to)
 		{
-			lock (csObj)
+			lock (csCallback)
 				return elems.SelectMany(x => x.Value).Where(x => x.StartTime.HasValue && x.StartTime.Value.Date >= from && x.StartTime.Value.Date <= to).Select(CastSessionElem).ToArray();
 		}
 		/// <summary>Получить записи</summary>
 		public SessionElemData[] GetSessionElements(String sid)
 		{
-			lock (csObj)
+			lock (csCallback)
 				return (!elems.ContainsKey(new SecurityIdentifier(sid)) ? new SessionElem[0] : elems[new SecurityIdentifier(sid)].ToArray()).Select(CastSessionElem).ToArray();
 		}
 		/// <summary>
