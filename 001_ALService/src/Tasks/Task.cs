@@ -1,6 +1,7 @@
 using System;
 using System.ServiceModel;
 using System.Security.Principal;
+using System.Threading;
 using ALService.Infrastructure;
 using ALService.Entities.ALInfos;
 
@@ -13,8 +14,8 @@ namespace ALService.Tasks
     abstract class Task
     {
         /// <summary>
-        /// Incremented without synchronization, so tasks created at the same moment on two threads
-        /// can receive the same Id.
+        /// Incremented atomically, so tasks created at the same moment on two threads receive
+        /// different Ids.
         /// </summary>
         private static int nextId;
         
@@ -154,7 +155,7 @@ namespace ALService.Tasks
         {
             get
             {
-                return ++nextId;
+                return Interlocked.Increment(ref nextId);
             }
         }
 
