@@ -103,9 +103,8 @@ namespace ALService.Contracts
             // Only investigation entries whose data really is InvestigationResultData are
             // considered; the newest one is taken by highest Id.
             var session = SessionManager.Instance.GetSessionElements(targetSid).Where(x => x.Type == TaskTypes.Investigate && x is InvestigationResultData);
-            // Max throws when the target has no investigation entries, so this call fails for a
-            // SID never investigated.
-            var id = session.Max(x => x.Id);
+            // A target with no investigation entries has no Max, and the call returns null.
+            var id = session.Max(x => (int?)x.Id);
 
             return session
                 .FirstOrDefault(x => x.Id == id) as InvestigationResultData;

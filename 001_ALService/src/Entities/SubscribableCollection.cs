@@ -93,8 +93,8 @@ namespace ALService.Entities
                         break;
 
                     case NotifyCollectionChangedAction.Replace:
-                        // Replace reports the old item as modified, not the new one.
-                        ItemsRemove().ForEach(RaiseOnElementModified);
+                        // Replace reports the new item as modified.
+                        ItemsAdd().ForEach(RaiseOnElementModified);
                         break;
                 }
             }
