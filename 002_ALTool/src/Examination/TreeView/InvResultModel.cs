@@ -29,6 +29,10 @@ namespace ALTool.Examination.TreeView
         /// </summary>
         public static InvResultModel GetInvResultModelForResultData(InvestigationResultData result)
         {
+            // Models are built on the UI thread, so csObj is never held by a thread that waits
+            // for the UI thread.
+            if (!Application.Current.Dispatcher.CheckAccess())
+                return Application.Current.Dispatcher.Invoke(() => GetInvResultModelForResultData(result));
             lock (csObj)
             {
                 // Models are only created under csObj, so the duplicate-key Add in the constructor
@@ -201,14 +205,16 @@ namespace ALTool.Examination.TreeView
 
         private void DoWithParent(Action<InvResultModel> action)
         {
-            // The registry lock stays held while the UI thread runs the action.
-            lock (allResults)
+            // The parent is looked up under the registry lock, which is released before the UI
+            // thread runs the action.
+            InvResultModel parent;
+            lock (csObj)
             {
                 if (!allResults.ContainsKey(ParentID))
                     return;
-                var parent = allResults[ParentID];
-                DoInGUIThread(() => action(parent));
+                parent = allResults[ParentID];
             }
+            DoInGUIThread(() => action(parent));
         }
 
         public ObservableCollection<InvResultModel> InnerModels { get; set; }
@@ -249,7 +255,7 @@ namespace ALTool.Examination.TreeView
             IsReason = invResult.Status == TaskStatuses.Warning;
             IsError = invResult.Status == TaskStatuses.Error;
 
-            lock (allResults)
+            lock (csObj)
             {
                 // Adopts visible children that were registered before this parent.
                 var children = allResults.Values.Where(x => x.ParentID == this.RecordID && x.Visible);
