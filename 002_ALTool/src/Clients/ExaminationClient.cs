@@ -198,8 +198,9 @@ namespace ALTool.Clients
 			lock (csElem)
 			{
 				allData.RemoveWhere(x => string.Compare(x.SID, sid, true) == 0);
-				if (sessionModels.ContainsKey(sid))
-					sessionModels.Remove(sid);
+				lock (sessionModels)
+					if (sessionModels.ContainsKey(sid))
+						sessionModels.Remove(sid);
 			}
 		}
 
@@ -208,9 +209,9 @@ namespace ALTool.Clients
 			try
 			{
 				var parentId = child.ParentID;
-				// allData is read here without csElem; callers take a lock on allData, which is a
-				// different lock.
-				var parent = allData.FirstOrDefault(x => x.Id == parentId) as InvestigationResultData;
+				InvestigationResultData parent;
+				lock (csElem)
+					parent = allData.FirstOrDefault(x => x.Id == parentId) as InvestigationResultData;
 				if (parent != null && !parent.InnerResults.Any(x => x.Id == child.Id))
 				{
 					lock (parent.InnerResults)
@@ -264,9 +265,13 @@ namespace ALTool.Clients
 				}
 
 				// allData.Add merges into the stored element when the Id already exists, through
-				// Equals.
-				lock (allData)
-					allData.Add(element);
+				// Equals, which copies on the GUI thread; so the add runs there, under csElem like
+				// every other use of allData.
+				InvokeInGuiThread(() =>
+				{
+					lock (csElem)
+						allData.Add(element);
+				});
 
 				if (!element.IsTopLevel && element is InvestigationResultData)
 					AddChildren(element as InvestigationResultData);
@@ -287,7 +292,7 @@ namespace ALTool.Clients
 					lock (csSession)
 					{
 						SessionElemData elem;
-						lock (allData)
+						lock (csElem)
 						{
 							elem = allData.FirstOrDefault(x => x.Id == element.Id);
 						}
