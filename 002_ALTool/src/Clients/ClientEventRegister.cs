@@ -48,16 +48,16 @@ namespace ALTool.Clients
 			// With no dispatcher set, license exceptions are dropped silently.
 			if (GuiDispatcher != null)
 			{
+				// The listeners are read under csObj and called after it is released, so the GUI
+				// thread can subscribe or unsubscribe while a worker waits on Invoke.
+				EventHandler<LicenseInfoEventArgs> listeners;
 				lock (csObj)
+					listeners = licenseListeners;
+				GuiDispatcher.Invoke(() =>
 				{
-					// Invoke is synchronous while csObj is held, so a handler that subscribes or
-					// unsubscribes on another thread waiting on the GUI can deadlock.
-					GuiDispatcher.Invoke(() =>
-					{
-						if (licenseListeners != null && RaiseLicenseExceptions)
-							licenseListeners(sender, args);
-					});
-				}
+					if (listeners != null && RaiseLicenseExceptions)
+						listeners(sender, args);
+				});
 			}
 		}
 
