@@ -125,8 +125,19 @@ namespace ALTool.Clients
             var func = new Func<TClient, object>( x => { act( x ); return null; } );
             if ( inDedicatedThread )
             {
-                // The queued call gives the caller no result and no completion signal.
-                ThreadPool.QueueUserWorkItem( o => this.ServiceAction( func, trace ) );
+                // The queued call gives the caller no result and no completion signal; a failure
+                // that outlasts the retry is traced, as no caller is there to catch it.
+                ThreadPool.QueueUserWorkItem( o =>
+                {
+                    try
+                    {
+                        this.ServiceAction( func, trace );
+                    }
+                    catch ( Exception e )
+                    {
+                        Trace.TraceWarning( e.ToString() );
+                    }
+                } );
             }
             else
                 this.ServiceAction( func, trace );
