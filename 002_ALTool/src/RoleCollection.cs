@@ -58,8 +58,8 @@ namespace ALTool
 
 		public void Update()
 		{
-			// Set again in finally as soon as the work item is queued, not when loading finishes,
-			// so waiters are held only while the clear runs.
+			// Set again when loading finishes, so Commit, Rollback and AsyncToString wait for the
+			// loaded snapshot.
 			updated.Reset();
 			try
 			{
@@ -77,14 +77,19 @@ namespace ALTool
 							oldValues = this.ToList();
 						}
 						catch (ObjectDisposedException) { }
+						catch (Exception ex)
+						{
+							Trace.TraceWarning("{0}\n{1}", ex.Message, ex.StackTrace);
+						}
+						finally
+						{
+							updated.Set();
+						}
 				});
 			}
 			catch(Exception ex)
 			{
 				Trace.TraceWarning("{0}\n{1}", ex.Message, ex.StackTrace);
-			}
-			finally
-			{
 				updated.Set();
 			}
 		}
