@@ -150,13 +150,16 @@ namespace ALTool
         public void MonitoredServerModify(MonitoredServerState obj)
 
         {
-            var elemsToInit = Find(obj);
-            // Modify falls back to an add when no entry matches.
-            if (elemsToInit.Count() == 0)
-                MonitoredServerAdded(obj);
-            else
+            lock (csLock)
+            {
+                var elemsToInit = Find(obj);
+                // Modify falls back to an add when no entry matches.
+                if (elemsToInit.Count() == 0)
+                    MonitoredServerAdded(obj);
+                else
 
-                elemsToInit.ToList().ForEach(x => x.Init(obj));
+                    elemsToInit.ToList().ForEach(x => x.Init(obj));
+            }
         }
 
 
