@@ -74,6 +74,11 @@ namespace ALTool.ServiceChecking
 
                                 ClientConnectedCallback(pipeServer);
                             }
+                            catch (ObjectDisposedException)
+                            {
+                                // The helper exited without connecting, and closing the pipe
+                                // ended the wait.
+                            }
                             catch (Exception err)
                             {
                                 MainWindow.Crash(err);
@@ -81,9 +86,10 @@ namespace ALTool.ServiceChecking
                         }, new object());
                 proc_invoke.WaitForExit();
                 // Throws only if the helper connected, its output has been read to the end, it
-                // exited nonzero and wrote something. WaitOne(0) does not block, so a helper that
-                // never connected raises no error.
-                if (clientConnected.WaitOne(0) && clientDisconnected.WaitOne() && proc_invoke.ExitCode != 0 && !string.IsNullOrEmpty(Message))
+                // exited nonzero and wrote something. A connection the exited helper made is
+                // already complete, so its callback sets clientConnected within the wait; a helper
+                // that never connected raises no error.
+                if (clientConnected.WaitOne(5000) && clientDisconnected.WaitOne() && proc_invoke.ExitCode != 0 && !string.IsNullOrEmpty(Message))
                     throw new ServiceCheckerException(Message);
             }
 
