@@ -131,9 +131,10 @@ namespace ALTool
 			serviceChecker.CheckService();
 			using (SettingsClient settingsClient = new SettingsClient())
 			{
-				// This loop blocks until WasSetup answers without throwing. Every exception is
-				// ignored and the call is retried immediately.
-				while (true)
+				// This loop blocks until WasSetup answers without throwing, while the service may
+				// still be starting. A failure is retried once a second; after a minute it is
+				// thrown, and the constructor reports it.
+				for (int attempt = 1; ; attempt++)
 				{
 					try
 					{
@@ -142,6 +143,9 @@ namespace ALTool
 					}
 					catch
 					{
+						if (attempt == 60)
+							throw;
+						Thread.Sleep(1000);
 					}
 				}
 			}
