@@ -32,13 +32,14 @@ namespace ALTool.Examination
         double previousScrollableHeight;
 
         /// <summary>
-        /// A scroll event that leaves ScrollableHeight unchanged is treated as a user scroll. Once
-        /// set, the flag is never cleared, so auto-scroll stops for good.
+        /// A scroll event that leaves ScrollableHeight unchanged and the view off its end is treated
+        /// as a user scroll; the scroll to end is not. Once set, the flag is never cleared, so
+        /// auto-scroll stops for good.
         /// </summary>
         void ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             if (previousScrollableHeight == scrollViewer.ScrollableHeight)
-                scrollWasTouched = true;
+                scrollWasTouched |= scrollViewer.VerticalOffset < scrollViewer.ScrollableHeight;
             else
                 previousScrollableHeight = scrollViewer.ScrollableHeight;
         }
