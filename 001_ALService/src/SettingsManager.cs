@@ -105,9 +105,9 @@ namespace ALService
 
         /// <summary>
         /// Falls back to default Settings when there is no file after the updater runs, or on any
-        /// read or parse error, so callers never receive null from here.
+        /// read or parse error unless throwOnError is set, so callers never receive null from here.
         /// </summary>
-        private Settings GetSettings()
+        private Settings GetSettings(bool throwOnError = false)
         {
             var updater = new Updater();
 
@@ -135,7 +135,7 @@ namespace ALService
                     }
                 }
             }
-            catch (Exception exc)
+            catch (Exception exc) when (!throwOnError)
             {
                 TraceLog.Instance.TraceError(TraceSubsystem.Core, string.Format("{0}", exc));
             }
@@ -145,7 +145,7 @@ namespace ALService
 
         /// <summary>
         /// The settings are read before the exclusive stream opens, because GetSettings opens its
-        /// own read stream on the same file.
+        /// own read stream on the same file. A file that cannot be read is left as it is.
         /// </summary>
         private bool ModifySettings(Action<Settings> modifier)
         {
@@ -153,7 +153,7 @@ namespace ALService
             {
                 lock (this.csSettings)
                 {
-                    var settings = this.GetSettings();
+                    var settings = this.GetSettings(true);
 
                     using (var stream = FileOpenSync(strDataFile, false))
                     {
