@@ -89,10 +89,6 @@ namespace ALService.Examination.Results
 
         public InvestigationResult FinishedWithError(InvestigationException ex)
         {
-            if (Parent == null)
-            {
-                return this;
-            }
             FinishTime = DateTime.Now;
             Error = ex;
             if (ex.IsStopError)
