@@ -18,9 +18,9 @@ namespace ALService.Examination.Validators
     public bool CanExecute()
     {
       TraceLog.Instance.TraceInformation(TraceSubsystem.Extended, "Key Name = {0}, value Name = {1}, defaultValue = {2}, shouldBe = {3}", keyName, valueName, defaultValue, shouldBe);
-      // A missing value yields defaultValue. The match is an exact, case-sensitive string
+      // A missing value or key yields defaultValue. The match is an exact, case-sensitive string
       // comparison.
-      return Registry.GetValue(keyName, valueName, defaultValue).ToString() == shouldBe;
+      return (Registry.GetValue(keyName, valueName, defaultValue) ?? defaultValue).ToString() == shouldBe;
     }
 
     public RegistryKeyValidator(string keyName, string valueName, string shouldBe, string defaultValue)
