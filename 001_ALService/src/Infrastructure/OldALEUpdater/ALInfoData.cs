@@ -63,8 +63,8 @@ namespace ALService.Infrastructure.OldALEUpdater
                     this.ReadDate(reader);
                     this.ReadString(reader);
                     reader.ReadInt32();
-                    reader.ReadString();
-                    reader.ReadString();
+                    this.ReadString(reader);
+                    this.ReadString(reader);
                     }
 
                 int chg_count = reader.ReadInt32();
