@@ -53,7 +53,7 @@ namespace ALService.Plugins
                 // parameterless constructor; a failure skips the whole file.
                 Type[] types = Assembly.LoadFile(file).GetTypes();
                 return types.Where(x => x.GetInterface(name) != null).
-                    Select(Activator.CreateInstance).Cast<T>();
+                    Select(Activator.CreateInstance).Cast<T>().ToList();
             }
             catch (Exception ex)
             {
