@@ -10,8 +10,8 @@ using ALService.Infrastructure;
 namespace ALService.Security
 {
 	/// <summary>
-	/// WCF operation behavior that checks the caller's role before every call on both the client
-	/// and the dispatch side. Calls in the default HelpDeskOperators role are allowed.
+	/// WCF operation behavior that checks the caller's role before every call on the dispatch
+	/// side. Calls in the default HelpDeskOperators role are allowed.
 	/// </summary>
 	class CheckRoleAttribute : Attribute, IOperationBehavior, IParameterInspector
 	{
@@ -34,7 +34,6 @@ namespace ALService.Security
 
 		public void ApplyClientBehavior(OperationDescription operationDescription, ClientOperation clientOperation)
 		{
-			clientOperation.ParameterInspectors.Add(this);
 		}
 
 		public void ApplyDispatchBehavior(OperationDescription operationDescription, DispatchOperation dispatchOperation)
