@@ -20,17 +20,22 @@ namespace ALService.Security.RoleCheckers
             {
                 // The SID is escaped before going into the LDAP filter so special characters
                 // cannot change the query.
-                string accName = new System.DirectoryServices.DirectorySearcher(string.Format("(&(objectclass=user)(objectsid={0}))", EscapeLdapFilterValue(user.Sid))).FindAll()
-                    .Cast<System.DirectoryServices.SearchResult>()
-                    .Select(x => 
-                    { 
-                        // Accounts without a userPrincipalName get one built from their SID and
-                        // domain.
-                        if (x.Properties["userprincipalname"].Count == 0)
-                            return GetUPNFromSID(user.CastedSid);
-                        return (string)x.Properties["userprincipalname"][0];
-                    })
-                    .FirstOrDefault();
+                string accName;
+                using (var searcher = new System.DirectoryServices.DirectorySearcher(string.Format("(&(objectclass=user)(objectsid={0}))", EscapeLdapFilterValue(user.Sid))))
+                using (var found = searcher.FindAll())
+                {
+                    accName = found
+                        .Cast<System.DirectoryServices.SearchResult>()
+                        .Select(x => 
+                        { 
+                            // Accounts without a userPrincipalName get one built from their SID and
+                            // domain.
+                            if (x.Properties["userprincipalname"].Count == 0)
+                                return GetUPNFromSID(user.CastedSid);
+                            return (string)x.Properties["userprincipalname"][0];
+                        })
+                        .FirstOrDefault();
+                }
 
                 // No directory match also falls back to the built UPN.
                 if (accName == null)
