@@ -60,15 +60,23 @@ namespace ALService
                     {
                         EllaVanLib.TraceHelper.InitTracing();
 
-                        if (unHandledTracing!=null)
+                        lock (handleLock)
                         {
-                            // Replays the buffered messages under csInit, but without handleLock,
-                            // so they run while HandleAction may still be appending.
-                            unHandledTracing();
-                        }
-                        unHandledTracing = null;
+                            if (unHandledTracing!=null)
+                            {
+                                // Replays the buffered messages under handleLock, so none is
+                                // appended meanwhile; a listener's exception is swallowed as in
+                                // HandleAction.
+                                try
+                                {
+                                    unHandledTracing();
+                                }
+                                catch { }
+                            }
+                            unHandledTracing = null;
 
-                        initialized = true;
+                            initialized = true;
+                        }
 
                         PrintTraceSettings();
                     }
