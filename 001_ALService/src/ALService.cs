@@ -36,8 +36,8 @@ namespace ALService
 
         #region init DCSpy
         /// <summary>
-        /// Runs on its own thread from OnStart, so a failure here is traced and rethrown on that
-        /// thread rather than failing OnStart.
+        /// Runs on its own thread from OnStart, so a failure here is traced on that thread rather
+        /// than failing OnStart.
         /// </summary>
         private void InitDCSpy()
         {
@@ -53,7 +53,6 @@ namespace ALService
             catch (Exception exc)
             {
                 TraceLog.Instance.TraceError(TraceSubsystem.Core,"{0}" ,exc);
-                throw;
             }
         }
 
