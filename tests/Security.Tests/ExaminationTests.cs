@@ -22,6 +22,11 @@ namespace Security.Tests
                 Directory.CreateDirectory(Path.Combine(plugins, "more"));
                 File.Move(Path.Combine(plugins, "LogonInvestigator.dll"), Path.Combine(plugins, "more", "LogonInvestigator.dll"));
                 File.WriteAllText(Path.Combine(plugins, "ALObjFilter.dll"), "not an assembly");
+                // A plug-in whose only investigator can't be made is skipped.
+                var compiled = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                    new System.CodeDom.Compiler.CompilerParameters { OutputAssembly = Path.Combine(plugins, "Abstract.dll") },
+                    "public interface IInvestigator { } public abstract class Investigator : IInvestigator { }");
+                Assert.False(compiled.Errors.HasErrors);
             }))
             {
                 Clients.Create<IScheduler>().AddTask(TaskTypes.Investigate, Sid, "PC1");

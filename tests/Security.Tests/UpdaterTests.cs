@@ -56,7 +56,10 @@ namespace Security.Tests
             {
                 w.Write(0); w.Write(1); w.Write(DateTime.UtcNow.ToOADate());
                 str("WS1"); str(sid); str("dc1"); str(""); str(""); w.Write(DateTime.UtcNow.ToOADate());
-                w.Write(0);                                     // sessions
+                w.Write(1);                                     // one session with one process
+                w.Write(0.0); w.Write(0.0); w.Write(0); str("unlock"); str("");
+                w.Write(1); w.Write(0.0); str("PC1"); w.Write(4); str("svchost.exe"); str("Spooler");
+                w.Write(0);                                     // changes
             }
             w.Write(0); w.Write(0);                             // tree entries, reserved
             w.Write(1); w.Write(25); str(""); str(""); str("a@corp.test;b@corp.test");
