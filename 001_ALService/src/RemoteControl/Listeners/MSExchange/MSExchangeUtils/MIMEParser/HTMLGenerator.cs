@@ -192,6 +192,14 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
                             {
                                 case (CurStepState.ReadingStartTag):
                                     {
+                                        // Only a "/" right after the "<" makes a closing tag; a
+                                        // later one, as in type="text/css" or "<br/>", stays part
+                                        // of the opening tag.
+                                        if (pCurTag.Length > 0)
+                                        {
+                                            SaveSymbol(symbol);
+                                            break;
+                                        }
                                         // State is set twice so that OldState keeps the state from
                                         // before the "<" rather than ReadingStartTag, which lets
                                         // CloseTag return to it.
