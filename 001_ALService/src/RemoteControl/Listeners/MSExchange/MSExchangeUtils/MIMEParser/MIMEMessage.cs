@@ -81,10 +81,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
                     case MIMEMessageContentType.Att:
                         MIMEMessageAttachment mma = MIMEMessageAttachment.Extract(lines, new MIMEMessageAttachmentHeader(mph));
                         pAttachments.Add(mma);
-                        if (mma.ContentID != null)
+                        if (mma.ContentID != null && Body != null)
                         {
-                            // Attachments with a Content-ID are also registered with the body so
-                            // inline references can resolve them.
+                            // Attachments with a Content-ID are also registered with a body read
+                            // before them so inline references can resolve them.
                             Body.RegAttachment(mma);
                         }
                         break;
@@ -187,8 +187,11 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 
             var nw = new UnClosableStream();
             pStream.Seek(0, SeekOrigin.Begin);
-            var br = new StreamReader(pStream);
-            var bw = new StreamWriter(nw);
+            // A one-byte-per-character encoding and CRLF line ends copy every other byte of the
+            // message unchanged, 8-bit and binary data included.
+            var raw = System.Text.Encoding.GetEncoding(28591);
+            var br = new StreamReader(pStream, raw, false);
+            var bw = new StreamWriter(nw, raw) { NewLine = "\r\n" };
 
             while (!br.EndOfStream)
             {
@@ -200,12 +203,12 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
                     var nn = "=?utf-8?B?" + MIMEMessageBase64Part.EncodeString(newSubject, System.Text.Encoding.UTF8) + "?=";
                     bw.WriteLine("Subject: " + nn);
                     // Folded continuation lines of the old Subject header, those starting with a
-                    // tab, are dropped; the first line that is not a continuation is kept.
+                    // tab or space, are dropped; the first line that is not a continuation is kept.
                     do
                     {
                         s = br.ReadLine();
-                    } while (s.StartsWith("\t"));
-                    bw.WriteLine(s);
+                    } while (s != null && (s.StartsWith("\t") || s.StartsWith(" ")));
+                    if (s != null) bw.WriteLine(s);
                     break;
                 }
                 bw.WriteLine(s);
