@@ -22,7 +22,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 				if (ieq > 0)
 				{
 					var n = sp[i].Substring(0, ieq).Trim(new Char[] { '\x9', '\xD', '\xA', ' ' }).ToLower();
-					var v = sp[i].Substring(ieq + 1).Trim(new Char[] { '\x9', '\xD', '\xA', ' ', '"', '(', ')', '<', '>', '@', ',', ';', ':', '\\', '/', '[', ']', '?', '=' });
+					var v = sp[i].Substring(ieq + 1).Trim(new Char[] { '\x9', '\xD', '\xA', ' ', '"' });
 					Headers[n] = MIMEMessageBodyContainer.DecodeString(v);
 				}
 			}

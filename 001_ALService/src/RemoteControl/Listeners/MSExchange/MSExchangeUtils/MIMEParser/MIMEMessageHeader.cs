@@ -45,9 +45,9 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
                     messageID = val.Substring(1, val.Length - 2);
                     break;
                 case "date":
-                    // DateTime.Parse throws on a date it cannot read, so one bad Date header
-                    // aborts the whole header parse.
-                    date = DateTime.Parse(val);
+                    // A date that cannot be read leaves the Date time unset rather than aborting
+                    // the whole header parse.
+                    DateTime.TryParse(val, out date);
                     break;
                 case "received":
                     // Every Received header overwrites the previous date, so the value from the
