@@ -1,10 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.Security.Principal;
 using System.DirectoryServices;
 using System.Windows;
 
-// be careful, work fine only with latin text encoding
 // very bad way to parse files
 namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParser
 {
@@ -24,30 +24,35 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 			get { return pData.ToString(); }
 		}
 
-		protected String ProcessLine(String line, Encoding enc)
+		// The line's bytes are decoded together, and the decoder keeps an incomplete multi-byte
+		// character for the next line, so a character split by a soft line break stays whole.
+		protected String ProcessLine(String line, Decoder dec)
 		{
-			StringBuilder result = new StringBuilder();
+			var result = new List<Byte>();
 
 			for (int i = 0; i < line.Length; i++)
 			{
 				if (line[i] == '=' && i != line.Length - 1)
 				{
-					var b = new Byte[] { Convert.ToByte(line.Substring(i + 1, 2), 16) };
-					result.Append(enc.GetChars(b)[0]);
+					result.Add(Convert.ToByte(line.Substring(i + 1, 2), 16));
 					i += 2;
 				}
 				else if (line[i] != '=')
 				{
-					result.Append(line[i]);
+					result.Add((Byte)line[i]);
 				}
 			}
 
-			return result.ToString();
+			var b = result.ToArray();
+			var c = new Char[dec.GetCharCount(b, 0, b.Length)];
+			dec.GetChars(b, 0, b.Length, c, 0);
+			return new String(c);
 		}
 
 		protected void LoadFromLines(MIMEDocumentStreamReader lines, MIMEPartHeader mph)
 		{
 			pData = new StringBuilder();
+			var dec = mph.Charset.GetDecoder();
 
 			while (!lines.EOF)
 			{
@@ -58,7 +63,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 					return;
 				}
 
-				pData.Append(ProcessLine(lines.CachedString, mph.Charset));
+				pData.Append(ProcessLine(lines.CachedString, dec));
 
 				if (!lines.CachedString.EndsWith("="))
 				{
@@ -70,27 +75,27 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 		// Decodes single line, containing quoted-printable data
 		public static String DecodeString(String s, Encoding enc)
 		{
-			var sb = new StringBuilder();
+			// The bytes are decoded together, so a multi-byte character is decoded whole.
+			var sb = new List<Byte>();
 			try
 			{
 				for (int i = 0; i < s.Length; i++)
 				{
 					if (s[i] == '=' && ((i != s.Length - 1)))
 					{
-						Char[] c = enc.GetChars(new Byte[] { Convert.ToByte(s.Substring(i + 1, 2), 16) });
-						sb.Append(c[0]);
+						sb.Add(Convert.ToByte(s.Substring(i + 1, 2), 16));
 						i += 2;
 					}
 					else if (s[i] == '_')
 					{
-						sb.Append(" ");
+						sb.Add((Byte)' ');
 					}
 					else if (s[i] != '=')
 					{
-						sb.Append(s[i]);
+						sb.Add((Byte)s[i]);
 					}
 				}
-				return sb.ToString();
+				return enc.GetString(sb.ToArray());
 			}
 			catch
 			{

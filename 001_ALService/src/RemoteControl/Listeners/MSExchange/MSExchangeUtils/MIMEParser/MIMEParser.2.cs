@@ -68,9 +68,11 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
             pEnc = mph.Charset;
 
             StringBuilder sb = new StringBuilder();
-            // skip empty lines
+            // skip empty lines; the first line of data is pushed back, also when it is the last
+            // line of the input
+            bool atEnd = lines.EOF;
             do { } while (!lines.EOF && lines.ReadLine() == "");
-            if (!lines.EOF)
+            if (!atEnd && lines.CachedString != "")
                 lines.GoBackToCachedString();
 
             // Joins base64 lines until a blank line, end of input or the part boundary; line

@@ -59,10 +59,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
             get
             {
                 // Missing or unrecognised transfer encodings are treated as binary. Values are
-                // matched case-sensitively.
+                // matched in any letter case.
                 var enc = ContentEncoding.Binary;
                 if (data.ContainsKey("content-transfer-encoding"))
-                    switch (data["content-transfer-encoding"])
+                    switch (data["content-transfer-encoding"].ToLower())
                     {
                         case "base64":
                             enc = ContentEncoding.Base64;
