@@ -9,10 +9,14 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
     public class UnClosableStream : MemoryStream, IDisposable
         {
         public UnClosableStream(byte[] bytes)
-            : base(bytes, false) { }
+            : this(bytes, 0, bytes.Length) { }
 
+        /// <summary>
+        /// The bytes are copied into a buffer of the stream's own that can grow, so GetBuffer,
+        /// Write and AddHeadData work as on an empty stream; the position starts at zero.
+        /// </summary>
         public UnClosableStream(byte[] bytes, int index, int count)
-            : base(bytes, index, count, false) { }
+            : base(count) { Write(bytes, index, count); Position = 0; }
 
         public UnClosableStream() { }
 
