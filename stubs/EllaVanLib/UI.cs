@@ -1,4 +1,4 @@
-// Stand-ins for the maker's user-interface pieces that the console (002_ALTool) uses, which cannot be had:
+// Stand-ins for the maker's user-interface pieces that the console (ALTool) uses, which cannot be had:
 // EllaVanLib.About / AboutForm (the about box), EllaVanLib.Updater (the update checker) and
 // EllaVanLib.DirectoryObjectPicker (the Active Directory object picker dialog).
 // They are plain stand-ins that let the code run: the about box shows the product, version and licence

@@ -32,7 +32,7 @@ namespace Security.Tests
         protected RunningService(Action<string> prepare)
         {
             Dir = Path.Combine(Path.GetTempPath(), "alservice-" + Guid.NewGuid().ToString("N"));
-            Copy(Path.Combine(TestPaths.Root, "001_ALService", "bin", TestPaths.Configuration), Dir);
+            Copy(Path.Combine(TestPaths.Root, "ALService", "bin", TestPaths.Configuration), Dir);
             File.WriteAllText(Path.Combine(Dir, "alinfo.xml"), AlInfoXml(
                 "S-1-5-21-1000-2000-3000-1101", "S-1-5-21-1000-2000-3000-1102", "S-1-5-21-1000-2000-3000-1103"));
             if (prepare != null)
@@ -120,7 +120,7 @@ namespace Security.Tests
     {
         static string Address(string contract)
         {
-            var config = XDocument.Load(Path.Combine(TestPaths.Root, "001_ALService", "App.config"));
+            var config = XDocument.Load(Path.Combine(TestPaths.Root, "ALService", "App.config"));
             return config.Descendants("endpoint")
                          .Where(e => ((string)e.Attribute("contract")).EndsWith("." + contract))
                          .Select(e => (string)e.Attribute("address"))
@@ -162,7 +162,7 @@ namespace Security.Tests
 
         public static T CreateWeb<T>(string endpoint)
         {
-            var config = XDocument.Load(Path.Combine(TestPaths.Root, "001_ALService", "App.config"));
+            var config = XDocument.Load(Path.Combine(TestPaths.Root, "ALService", "App.config"));
             var baseAddress = config.Descendants("add").Select(e => (string)e.Attribute("baseAddress")).Single(a => a.StartsWith("http"));
             return new ChannelFactory<T>(Binding(baseAddress), baseAddress + endpoint).CreateChannel();
         }

@@ -14,7 +14,7 @@ namespace Security.Tests
             string pipeName = "starter-test-" + Process.GetCurrentProcess().Id;
             using (var server = new NamedPipeServerStream(pipeName, PipeDirection.In))
             {
-                var exe = Path.Combine(TestPaths.Root, "007_ServiceStarter", "bin", TestPaths.Configuration, "ServiceStarter.exe");
+                var exe = Path.Combine(TestPaths.Root, "ServiceStarter", "bin", TestPaths.Configuration, "ServiceStarter.exe");
                 var process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + pipeName) { UseShellExecute = false });
                 server.WaitForConnection();
                 Task<string> message = new StreamReader(server).ReadToEndAsync();
