@@ -17,7 +17,7 @@ namespace Security.Tests
 {
     public class EventWatchTests
     {
-        // Job 5: the account list.
+        // The account list.
 
         [Fact]
         public void OperationChangeReachesOperationSubscribers()
@@ -45,7 +45,7 @@ namespace Security.Tests
             Assert.Equal(new[] { "none", "early", "late" }, list.Select(x => x.Sid));
         }
 
-        // Job 6: monitored domain controllers.
+        // Monitored domain controllers.
 
         [Fact]
         public void ServersDifferingInCaseAreOneServer()
@@ -58,7 +58,7 @@ namespace Security.Tests
             Assert.Single(servers.Distinct(new MonitoredServersComparer()));
         }
 
-        // Job 7: lockout monitoring.
+        // Lockout monitoring.
 
         [Fact]
         public void OneRecordReadTwiceIsOneEvent()

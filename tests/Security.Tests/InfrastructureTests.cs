@@ -14,7 +14,7 @@ namespace Security.Tests
     {
         const string Sid = "S-1-5-21-1000-2000-3000-1102";
 
-        // Job 1: start and stop
+        // Start and stop
 
         [Fact]
         public void ServiceKeepsRunningWhenAPluginFailsToStart()
@@ -31,7 +31,7 @@ namespace Security.Tests
             }
         }
 
-        // Job 3: settings
+        // Settings
 
         [Fact]
         public void ChangeOfAnUnreadableSettingsFileKeepsTheFile()
@@ -43,7 +43,7 @@ namespace Security.Tests
             }
         }
 
-        // Job 10: examination
+        // Examination
 
         class FailingInvestigator : IInvestigator
         {
