@@ -61,10 +61,9 @@ namespace DrivesInvestigator
             return null;
         }
 
-        private void ReportFinding(string x)
+        private void ReportFinding(string finding)
         {
-            bool failed = true;
-            DoChildAction(x, FailType.BrokenAgent, true, failed);
+            DoChildAction(finding, FailType.BrokenAgent, true, true);
         }
 
         private string FormatLoadError(string key)
