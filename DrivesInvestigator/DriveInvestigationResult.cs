@@ -70,8 +70,8 @@ namespace DrivesInvestigator
         {
             try
             {
-                string sid = new SecurityIdentifier(key).Translate(typeof(NTAccount)).Value;
-                return string.Format("{0} ({1})", sid, key);
+                string accountName = new SecurityIdentifier(key).Translate(typeof(NTAccount)).Value;
+                return string.Format("{0} ({1})", accountName, key);
             }
             catch 
             { }
