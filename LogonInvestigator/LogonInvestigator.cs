@@ -42,9 +42,9 @@ namespace LogonInvestigator
                 {
                     // i counts from the second logon, so maxCount 3 admits i 0 and 1, three in
                     // total.
-                    var s = maxTimeDif >= prevTime - x.TimeGenerated && (i < maxCount - 1 || maxCount == 0);
+                    var keep = maxTimeDif >= prevTime - x.TimeGenerated && (i < maxCount - 1 || maxCount == 0);
                     prevTime = x.TimeGenerated;
-                    return s;
+                    return keep;
                 }));
             return res;
         }
