@@ -43,8 +43,7 @@ namespace ServicesInvestigator
 
 								if (found)
 								{
-									InvestigationResult subject = res.Parent;
-									subject.DoChildAction(config.lpDisplayName, FailType.SecurityDescriptorCheck, true, true);
+									res.Parent.DoChildAction(config.lpDisplayName, FailType.SecurityDescriptorCheck, true, true);
 								}
 							}
 							catch (Exception ex)
