@@ -99,7 +99,7 @@ namespace ServicesInvestigator
 					// freeing the buffer later leaves the returned values intact.
 					long current = pBuf.ToInt64();
 
-					for (int svcOffset = 0; svcOffset < servicesReturned; svcOffset++)
+					for (int serviceIndex = 0; serviceIndex < servicesReturned; serviceIndex++)
 					{
 						ENUM_SERVICE_STATUS serviceStatus;
 
