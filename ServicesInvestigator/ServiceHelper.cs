@@ -158,8 +158,7 @@ namespace ServicesInvestigator
 					// second attempt, using proper buffer size. no third attempt. 
 					if (!QueryServiceConfig(hService, buffPtr, bytesNeeded, out bytesNeeded))
 					{
-						int lasterr = Marshal.GetHRForLastWin32Error();
-						throw Marshal.GetExceptionForHR(lasterr);
+						throw Marshal.GetExceptionForHR(Marshal.GetHRForLastWin32Error());
 					}
 				}
 
