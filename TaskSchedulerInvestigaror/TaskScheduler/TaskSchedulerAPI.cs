@@ -214,9 +214,9 @@ namespace TaskSchedulerInvestigaror.TaskScheduler
                 var result = folder.GetTasks(1).Cast<IRegisteredTask>().ToList();
                 // ToList runs the recursion now, inside this try block, so failures in subfolders
                 // are caught here.
-                var subfiles = folder.GetFolders(0).Cast<ITaskFolder>().SelectMany(x => TasksFromFolderRecursive(x)).ToList();
+                var subfolderTasks = folder.GetFolders(0).Cast<ITaskFolder>().SelectMany(x => TasksFromFolderRecursive(x)).ToList();
                 // Union removes duplicate task references.
-                return result.Union(subfiles);
+                return result.Union(subfolderTasks);
              }
             catch (Exception)
             {
