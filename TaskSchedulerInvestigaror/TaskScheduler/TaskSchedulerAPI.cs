@@ -51,7 +51,7 @@ namespace TaskSchedulerInvestigaror.TaskScheduler
         string Xml { get; }
         [DispId(7)]
         object GetInstances(int flags);
-        [TypeLibFunc((short)65)]
+        [TypeLibFunc(65)]
         [DispId(1610743825)]
         void GetRunTimes(ref int pstStart, ref int pstEnd, ref uint pCount, IntPtr pRunTimes);
         [DispId(15)]
