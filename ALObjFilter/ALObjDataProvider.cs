@@ -64,10 +64,10 @@ namespace ALObjFilter
                 // that set's order.
                 InvokeFunc(Clear);
 
-                collection.ForEach(new Action<IALObj>(x =>
+                collection.ForEach(x =>
                  {
                      InvokeFunc(() => { Add(CastToData(x)); });                   
-                 }));
+                 });
             }
         }
 
