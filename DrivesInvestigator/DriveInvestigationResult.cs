@@ -61,18 +61,17 @@ namespace DrivesInvestigator
             return null;
         }
 
-        private void ReportFinding(string x)
+        private void ReportFinding(string finding)
         {
-            bool failed = true;
-            DoChildAction(x, FailType.BrokenAgent, true, failed);
+            DoChildAction(finding, FailType.BrokenAgent, true, true);
         }
 
         private string FormatLoadError(string key)
         {
             try
             {
-                string sid = new SecurityIdentifier(key).Translate(typeof(NTAccount)).Value;
-                return string.Format("{0} ({1})", sid, key);
+                string accountName = new SecurityIdentifier(key).Translate(typeof(NTAccount)).Value;
+                return string.Format("{0} ({1})", accountName, key);
             }
             catch 
             { }

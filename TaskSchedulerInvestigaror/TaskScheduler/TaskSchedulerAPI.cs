@@ -51,7 +51,7 @@ namespace TaskSchedulerInvestigaror.TaskScheduler
         string Xml { get; }
         [DispId(7)]
         object GetInstances(int flags);
-        [TypeLibFunc((short)65)]
+        [TypeLibFunc(65)]
         [DispId(1610743825)]
         void GetRunTimes(ref int pstStart, ref int pstEnd, ref uint pCount, IntPtr pRunTimes);
         [DispId(15)]
@@ -214,9 +214,9 @@ namespace TaskSchedulerInvestigaror.TaskScheduler
                 var result = folder.GetTasks(1).Cast<IRegisteredTask>().ToList();
                 // ToList runs the recursion now, inside this try block, so failures in subfolders
                 // are caught here.
-                var subfiles = folder.GetFolders(0).Cast<ITaskFolder>().SelectMany(x => TasksFromFolderRecursive(x)).ToList();
+                var subfolderTasks = folder.GetFolders(0).Cast<ITaskFolder>().SelectMany(x => TasksFromFolderRecursive(x)).ToList();
                 // Union removes duplicate task references.
-                return result.Union(subfiles);
+                return result.Union(subfolderTasks);
              }
             catch (Exception)
             {
