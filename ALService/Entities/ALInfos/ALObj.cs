@@ -518,12 +518,11 @@ namespace ALService.Entities.ALInfos
                         .GroupBy(x => x.DCName)
                         .Sum(x => x.Count());
 
-            int countLockoutOnPDCRes;
-            // Both variables hold the PDC count. For example, with 3 events on the PDC and 5 on
+            // For example, with 3 events on the PDC and 5 on
             // other DCs, the result is 5.
-            int countLockoutOnBDCRes = countLockoutOnPDCRes = countLockoutOnPDC(x => x);
+            int countLockoutOnPDCRes = countLockoutOnPDC(x => x);
             int countLockoutOnBDC = countLockoutOnPDC(x => !x);
-            return Math.Max(countLockoutOnBDC, countLockoutOnBDCRes);
+            return Math.Max(countLockoutOnBDC, countLockoutOnPDCRes);
         }
 
 
