@@ -71,7 +71,6 @@ namespace ALService.Entities.ALInfos
                     // the dictionary while another thread changes it.
                     var arData = ALObjs.Values.ToArray();
                     
-                    var fileName = strDataFile;
                     // The list is written to the temporary file first. If serialization fails, the
                     // existing data file is left untouched and the exception is logged.
                     using (var fs = File.Create(newFileName))
@@ -83,10 +82,10 @@ namespace ALService.Entities.ALInfos
                     // File.Move will not overwrite an existing file, so the old file is deleted
                     // first. If the process stops between the delete and the move, only the
                     // temporary file holds the data.
-                    if (File.Exists(fileName))
-                        File.Delete(fileName);
+                    if (File.Exists(strDataFile))
+                        File.Delete(strDataFile);
 
-                    File.Move(newFileName, fileName);
+                    File.Move(newFileName, strDataFile);
                 }
             }
             catch (Exception ex)

@@ -142,10 +142,9 @@ namespace ALService.Entities.ALInfos
             var sidValue = entry.Properties["objectsid"];
             // When objectsid is empty, the SID is resolved by DOMAIN\samaccountname instead, which
             // needs a name lookup.
-            SecurityIdentifier res = sidValue.Count == 0
+            return sidValue.Count == 0
                 ? GetSIDFromDirectoryEntryBySamAccountName(entry)
                 : new SecurityIdentifier((byte[]) sidValue[0], 0);
-            return res;
         }
 
         public static SecurityIdentifier GetSIDFromDirectoryEntryBySamAccountName(DirectoryEntry entry)
@@ -157,8 +156,7 @@ namespace ALService.Entities.ALInfos
             TraceLog.Instance.TraceInformation(TraceSubsystem.Security, "Getting sid by name and domain: {0}",
                                                 domainSamAccountName);
             NTAccount f = new NTAccount(domainSamAccountName);
-            SecurityIdentifier s = (SecurityIdentifier)f.Translate(typeof(SecurityIdentifier));
-            return s;
+            return (SecurityIdentifier)f.Translate(typeof(SecurityIdentifier));
         }
 
         internal static string GetDomainNameFromLdapPath(string path)
@@ -200,8 +198,7 @@ namespace ALService.Entities.ALInfos
             var splitted = path.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Where(x => x.StartsWith("DC=", StringComparison.InvariantCultureIgnoreCase))
                 .Select(x => x.Remove(0, 3)).ToArray();
 
-            var fqdn = string.Join(".", splitted);
-            return fqdn;
+            return string.Join(".", splitted);
         }
 
 
@@ -588,7 +585,6 @@ namespace ALService.Entities.ALInfos
         {
             Func<object, object> real_act = x => { action(x); return null; };
             DoActionWithNativeObject(real_act);
-            return;
         }
 
         /// <summary>
@@ -609,8 +605,7 @@ namespace ALService.Entities.ALInfos
                     {
                         TraceLog.Instance.TraceDebugInformation(() => "ALObj: Native object exception, recreating...");
                         UpdateDirectoryEntry();
-                        var result = func(NativeObject);
-                        return result;
+                        return func(NativeObject);
                     }
                 }                
             }
@@ -637,15 +632,13 @@ namespace ALService.Entities.ALInfos
                 {
                     DirectoryEntry.RefreshCache(new[] { attrName });
                     // Throws, then retries, when the attribute has no values.
-                    var res = DirectoryEntry.Properties[attrName][0];
-                    return res;
+                    return DirectoryEntry.Properties[attrName][0];
                 }
                 catch
                 {
                     UpdateDirectoryEntry();
                     DirectoryEntry.RefreshCache(new[] { attrName });
-                    var res = DirectoryEntry.Properties[attrName][0];
-                    return res;
+                    return DirectoryEntry.Properties[attrName][0];
                 }  
             }
         }

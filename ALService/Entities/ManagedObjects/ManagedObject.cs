@@ -248,25 +248,24 @@ namespace ALService.Entities.ManagedObjects
         /// <returns></returns>
         private List<MonitoredServer> GetMonitoredServers()
         {
-            ManagedObject mo = this;
             var ret = new List<MonitoredServer>();
-            switch (mo.Kind)
+            switch (Kind)
             {
                 case ManagedObjectTypes.DC:
                     // An empty name adds no record for this line, so the refresh yields an empty
                     // list.
-                    if (String.IsNullOrEmpty(mo.Name))
+                    if (String.IsNullOrEmpty(Name))
                         TraceLog.Instance.TraceWarning(TraceSubsystem.Monitoring, "One of lines in settings is empty");
                     else
-                        ret.Add(GetSingleDCRecord(mo));
+                        ret.Add(GetSingleDCRecord(this));
                         break;
 
                 case ManagedObjectTypes.PDCOnly:
-                    ret.Add(GetPDCofDomain(mo.Name));
+                    ret.Add(GetPDCofDomain(Name));
                     break;
 
                 case ManagedObjectTypes.AllDomainControllers:
-                    ret.AddRange(GetDCsOfDomian(mo.Name));
+                    ret.AddRange(GetDCsOfDomian(Name));
                     break;
             }
             // GetPDCofDomain returns null for an empty domain name, and such entries are dropped
@@ -358,14 +357,13 @@ namespace ALService.Entities.ManagedObjects
         
         private static MonitoredServer GetErrorRecord(Exception ex, string domain, ManagedObjectTypes type)
         {
-            var ret = new MonitoredServer(false)
+            return new MonitoredServer(false)
             {
                 Domain = domain,
                 Type = type,
                 ConnectionStateError = String.Format(Properties.Resources.refreshDCListError, ex.Message),
                 ConnectionState = ConnectionStates.Error
             };
-            return ret;
         }
         
         // List of monitored servers
