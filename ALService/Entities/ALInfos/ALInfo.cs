@@ -572,26 +572,26 @@ namespace ALService.Entities.ALInfos
 
         static string GetFilter(string path)
         {
-            var test = path.Split('\\').Select(EscapeFilterValue).ToArray();
-            var sb = new StringBuilder("*");
+            var parts = path.Split('\\').Select(EscapeFilterValue).ToArray();
+            var upnPattern = new StringBuilder("*");
             // For "DOMAIN\name", the samAccountName pattern is "name*" and the UPN pattern is
             // "name*@DOMAIN.*". For "name" alone, both patterns are "*name*". With more than one
             // backslash, the UPN pattern is only "*".
-            var s = test.Length == 2 ? test[1] + "*" : "*" + test[0] + "*";
+            var samAccountNamePattern = parts.Length == 2 ? parts[1] + "*" : "*" + parts[0] + "*";
 
-            if (test.Length == 1)
+            if (parts.Length == 1)
             {
-                sb.Append(test[0] + "*");
+                upnPattern.Append(parts[0] + "*");
             }
 
-            if (test.Length == 2)
+            if (parts.Length == 2)
             {
-                sb.Insert(0, test[1]).Append("@" + test[0] + ".*");
+                upnPattern.Insert(0, parts[1]).Append("@" + parts[0] + ".*");
             }
 
             var strFormat = "(&(objectclass=user)(|(samaccountname={0})(userprincipalname={1})))";
 
-            return string.Format(strFormat, s, sb);
+            return string.Format(strFormat, samAccountNamePattern, upnPattern);
         }
 
         public ALObjTransferModel FindALObjects(string name, int from, int count)

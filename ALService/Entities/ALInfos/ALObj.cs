@@ -155,8 +155,8 @@ namespace ALService.Entities.ALInfos
             string domainSamAccountName = domain + "\\" + samAccountName;
             TraceLog.Instance.TraceInformation(TraceSubsystem.Security, "Getting sid by name and domain: {0}",
                                                 domainSamAccountName);
-            NTAccount f = new NTAccount(domainSamAccountName);
-            return (SecurityIdentifier)f.Translate(typeof(SecurityIdentifier));
+            NTAccount account = new NTAccount(domainSamAccountName);
+            return (SecurityIdentifier)account.Translate(typeof(SecurityIdentifier));
         }
 
         internal static string GetDomainNameFromLdapPath(string path)
@@ -250,9 +250,9 @@ namespace ALService.Entities.ALInfos
                         {
                             scope.Path.Server = DCName;
                         }
-                        SelectQuery q = new SelectQuery("Win32_UserAccount", string.Format("sid = '{0}'", Sid.Value));
-                        using (ManagementObjectSearcher s = new ManagementObjectSearcher(scope, q))
-                        using (ManagementObjectCollection coll = s.Get())
+                        SelectQuery query = new SelectQuery("Win32_UserAccount", string.Format("sid = '{0}'", Sid.Value));
+                        using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+                        using (ManagementObjectCollection coll = searcher.Get())
                         {
                             var objs = coll.Cast<ManagementBaseObject>().ToList();
                             string fname = objs.First()["Caption"] as string;
@@ -571,20 +571,20 @@ namespace ALService.Entities.ALInfos
 
         internal T GetPropertyValue<T>(string propertyName)
         {
-            Func<object, T> get_value = iu => (T)iu.GetType().InvokeMember(propertyName, BindingFlags.GetProperty, null, iu, null);
-            return DoActionWithNativeObject(get_value);
+            Func<object, T> getValue = iu => (T)iu.GetType().InvokeMember(propertyName, BindingFlags.GetProperty, null, iu, null);
+            return DoActionWithNativeObject(getValue);
         }
 
         internal void CallMethod(string methodName, params object[] args)
         {
-            Func<object, object> mthod = iu => iu.GetType().InvokeMember(methodName, BindingFlags.InvokeMethod, null, iu, args);
-            DoActionWithNativeObject(mthod);
+            Func<object, object> invokeMethod = iu => iu.GetType().InvokeMember(methodName, BindingFlags.InvokeMethod, null, iu, args);
+            DoActionWithNativeObject(invokeMethod);
         }
 
         void DoActionWithNativeObject(Action<object> action)
         {
-            Func<object, object> real_act = x => { action(x); return null; };
-            DoActionWithNativeObject(real_act);
+            Func<object, object> asFunc = x => { action(x); return null; };
+            DoActionWithNativeObject(asFunc);
         }
 
         /// <summary>
