@@ -265,7 +265,7 @@ namespace ALService.Entities.ManagedObjects
                     break;
 
                 case ManagedObjectTypes.AllDomainControllers:
-                    ret.AddRange(GetDCsOfDomian(Name));
+                    ret.AddRange(GetDCsOfDomain(Name));
                     break;
             }
             // GetPDCofDomain returns null for an empty domain name, and such entries are dropped
@@ -375,9 +375,9 @@ namespace ALService.Entities.ManagedObjects
         /// <summary>
         /// Gets DC servers of domain
         /// </summary>
-        /// <param name="p"></param>
+        /// <param name="domainName"></param>
         /// <returns></returns>
-        private IEnumerable<MonitoredServer> GetDCsOfDomian(string p)
+        private IEnumerable<MonitoredServer> GetDCsOfDomain(string domainName)
         {
             DomainControllerCollection domainControllersCollection = null;
             Domain domain = null;
@@ -385,7 +385,7 @@ namespace ALService.Entities.ManagedObjects
             var ret = new List<MonitoredServer>();
             try
             {
-                var domainContext = new DirectoryContext(DirectoryContextType.Domain, p);
+                var domainContext = new DirectoryContext(DirectoryContextType.Domain, domainName);
                 using (domain = Domain.GetDomain(domainContext))
                 {
                     domainControllersCollection = domain.DomainControllers;
@@ -412,7 +412,7 @@ namespace ALService.Entities.ManagedObjects
                         {
                             // A failure on one controller yields an error record carrying the
                             // domain but no name, and the loop goes on with the rest.
-                            ret.Add(GetExistingOneOrNew(GetErrorRecord(itemEx, p, ManagedObjectTypes.AllDomainControllers)));
+                            ret.Add(GetExistingOneOrNew(GetErrorRecord(itemEx, domainName, ManagedObjectTypes.AllDomainControllers)));
                         }
                     }
                 }
@@ -423,22 +423,22 @@ namespace ALService.Entities.ManagedObjects
                 TraceLog.Instance.TraceError(TraceSubsystem.Monitoring, ex);
                 // If the domain itself cannot be reached, ret holds only this error record, which
                 // StartMonitoring treats as a failed refresh.
-                ret.Add(GetExistingOneOrNew(GetErrorRecord(ex, p, ManagedObjectTypes.AllDomainControllers)));
+                ret.Add(GetExistingOneOrNew(GetErrorRecord(ex, domainName, ManagedObjectTypes.AllDomainControllers)));
             }
             catch (AuthenticationException ex) //Because of need to be member of higher roles
             {
                 TraceLog.Instance.TraceError(TraceSubsystem.Monitoring, ex);
-                ret.Add(GetExistingOneOrNew(GetErrorRecord(ex, p, ManagedObjectTypes.AllDomainControllers)));
+                ret.Add(GetExistingOneOrNew(GetErrorRecord(ex, domainName, ManagedObjectTypes.AllDomainControllers)));
             }
             catch (UnauthorizedAccessException ex)// if there are no user rights to connect
             {
                 TraceLog.Instance.TraceError(TraceSubsystem.Monitoring, ex);
-                ret.Add(GetExistingOneOrNew(GetErrorRecord(ex, p, ManagedObjectTypes.AllDomainControllers)));
+                ret.Add(GetExistingOneOrNew(GetErrorRecord(ex, domainName, ManagedObjectTypes.AllDomainControllers)));
             }
             catch (Exception ex)
             {
                 TraceLog.Instance.TraceError(TraceSubsystem.Monitoring, ex);
-                ret.Add(GetExistingOneOrNew(GetErrorRecord(ex, p, ManagedObjectTypes.AllDomainControllers)));
+                ret.Add(GetExistingOneOrNew(GetErrorRecord(ex, domainName, ManagedObjectTypes.AllDomainControllers)));
             }
 
             return ret;
@@ -465,16 +465,16 @@ namespace ALService.Entities.ManagedObjects
         /// <summary>
         /// Gets server object for PDC
         /// </summary>
-        /// <param name="p"></param>
+        /// <param name="domainName"></param>
         /// <returns></returns>
 
-        private static MonitoredServer GetPDCofDomain(string p)
+        private static MonitoredServer GetPDCofDomain(string domainName)
         {
             try
             {
                 // Returning null rather than an error record means an empty setting produces no
                 // entry at all.
-                if (String.IsNullOrEmpty(p))
+                if (String.IsNullOrEmpty(domainName))
                 { 
                     TraceLog.Instance.TraceWarning(TraceSubsystem.Monitoring, "Empty domain name");
                     return null;
@@ -483,7 +483,7 @@ namespace ALService.Entities.ManagedObjects
 
                 using (
                     var dom = Domain.GetDomain(
-                        new DirectoryContext(DirectoryContextType.Domain, p)))
+                        new DirectoryContext(DirectoryContextType.Domain, domainName)))
                 using (var pdc = dom.PdcRoleOwner)
                 {
                     return new MonitoredServer(true)
@@ -501,7 +501,7 @@ namespace ALService.Entities.ManagedObjects
                 // Any failure is reported as one error record carrying the domain name, so the
                 // refresh loop keeps the existing list.
                 TraceLog.Instance.TraceError(TraceSubsystem.Monitoring, ex);
-                return GetErrorRecord(ex, p, ManagedObjectTypes.PDCOnly);
+                return GetErrorRecord(ex, domainName, ManagedObjectTypes.PDCOnly);
             }
         }
 
@@ -568,10 +568,10 @@ namespace ALService.Entities.ManagedObjects
 
         private void InitMonitoredServer(MonitoredServer server)
         {
-            var proxy = server.State;
+            var state = server.State;
             // The server's State is captured and used as the sender, so state events carry the
             // same object passed in the Add and Remove events.
-            server.OnStateChanged += (s, ea) => { monitoredServerChanged.RaiseEvent(proxy, ea); };
+            server.OnStateChanged += (s, ea) => { monitoredServerChanged.RaiseEvent(state, ea); };
             server.Init();
         }
 
