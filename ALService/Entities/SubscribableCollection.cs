@@ -32,17 +32,17 @@ namespace ALService.Entities
 
         public void Subscribe()
         {
-            OperationContext temp = OperationContext.Current;
+            OperationContext context = OperationContext.Current;
             bool addContext = true;
             lock (_opContexts)
             {
                 // A context already held, or a call made outside a WCF operation, is not added.
-                if (temp != null && !_opContexts.Contains(temp))
+                if (context != null && !_opContexts.Contains(context))
                 {
                     // A new context is skipped when an open one exists for the same session, so
                     // one client gets one notification.
                     addContext =
-                        !_opContexts.Any(x => x.SessionId.Equals(temp.SessionId) && x.Channel.State == CommunicationState.Opened);
+                        !_opContexts.Any(x => x.SessionId.Equals(context.SessionId) && x.Channel.State == CommunicationState.Opened);
                 }
                 else
                 {
@@ -58,7 +58,7 @@ namespace ALService.Entities
                     {
                         lock (_opContexts)
                         {
-                            _opContexts.Add(temp);
+                            _opContexts.Add(context);
                         }
                     }
 

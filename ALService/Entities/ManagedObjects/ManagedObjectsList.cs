@@ -119,19 +119,19 @@ namespace ALService.Entities.ManagedObjects
         /// </summary>
         public void Subscribe()
         {
-            var temp = OperationContext.Current;
+            var context = OperationContext.Current;
 
             var addContext = true;
 
             lock (_opContexts)
-                addContext = temp != null && !_opContexts.Contains(temp) &&
-                             !_opContexts.Any(x => x.SessionId.Equals(temp.SessionId));
+                addContext = context != null && !_opContexts.Contains(context) &&
+                             !_opContexts.Any(x => x.SessionId.Equals(context.SessionId));
 
             // The add runs on the pool after the check, so two concurrent Subscribe calls from one
             // session could both pass the check before either adds.
             ThreadPool.QueueUserWorkItem(o =>
             {
-                if (addContext) lock (_opContexts) _opContexts.Add(temp);
+                if (addContext) lock (_opContexts) _opContexts.Add(context);
 
             }, null);
         }
