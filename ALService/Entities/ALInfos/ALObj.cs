@@ -142,10 +142,9 @@ namespace ALService.Entities.ALInfos
             var sidValue = entry.Properties["objectsid"];
             // When objectsid is empty, the SID is resolved by DOMAIN\samaccountname instead, which
             // needs a name lookup.
-            SecurityIdentifier res = sidValue.Count == 0
+            return sidValue.Count == 0
                 ? GetSIDFromDirectoryEntryBySamAccountName(entry)
                 : new SecurityIdentifier((byte[]) sidValue[0], 0);
-            return res;
         }
 
         public static SecurityIdentifier GetSIDFromDirectoryEntryBySamAccountName(DirectoryEntry entry)
@@ -156,9 +155,8 @@ namespace ALService.Entities.ALInfos
             string domainSamAccountName = domain + "\\" + samAccountName;
             TraceLog.Instance.TraceInformation(TraceSubsystem.Security, "Getting sid by name and domain: {0}",
                                                 domainSamAccountName);
-            NTAccount f = new NTAccount(domainSamAccountName);
-            SecurityIdentifier s = (SecurityIdentifier)f.Translate(typeof(SecurityIdentifier));
-            return s;
+            NTAccount account = new NTAccount(domainSamAccountName);
+            return (SecurityIdentifier)account.Translate(typeof(SecurityIdentifier));
         }
 
         internal static string GetDomainNameFromLdapPath(string path)
@@ -200,8 +198,7 @@ namespace ALService.Entities.ALInfos
             var splitted = path.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Where(x => x.StartsWith("DC=", StringComparison.InvariantCultureIgnoreCase))
                 .Select(x => x.Remove(0, 3)).ToArray();
 
-            var fqdn = string.Join(".", splitted);
-            return fqdn;
+            return string.Join(".", splitted);
         }
 
 
@@ -253,9 +250,9 @@ namespace ALService.Entities.ALInfos
                         {
                             scope.Path.Server = DCName;
                         }
-                        SelectQuery q = new SelectQuery("Win32_UserAccount", string.Format("sid = '{0}'", Sid.Value));
-                        using (ManagementObjectSearcher s = new ManagementObjectSearcher(scope, q))
-                        using (ManagementObjectCollection coll = s.Get())
+                        SelectQuery query = new SelectQuery("Win32_UserAccount", string.Format("sid = '{0}'", Sid.Value));
+                        using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+                        using (ManagementObjectCollection coll = searcher.Get())
                         {
                             var objs = coll.Cast<ManagementBaseObject>().ToList();
                             string fname = objs.First()["Caption"] as string;
@@ -518,12 +515,11 @@ namespace ALService.Entities.ALInfos
                         .GroupBy(x => x.DCName)
                         .Sum(x => x.Count());
 
-            int countLockoutOnPDCRes;
-            // Both variables hold the PDC count. For example, with 3 events on the PDC and 5 on
+            // For example, with 3 events on the PDC and 5 on
             // other DCs, the result is 5.
-            int countLockoutOnBDCRes = countLockoutOnPDCRes = countLockoutOnPDC(x => x);
+            int countLockoutOnPDCRes = countLockoutOnPDC(x => x);
             int countLockoutOnBDC = countLockoutOnPDC(x => !x);
-            return Math.Max(countLockoutOnBDC, countLockoutOnBDCRes);
+            return Math.Max(countLockoutOnBDC, countLockoutOnPDCRes);
         }
 
 
@@ -575,21 +571,20 @@ namespace ALService.Entities.ALInfos
 
         internal T GetPropertyValue<T>(string propertyName)
         {
-            Func<object, T> get_value = iu => (T)iu.GetType().InvokeMember(propertyName, BindingFlags.GetProperty, null, iu, null);
-            return DoActionWithNativeObject(get_value);
+            Func<object, T> getValue = iu => (T)iu.GetType().InvokeMember(propertyName, BindingFlags.GetProperty, null, iu, null);
+            return DoActionWithNativeObject(getValue);
         }
 
         internal void CallMethod(string methodName, params object[] args)
         {
-            Func<object, object> mthod = iu => iu.GetType().InvokeMember(methodName, BindingFlags.InvokeMethod, null, iu, args);
-            DoActionWithNativeObject(mthod);
+            Func<object, object> invokeMethod = iu => iu.GetType().InvokeMember(methodName, BindingFlags.InvokeMethod, null, iu, args);
+            DoActionWithNativeObject(invokeMethod);
         }
 
         void DoActionWithNativeObject(Action<object> action)
         {
-            Func<object, object> real_act = x => { action(x); return null; };
-            DoActionWithNativeObject(real_act);
-            return;
+            Func<object, object> asFunc = x => { action(x); return null; };
+            DoActionWithNativeObject(asFunc);
         }
 
         /// <summary>
@@ -610,8 +605,7 @@ namespace ALService.Entities.ALInfos
                     {
                         TraceLog.Instance.TraceDebugInformation(() => "ALObj: Native object exception, recreating...");
                         UpdateDirectoryEntry();
-                        var result = func(NativeObject);
-                        return result;
+                        return func(NativeObject);
                     }
                 }                
             }
@@ -638,15 +632,13 @@ namespace ALService.Entities.ALInfos
                 {
                     DirectoryEntry.RefreshCache(new[] { attrName });
                     // Throws, then retries, when the attribute has no values.
-                    var res = DirectoryEntry.Properties[attrName][0];
-                    return res;
+                    return DirectoryEntry.Properties[attrName][0];
                 }
                 catch
                 {
                     UpdateDirectoryEntry();
                     DirectoryEntry.RefreshCache(new[] { attrName });
-                    var res = DirectoryEntry.Properties[attrName][0];
-                    return res;
+                    return DirectoryEntry.Properties[attrName][0];
                 }  
             }
         }
