@@ -54,21 +54,21 @@ namespace ALService.Contracts
 		/// <summary>
 		/// IsTopLevel has no counterpart on SessionElem, so it is dropped on this conversion.
 		/// </summary>
-		public static explicit operator SessionElem(SessionElemData esur)
+		public static explicit operator SessionElem(SessionElemData data)
 		{
 			return new SessionElem
 			{
-				Id = esur.Id,
-				SID = esur.SID,
-				CallerSid = esur.CallerSid,
-				ComputerName = esur.ComputerName,
-				Description = esur.Description,
-				ErrorText = esur.ErrorText,
-				FinishTime = esur.FinishTime,
-				StartTime = esur.StartTime,
-				Status = esur.Status,
-				Text = esur.Text,
-				Type = esur.Type,
+				Id = data.Id,
+				SID = data.SID,
+				CallerSid = data.CallerSid,
+				ComputerName = data.ComputerName,
+				Description = data.Description,
+				ErrorText = data.ErrorText,
+				FinishTime = data.FinishTime,
+				StartTime = data.StartTime,
+				Status = data.Status,
+				Text = data.Text,
+				Type = data.Type,
 			};
 		}
 

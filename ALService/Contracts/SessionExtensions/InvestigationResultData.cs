@@ -64,25 +64,25 @@ namespace ALService.Contracts.SessionExtensions
 		/// Rebuilds the tree and restores the Parent back-references, which the data form does not
 		/// carry.
 		/// </summary>
-		public static explicit operator InvestigationResult(InvestigationResultData isur)
+		public static explicit operator InvestigationResult(InvestigationResultData data)
 		{
 			var res = new InvestigationResult()
 			{
-				Id = isur.Id,
-				SID = isur.SID,
-				CallerSid = isur.CallerSid,
-				ComputerName = isur.ComputerName,
-				Description = isur.Description,
-				ErrorText = isur.ErrorText,
-				FinishTime = isur.FinishTime,
-				StartTime = isur.StartTime,
-				Status = isur.Status,
-				Text = isur.Text,
-				Type = isur.Type,
-				IsShownResult = isur.IsShown,
-				ExceptionMessage = isur.ExceptionMessage
+				Id = data.Id,
+				SID = data.SID,
+				CallerSid = data.CallerSid,
+				ComputerName = data.ComputerName,
+				Description = data.Description,
+				ErrorText = data.ErrorText,
+				FinishTime = data.FinishTime,
+				StartTime = data.StartTime,
+				Status = data.Status,
+				Text = data.Text,
+				Type = data.Type,
+				IsShownResult = data.IsShown,
+				ExceptionMessage = data.ExceptionMessage
 			};
-			if (isur.InnerResults == null)
+			if (data.InnerResults == null)
 			{
 				// With no children, OnDeserialization(null) is left to set up the internal state
 				// of InvestigationResult.
@@ -90,7 +90,7 @@ namespace ALService.Contracts.SessionExtensions
 			}
 			else
 			{
-				res.InnerResults = isur.InnerResults.Select(x =>
+				res.InnerResults = data.InnerResults.Select(x =>
 				{
 					var result = (InvestigationResult)x;
 					// Each child must point at the newly built parent, otherwise walking up the
