@@ -35,7 +35,7 @@ namespace ALService.Tasks
 		/// <summary>Обратные вызовы</summary>
 		private readonly HashSet<OperationContext> _opContexts = new HashSet<OperationContext>();
 		/// <summary>Элементы</summary>
-		private readonly Dictionary<Int32, SessionElem> _elems = new Dictionary<Int32, SessionElem>();
+		private readonly Dictionary<Int32, SessionElem> elemsById = new Dictionary<Int32, SessionElem>();
 		/// <summary>Текущий id сессии</summary>
 		private Int32 curSessionID;
 		#endregion
@@ -103,7 +103,7 @@ namespace ALService.Tasks
 			{
 				if (e.ChangeType == SessionChangeTypes.FinishTime && elems.Count != 0)
 					if (IsTopElement(e.SessionElem) || IsCanceled(e.SessionElem))
-						ThreadPool.QueueUserWorkItem(ld);
+						ThreadPool.QueueUserWorkItem(SaveCallback);
 
 				if (IsCanceled(e.SessionElem) && 
 					e.ChangeType != SessionChangeTypes.FinishTime && 
@@ -111,7 +111,7 @@ namespace ALService.Tasks
 					e.ChangeType != SessionChangeTypes.Created)
 						return;
 
-				_elems[e.SessionElem.Id] = e.SessionElem;
+				elemsById[e.SessionElem.Id] = e.SessionElem;
 
 				if (e.SessionElem.Status == TaskStatuses.WaitingToStart)
 					return;
@@ -140,7 +140,7 @@ namespace ALService.Tasks
 			}
 		}
 		/// <summary>Обработчик событий</summary>
-		private void ld(Object o) { Save(); }
+		private void SaveCallback(Object o) { Save(); }
 		/// <summary>Загрузить</summary>
 		internal void Load()
 		{
@@ -152,9 +152,9 @@ namespace ALService.Tasks
 					{
 						using (var reader = File.Open(fileName, FileMode.OpenOrCreate))
 						{
-							var obj = serializer.ReadObject(reader) as SessionsState;
-							curSessionID = obj.SessionID;
-							obj.SessionElems.ToList().ForEach(x => x.Value.ToList().ForEach(el => AddElem(new SecurityIdentifier(x.Key), el)));
+							var state = serializer.ReadObject(reader) as SessionsState;
+							curSessionID = state.SessionID;
+							state.SessionElems.ToList().ForEach(x => x.Value.ToList().ForEach(el => AddElem(new SecurityIdentifier(x.Key), el)));
 						}
 					}
 				}
@@ -174,13 +174,13 @@ namespace ALService.Tasks
 				{
 					using (var writer = File.Open(newFileName, FileMode.Create))
 					{
-						var obj = new SessionsState();
-						obj.SessionID = curSessionID;
+						var state = new SessionsState();
+						state.SessionID = curSessionID;
 						elems.ToList()
 							.Select(y => new KeyValuePair<String, List<SessionElem>>(y.Key.Value, y.Value))
 							.ToList()
-							.ForEach(y => obj.SessionElems.Add(y.Key, y.Value));
-						serializer.WriteObject(writer, obj);
+							.ForEach(y => state.SessionElems.Add(y.Key, y.Value));
+						serializer.WriteObject(writer, state);
 					}
 					if (File.Exists(fileName)) File.Delete(fileName);
 					File.Move(newFileName, fileName);
@@ -202,9 +202,9 @@ namespace ALService.Tasks
 		{
 			try
 			{
-				var _sid = new SecurityIdentifier(sid);
+				var securityId = new SecurityIdentifier(sid);
 				lock (csCallback)
-					return elems.ContainsKey(_sid) && elems[_sid].Count != 0;
+					return elems.ContainsKey(securityId) && elems[securityId].Count != 0;
 			}
 			catch (Exception e)
 			{
@@ -231,13 +231,13 @@ namespace ALService.Tasks
 		{
 			lock (csCallback)
 			{
-				var obj = OperationContext.Current;
+				var context = OperationContext.Current;
 				var toAdd = true;
 				lock (_opContexts)
-					toAdd = obj != null && !_opContexts.Contains(obj) && !_opContexts.Any(x => x.SessionId.Equals(obj.SessionId));
+					toAdd = context != null && !_opContexts.Contains(context) && !_opContexts.Any(x => x.SessionId.Equals(context.SessionId));
 				if (toAdd)
 					lock (_opContexts)
-						_opContexts.Add(obj);
+						_opContexts.Add(context);
 			}
 		}
 		/// <summary>
@@ -246,7 +246,7 @@ namespace ALService.Tasks
 		internal SessionElem GetElem(Int32 id)
 		{
 			lock (csCallback)
-				return _elems[id];
+				return elemsById[id];
 		}
 		/// <summary>
 		/// Обновить
@@ -261,8 +261,8 @@ namespace ALService.Tasks
 		/// </summary>
 		internal void StopExecution(Int32 id)
 		{
-			if (_elems.ContainsKey(id) && _elems[id] is InvestigationResult)
-				(_elems[id] as InvestigationResult).Cancel();
+			if (elemsById.ContainsKey(id) && elemsById[id] is InvestigationResult)
+				(elemsById[id] as InvestigationResult).Cancel();
 		}
 		#endregion
 	}
