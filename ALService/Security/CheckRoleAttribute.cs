@@ -59,8 +59,8 @@ namespace ALService.Security
 		{
 			var user = ServiceSecurityContext.Current.WindowsIdentity.Name;
 			var sid = ServiceSecurityContext.Current.WindowsIdentity.User;
-			var rp = new ALRoleProvider();
-			if (!rp.IsUserInRole(user, RoleName))
+			var roleProvider = new ALRoleProvider();
+			if (!roleProvider.IsUserInRole(user, RoleName))
 			{
 				TraceLog.Instance.TraceInformation(TraceSubsystem.Extended, "Access denied for {0}", user);
 				// Denial is reported as a typed fault that carries the caller's SID. Subclasses

@@ -83,11 +83,11 @@ namespace ALService.Security.RoleCheckers
             return escaped.ToString();
         }
 
-        private string GetUPNFromSID(SecurityIdentifier san)
+        private string GetUPNFromSID(SecurityIdentifier sid)
         {
-            string fqdnDomain = san.Translate(typeof(NTAccount)).Value;
-            string netbiosDomain = fqdnDomain.Split('\\')[0];
-            string userName = fqdnDomain.Split('\\')[1];
+            string accountName = sid.Translate(typeof(NTAccount)).Value;
+            string netbiosDomain = accountName.Split('\\')[0];
+            string userName = accountName.Split('\\')[1];
             using (Domain d = Domain.GetDomain(new DirectoryContext(DirectoryContextType.Domain, netbiosDomain)))
             {
                 return userName + "@" + d.Name;

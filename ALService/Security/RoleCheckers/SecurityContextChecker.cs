@@ -23,13 +23,13 @@ namespace ALService.Security.RoleCheckers
 					OperationContext.Current.ServiceSecurityContext.WindowsIdentity == null)
 					return false;
 
-				var id = OperationContext.Current.ServiceSecurityContext.WindowsIdentity;
-				var wp = new WindowsPrincipal(id);
-				if (wp.IsInRole(WindowsBuiltInRole.Administrator))
+				var identity = OperationContext.Current.ServiceSecurityContext.WindowsIdentity;
+				var principal = new WindowsPrincipal(identity);
+				if (principal.IsInRole(WindowsBuiltInRole.Administrator))
 				{
 					return true;
 				}
-				return records.Any(x => wp.IsInRole(x.CastedSid));
+				return records.Any(x => principal.IsInRole(x.CastedSid));
 			}
 			catch (Exception ex)
 			{
