@@ -20,8 +20,7 @@ namespace ALService.Security.RoleCheckers
 
         private SecurityIdentifier GetEveryoneGroupSid()
         {
-            var sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-            return sid;
+            return new SecurityIdentifier(WellKnownSidType.WorldSid, null);
         }
 
         private bool IsEveryone(SecurityEntity entity)
