@@ -267,11 +267,11 @@ namespace ALService.Contracts
             }
         }
 
-        public void AddTask(TaskTypes tt, string ALObjSID, string newPwd)
+        public void AddTask(TaskTypes tt, string ALObjSID, string additionalParameter)
         {
             try
             {
-                Scheduler.TheInstance.AddTask(tt, ALObjSID, newPwd);
+                Scheduler.TheInstance.AddTask(tt, ALObjSID, additionalParameter);
             }
             catch
             {

@@ -102,11 +102,11 @@ namespace ALService.Contracts
         {
             // Only investigation entries whose data really is InvestigationResultData are
             // considered; the newest one is taken by highest Id.
-            var session = SessionManager.Instance.GetSessionElements(targetSid).Where(x => x.Type == TaskTypes.Investigate && x is InvestigationResultData);
+            var investigations = SessionManager.Instance.GetSessionElements(targetSid).Where(x => x.Type == TaskTypes.Investigate && x is InvestigationResultData);
             // A target with no investigation entries has no Max, and the call returns null.
-            var id = session.Max(x => (int?)x.Id);
+            var id = investigations.Max(x => (int?)x.Id);
 
-            return session
+            return investigations
                 .FirstOrDefault(x => x.Id == id) as InvestigationResultData;
         }
 
