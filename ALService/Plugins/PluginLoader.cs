@@ -45,14 +45,14 @@ namespace ALService.Plugins
 
         #region Private Methods
 
-        private IEnumerable<T> LoadPlugin<T>(string file, string name)
+        private IEnumerable<T> LoadPlugin<T>(string file, string interfaceName)
         {
             try
             {
                 // Every type implementing the named interface is instantiated through its
                 // parameterless constructor; a failure skips the whole file.
                 Type[] types = Assembly.LoadFile(file).GetTypes();
-                return types.Where(x => x.GetInterface(name) != null).
+                return types.Where(x => x.GetInterface(interfaceName) != null).
                     Select(Activator.CreateInstance).Cast<T>().ToList();
             }
             catch (Exception ex)
@@ -64,7 +64,7 @@ namespace ALService.Plugins
             }
         }
 
-        private IEnumerable<T> LoadPlugins<T>(string name)
+        private IEnumerable<T> LoadPlugins<T>(string interfaceName)
             where T : IPlugin
         {
             try
@@ -72,13 +72,13 @@ namespace ALService.Plugins
                 // These files are compared by name, ignoring case, in any subfolder and are never
                 // loaded.
                 var offlimits = new[] { "ExchangeSOAP.dll", "NetWrixLib.dll", "ALObjFilter.dll", "splash.dll", "splash64.dll" };
-                string ppath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins");
+                string pluginsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins");
 
                 return
-                    Directory.GetFiles(ppath, 
+                    Directory.GetFiles(pluginsPath, 
                           "*.dll", SearchOption.AllDirectories).
                         Where(x => !offlimits.Contains(Path.GetFileName(x), StringComparer.OrdinalIgnoreCase)).
-                        SelectMany(x => LoadPlugin<T>(x, name)).OrderByDescending(x => x.Priority);
+                        SelectMany(x => LoadPlugin<T>(x, interfaceName)).OrderByDescending(x => x.Priority);
             }
             catch (Exception ex)
             {
