@@ -84,15 +84,15 @@ namespace ALService.Tasks
                     return caller;
                 if (CallerSid == null)
                     return "";
-                string s = CallerSid.Value;
+                string callerName = CallerSid.Value;
                 try
                 {
-                    s = new SecurityIdentifier(s).Translate(typeof(NTAccount)).Value;
+                    callerName = new SecurityIdentifier(callerName).Translate(typeof(NTAccount)).Value;
                 }
                 catch
 	            {
                 }
-                return s;
+                return callerName;
             }
         }
 
