@@ -249,7 +249,7 @@ namespace ALService.Contracts
         }
         #endregion
 
-        string log = "userlog.log";
+        string logFileName = "userlog.log";
         public void PrintLog(string entry)
         {
             lock (csLock)
@@ -257,8 +257,8 @@ namespace ALService.Contracts
 
                 try
                 {
-                    var oldcontent = File.Exists(log) ? File.ReadAllText(log) : "";
-                    File.WriteAllText(log, entry+ Environment.NewLine+ Environment.NewLine +  oldcontent);
+                    var oldcontent = File.Exists(logFileName) ? File.ReadAllText(logFileName) : "";
+                    File.WriteAllText(logFileName, entry+ Environment.NewLine+ Environment.NewLine +  oldcontent);
                 }
                 catch (Exception ex)
                 {
