@@ -14,9 +14,9 @@ namespace ALService.Infrastructure
       IntPtr pdi = IntPtr.Zero;
       try
       {
-        // 1073807360 is 0x40010000, DS_IS_FLAT_NAME | DS_RETURN_DNS_NAME: the input is read as a
+        // DS_IS_FLAT_NAME | DS_RETURN_DNS_NAME: the input is read as a
         // NetBIOS name, and the DNS domain name comes back.
-        int num = DsGetDcName("", netbiosName, null, "", (uint) 1073807360, out pdi);
+        int num = DsGetDcName("", netbiosName, null, "", (uint) (DSGETDCNAME_FLAGS.DS_IS_FLAT_NAME | DSGETDCNAME_FLAGS.DS_RETURN_DNS_NAME), out pdi);
         // A nonzero result is a Win32 error code; on failure nothing is read from pdi.
         if ((long) num != 0L)
           throw new Win32Exception(num);
