@@ -42,10 +42,10 @@ namespace ALService.Examination
             }
             catch (Exception error)
             {
-                return (InvestigationResult)report.FinishedWithError(new InvestigationException(error, FailType.Warning));
+                return report.FinishedWithError(new InvestigationException(error, FailType.Warning));
             }
             report.AddText(Resources.ExamineDone);
-            return (InvestigationResult)report.FinishedSuccessfull();
+            return report.FinishedSuccessfull();
         }
 
         public int Priority

@@ -18,7 +18,7 @@ namespace ALService.Infrastructure
         // NetBIOS name, and the DNS domain name comes back.
         int num = DsGetDcName("", netbiosName, null, "", (uint) (DSGETDCNAME_FLAGS.DS_IS_FLAT_NAME | DSGETDCNAME_FLAGS.DS_RETURN_DNS_NAME), out pdi);
         // A nonzero result is a Win32 error code; on failure nothing is read from pdi.
-        if ((long) num != 0L)
+        if (num != 0)
           throw new Win32Exception(num);
         // PtrToStructure copies the strings into managed memory, so DomainName stays valid after
         // the buffer is freed.
