@@ -129,8 +129,7 @@ namespace ALService
                 {
                     if (String.Compare(Path.GetFileName(dllPath), assemblyToFind, true) == 0)
                     {
-                        var assembly = Assembly.LoadFile(dllPath);
-                        return assembly;
+                        return Assembly.LoadFile(dllPath);
                     }
                 }
             }

@@ -129,9 +129,7 @@ namespace ALService
 
                     using (var stream = FileOpenSync(strDataFile, true))
                     {
-                        var settings = this.serializer.ReadObject(stream) as Settings;
-
-                        return settings;
+                        return this.serializer.ReadObject(stream) as Settings;
                     }
                 }
             }
@@ -177,8 +175,7 @@ namespace ALService
 
         private bool ModifyServersSettings(Action<Settings> modifier)
         {
-            var result = this.ModifySettings(modifier);            
-            return result;
+            return this.ModifySettings(modifier);
         }
 
         #region ISettingsManager implementation

@@ -23,8 +23,7 @@ namespace ALService.Infrastructure
         // PtrToStructure copies the strings into managed memory, so DomainName stays valid after
         // the buffer is freed.
         di = (DOMAIN_CONTROLLER_INFO) Marshal.PtrToStructure(pdi, typeof (DOMAIN_CONTROLLER_INFO));
-        string domainName = di.DomainName;
-        return domainName;
+        return di.DomainName;
       }
       finally
       {
@@ -37,8 +36,7 @@ namespace ALService.Infrastructure
     public static string ToUserPrincipalName(this NTAccount account)
     {
       string[] strArray = account.Value.Split('\\');
-      string str = strArray[1];
-      return str + "@" + NTAccountHelper.GetFQDNFromNetbios(strArray[0]);
+      return strArray[1] + "@" + NTAccountHelper.GetFQDNFromNetbios(strArray[0]);
     }
 
     [DllImport("Netapi32.dll", CharSet = CharSet.Auto, SetLastError = true)]

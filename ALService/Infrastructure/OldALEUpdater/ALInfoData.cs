@@ -302,8 +302,7 @@ namespace ALService.Infrastructure.OldALEUpdater
                 foreach (SearchResult dcSr in dcSearcher.FindAll())
                     {
                     // Each server found under the site becomes a separate DC entry.
-                    ManagedObject res = create((string) dcSr.Properties["dNSHostName"][0], OldALEManagedObjectTypes.DC);
-                    yield return res;
+                    yield return create((string) dcSr.Properties["dNSHostName"][0], OldALEManagedObjectTypes.DC);
                     }
             }
 
@@ -395,8 +394,7 @@ namespace ALService.Infrastructure.OldALEUpdater
                     // Settings.ManagedObjects.
                     var mon_objs = this.ReadString(reader);
 
-                    var obj_count = 0u;
-                    obj_count = reader.ReadUInt32();
+                    var obj_count = reader.ReadUInt32();
 
                     // Records have to be read one after another; each one's length depends on the
                     // data before it.

@@ -14,8 +14,7 @@ namespace ALService.Infrastructure.OldALEUpdater
             UInt32 length = reader.ReadUInt32();
             if (length > 8192)
                 throw new Exception("Wrong alinfo.bin format");
-            Byte[] bytes = reader.ReadBytes((Int32)length * sizeof(Char));
-            return Encoding.Unicode.GetString(bytes);
+            return Encoding.Unicode.GetString(reader.ReadBytes((Int32)length * sizeof(Char)));
         }
 
         protected DateTime ReadDate(BinaryReader reader)
