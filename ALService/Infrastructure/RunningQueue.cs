@@ -20,38 +20,38 @@ namespace ALService.Infrastructure
             while (queueIsNotEmpty.WaitOne())
             {
                 var actionsCount = 0;
-                lock (threads)
+                lock (actions)
                 {
                     // The event is reset under the lock so an Enqueue arriving later sets it again
                     // and no action is missed.
-                    actionsCount = threads.Count;
+                    actionsCount = actions.Count;
                     queueIsNotEmpty.Reset();
                 }
 
                 while (actionsCount > 0)
                 {
                     Action action;
-                    lock (threads)
-                        action = threads.Dequeue();
+                    lock (actions)
+                        action = actions.Dequeue();
                     // Runs outside the lock so actions can enqueue more work; an exception thrown
                     // here ends the loop thread and stops the queue for good.
                     action();
-                    lock (threads)
-                        actionsCount = threads.Count;
+                    lock (actions)
+                        actionsCount = actions.Count;
                 }
             }
         }
 
         public void Enqueue(Action action)
         {
-            lock (threads)
+            lock (actions)
             {
-                threads.Enqueue(action);
+                actions.Enqueue(action);
                 queueIsNotEmpty.Set();
             }
         }
 
-        private Queue<Action> threads = new Queue<Action>();
+        private Queue<Action> actions = new Queue<Action>();
         private readonly EventWaitHandle queueIsNotEmpty = new ManualResetEvent(false);
     }
 }
