@@ -15,7 +15,7 @@ namespace ALService
     public class TraceLog:ITraceLog
     {
         static TraceLog instance = null;
-        static readonly object obj = new object();
+        static readonly object instanceLock = new object();
 
         TraceLog()
         {            
@@ -29,7 +29,7 @@ namespace ALService
         {
             get
             {
-                lock (obj)
+                lock (instanceLock)
                 {
                     if (instance == null)
                     {
