@@ -48,11 +48,11 @@ namespace ALService
 
                     PrintConsoleInfo("Alservice creation...");
 
-                    var sp = new ALService();
+                    var service = new ALService();
                     
                     PrintConsoleInfo("Alservice instance created");
 
-                    sp.StartConsole(args);
+                    service.StartConsole(args);
                     {
                         Console.WriteLine("Press any key to stop alservice...");
                         // With -onstartdebug the service is stopped right after start, without
@@ -65,7 +65,7 @@ namespace ALService
 
                     Console.WriteLine("Stopping...");
 
-                    sp.StopConsole();
+                    service.StopConsole();
                 }
                 catch (Exception ex)
                 {
