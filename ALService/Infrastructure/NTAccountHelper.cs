@@ -16,10 +16,10 @@ namespace ALService.Infrastructure
       {
         // DS_IS_FLAT_NAME | DS_RETURN_DNS_NAME: the input is read as a
         // NetBIOS name, and the DNS domain name comes back.
-        int num = DsGetDcName("", netbiosName, null, "", (uint) (DSGETDCNAME_FLAGS.DS_IS_FLAT_NAME | DSGETDCNAME_FLAGS.DS_RETURN_DNS_NAME), out pdi);
+        int result = DsGetDcName("", netbiosName, null, "", (uint) (DSGETDCNAME_FLAGS.DS_IS_FLAT_NAME | DSGETDCNAME_FLAGS.DS_RETURN_DNS_NAME), out pdi);
         // A nonzero result is a Win32 error code; on failure nothing is read from pdi.
-        if (num != 0)
-          throw new Win32Exception(num);
+        if (result != 0)
+          throw new Win32Exception(result);
         // PtrToStructure copies the strings into managed memory, so DomainName stays valid after
         // the buffer is freed.
         di = (DOMAIN_CONTROLLER_INFO) Marshal.PtrToStructure(pdi, typeof (DOMAIN_CONTROLLER_INFO));
@@ -35,8 +35,8 @@ namespace ALService.Infrastructure
 
     public static string ToUserPrincipalName(this NTAccount account)
     {
-      string[] strArray = account.Value.Split('\\');
-      return strArray[1] + "@" + NTAccountHelper.GetFQDNFromNetbios(strArray[0]);
+      string[] parts = account.Value.Split('\\');
+      return parts[1] + "@" + NTAccountHelper.GetFQDNFromNetbios(parts[0]);
     }
 
     [DllImport("Netapi32.dll", CharSet = CharSet.Auto, SetLastError = true)]
