@@ -90,8 +90,8 @@ namespace ALService.Examination.Helpers
             {
                 // A trailing or doubled backslash yields empty parts, which are skipped; for an
                 // empty Path, Name is null.
-                var ar = Path.Split('\\');
-                return ar.LastOrDefault(x => !string.IsNullOrEmpty(x));
+                var parts = Path.Split('\\');
+                return parts.LastOrDefault(x => !string.IsNullOrEmpty(x));
             }
         }
         public RegistryHive Hive { get; private set; }
