@@ -10,8 +10,8 @@ namespace ALService.Examination.Helpers
     public interface IRegistryKey
     {
         String Name { get; }
-        String GetValue(String p);
-        IRegistryKey OpenSubKey(String p);
+        String GetValue(String valueName);
+        IRegistryKey OpenSubKey(String subKeyName);
         String[] GetSubKeyNames();
         String[] GetValueNames();
     }

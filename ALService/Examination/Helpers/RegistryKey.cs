@@ -12,16 +12,16 @@ namespace ALService.Examination.Helpers
                 return Key.Name;
             }
         }
-        public string GetValue(string p)
+        public string GetValue(string valueName)
         {
             // Non-string values make this cast throw; a missing value gives null.
-            return (string)Key.GetValue(p);
+            return (string)Key.GetValue(valueName);
         }
 
-        public IRegistryKey OpenSubKey(string p)
+        public IRegistryKey OpenSubKey(string subKeyName)
         {
             // If the subkey does not exist, the wrapped Key is null and later calls on it throw.
-            return new RegistryKey(Key.OpenSubKey(p));
+            return new RegistryKey(Key.OpenSubKey(subKeyName));
         }
         
         public string[] GetSubKeyNames()

@@ -28,20 +28,20 @@ namespace ALService.Examination.Helpers
             return new WMIRegistryKey(registryHive, "", classInstance);
         }
         private ManagementClass classInstance;
-        public IRegistryKey OpenSubKey(string p)
+        public IRegistryKey OpenSubKey(string subKeyName)
         {
             // Keys opened from the base key have an empty Path, so the child path is just the
             // name; joining would give a leading backslash.
-            return new WMIRegistryKey(Hive, string.IsNullOrEmpty(Path) ? p : Path + @"\" + p, classInstance);
+            return new WMIRegistryKey(Hive, string.IsNullOrEmpty(Path) ? subKeyName : Path + @"\" + subKeyName, classInstance);
         }
-        public string GetValue(string p)
+        public string GetValue(string valueName)
         {
             ManagementBaseObject inParams = classInstance.GetMethodParameters("GetStringValue");
             // RegistryHive values are the Windows HKEY handle values, so the cast gives the
             // hDefKey the provider expects.
             inParams["hDefKey"] = (uint)Hive;
             inParams["sSubKeyName"] = Path;
-            inParams["sValueName"] = p;
+            inParams["sValueName"] = valueName;
             ManagementBaseObject outParams = classInstance.InvokeMethod("GetStringValue", inParams, null);
             // A nonzero ReturnValue is a Windows error code, such as a missing key or value, and
             // is turned into an exception.

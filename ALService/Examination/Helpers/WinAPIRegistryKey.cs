@@ -125,16 +125,16 @@ namespace ALService.Examination.Helpers
         /// call reads the data. The buffer is sized in characters from a byte count, which only
         /// over-allocates for Unicode text.
         /// </summary>
-        public string GetValue(string p)
+        public string GetValue(string valueName)
         {
             var lpType = RegType.REG_NONE;
             var data = new StringBuilder();
             int lpcbData = 0;
             // The result of the sizing call is overwritten; only the second call's result is
             // checked.
-            var lresult = RegQueryValueEx(Handle, p, IntPtr.Zero, ref lpType, data, ref lpcbData);
+            var lresult = RegQueryValueEx(Handle, valueName, IntPtr.Zero, ref lpType, data, ref lpcbData);
             data = new StringBuilder(lpcbData);
-            lresult = RegQueryValueEx(Handle, p, IntPtr.Zero, ref lpType, data, ref lpcbData);
+            lresult = RegQueryValueEx(Handle, valueName, IntPtr.Zero, ref lpType, data, ref lpcbData);
             if (lresult != 0)
             {
                 throw ALService.GetExceptionForWin32Error(lresult);
@@ -158,12 +158,12 @@ namespace ALService.Examination.Helpers
             return new WinAPIRegistryKey(phKResult);
         }
 
-        public IRegistryKey OpenSubKey(string p)
+        public IRegistryKey OpenSubKey(string subKeyName)
         {
             var phKResult = 0;
             var result = RegOpenKey(
                 Handle,
-                p,
+                subKeyName,
                 ref phKResult);
             if (result != 0)
             {
