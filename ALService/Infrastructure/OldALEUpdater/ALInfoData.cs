@@ -151,40 +151,40 @@ namespace ALService.Infrastructure.OldALEUpdater
 
         void ReadSecuritySettings(BinaryReader reader, List<SecurityEntity> securityEntities)
             {
-            int all_count = reader.ReadInt32();
+            int roleCount = reader.ReadInt32();
             // The default roles are replaced only when the file contains at least one role.
-            if (all_count != 0)
+            if (roleCount != 0)
                 securityEntities.Clear();
 
-            for (int all_idx = 0; all_idx < all_count; all_idx++)
+            for (int roleIndex = 0; roleIndex < roleCount; roleIndex++)
                 {
-                string elem_name = this.ReadString(reader);
+                string roleName = this.ReadString(reader);
                 // The old Helpdesk role is renamed to the current role name.
-                if (this.equals(elem_name, "Helpdesk"))
+                if (this.equals(roleName, "Helpdesk"))
                     {
-                    elem_name = "HelpDeskOperators";
+                    roleName = "HelpDeskOperators";
                     }
 
                 bool readitems = true;
                 // Self-service members are still read so the file stays aligned, but they are
                 // never added.
-                if (this.equals(elem_name, "Self-service"))
+                if (this.equals(roleName, "Self-service"))
                     {
                     readitems = false;
                     }
 
-                int elem_items_count = reader.ReadInt32();
-                for (int item = 0; item < elem_items_count; item++)
+                int memberCount = reader.ReadInt32();
+                for (int item = 0; item < memberCount; item++)
                     {
                     var sid = this.ReadString(reader);
 
-                    var se = new SecurityEntity();
-                    se.Role = elem_name;
-                    se.Sid = sid;
+                    var entity = new SecurityEntity();
+                    entity.Role = roleName;
+                    entity.Sid = sid;
 
                     if (readitems)
                         {
-                        securityEntities.Add(se);
+                        securityEntities.Add(entity);
                         }
                     }
                 }
@@ -235,18 +235,18 @@ namespace ALService.Infrastructure.OldALEUpdater
                 }
             }
 
-        IEnumerable<ManagedObject> ParseMonitoredObject(string str)
+        IEnumerable<ManagedObject> ParseMonitoredObject(string entry)
             {
-            if (string.IsNullOrEmpty(str)) return new List<ManagedObject>();
+            if (string.IsNullOrEmpty(entry)) return new List<ManagedObject>();
 
             // Each entry has the form type;name;domainObject;sites. An entry with fewer than four
             // fields throws, which FillMonitoredObjects catches, so the remaining objects are
             // lost.
-            var taggedString = str.Split(new char[] { ';' }).ToArray();
-            var type = taggedString[0];
-            var name = taggedString[1];
-            var domainObject = taggedString[2];
-            var sites = taggedString[3];
+            var fields = entry.Split(new char[] { ';' }).ToArray();
+            var type = fields[0];
+            var name = fields[1];
+            var domainObject = fields[2];
+            var sites = fields[3];
             if (this.equals(type, "dc"))
                 {
                 return this.CreateObjects(name, OldALEManagedObjectTypes.DC);
@@ -326,14 +326,14 @@ namespace ALService.Infrastructure.OldALEUpdater
             return sb.ToString();
             }
 
-        void FillMonitoredObjects(string str)
+        void FillMonitoredObjects(string monitoredObjects)
             {
             try
                 {
                 var manObjects = this.Settings.ManagedObjects;
                 // ToList forces the lazy directory lookups to run inside the try, so a failed
                 // lookup is logged rather than thrown.
-                str
+                monitoredObjects
                     .Split(',')
                     .SelectMany(this.ParseMonitoredObject)
                     .ToList()
@@ -372,9 +372,9 @@ namespace ALService.Infrastructure.OldALEUpdater
 
         internal override void Parse()
             {
-            using (var  rdr = new MemoryStream(this.bytes))
+            using (var  stream = new MemoryStream(this.bytes))
                 {
-                using (BinaryReader reader = new BinaryReader(rdr))
+                using (BinaryReader reader = new BinaryReader(stream))
                     {
                     var magic = reader.ReadUInt32();
                     this.version = 0;
@@ -382,7 +382,7 @@ namespace ALService.Infrastructure.OldALEUpdater
                         {
                         // Files without the magic value are read again from the first byte as
                         // version 0.
-                        rdr.Seek(0, SeekOrigin.Begin);
+                        stream.Seek(0, SeekOrigin.Begin);
                         }
                     else
                         {
