@@ -100,7 +100,7 @@ namespace ALService.Examination.Helpers
             var className = new StringBuilder();
             int classLen = 0;
             int subKeyCount, maxSubKeyLen, maxClassLen, valueCount, 
-                maxValueNameLen, maxValueLen, securityDescriptor;
+                maxValueNameLen, maxValueLen, securityDescriptorLen;
             
             RegQueryInfoKey(Handle,
                 className,
@@ -112,7 +112,7 @@ namespace ALService.Examination.Helpers
                 out valueCount,
                 out maxValueNameLen,
                 out maxValueLen,
-                out securityDescriptor,
+                out securityDescriptorLen,
                 IntPtr.Zero);
             // Longest subkey name in characters, without the terminating null; GetSubKeyNames adds
             // one for it.
@@ -181,13 +181,13 @@ namespace ALService.Examination.Helpers
         {
             var names = new List<string>();
             int index = 0;
-            int count = MaxKeySize + 1;
+            int nameLength = MaxKeySize + 1;
             var sb = new StringBuilder(MaxKeySize + 1);
-            while (RegEnumKeyEx(Handle, index, sb, ref count, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero) == 0)
+            while (RegEnumKeyEx(Handle, index, sb, ref nameLength, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero) == 0)
             {
                 names.Add(sb.ToString());
                 index++;
-                count = MaxKeySize + 1;
+                nameLength = MaxKeySize + 1;
             }
             return names.ToArray();
         }
