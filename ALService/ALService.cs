@@ -58,9 +58,9 @@ namespace ALService
 
         #endregion
 
-        internal static Exception GetExceptionForWin32Error(int res)
+        internal static Exception GetExceptionForWin32Error(int error)
         {
-            return Policy.GetExceptionForWin32Error(res);
+            return Policy.GetExceptionForWin32Error(error);
         }
 
         /// <summary>
@@ -220,13 +220,13 @@ namespace ALService
                 ILManager.Instance.Save(false);
                 ALInfo.Instance.Save();
                 SessionManager.Instance.Save();
-                var target = SettingsManager.Instance.ManagedObjectsList;
-                if (target != null)
+                var managedObjects = SettingsManager.Instance.ManagedObjectsList;
+                if (managedObjects != null)
                 {
                     // Locked so no other holder of the list is using it while it is disposed.
-                    lock (target)
+                    lock (managedObjects)
                     {
-                        target.Dispose();
+                        managedObjects.Dispose();
                     }
                 }
             }
