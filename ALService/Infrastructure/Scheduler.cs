@@ -92,16 +92,16 @@ namespace ALService.Infrastructure
 
         public int GetSessionElemId(int taskId)
         {
-            int res;
+            int elemId;
             Task task;
             lock (tasks)
             {
                 task = allTasks.ContainsKey(taskId) ? allTasks[taskId] : null;
                 // Returns -1 when the task is unknown or has no session.
-                res = task != null && task.Session != null ? task.Session.Id : -1;
+                elemId = task != null && task.Session != null ? task.Session.Id : -1;
             }
 
-            return res;
+            return elemId;
         }
 
         public int AddTask(TaskTypes tt, string ALObjSID, string additionalParameter, string callerSid)
