@@ -258,12 +258,12 @@ namespace ALService
         {
             TraceLog.Instance.TraceInformation(TraceSubsystem.Core, "Adding object {0}", name);
 
-            var obj = new ManagedObject { Kind = type, Name = name };
+            var managedObject = new ManagedObject { Kind = type, Name = name };
 
             // The in-memory list is updated even when persisting the object then fails.
-            this.ManagedObjectsList.AddObject(obj);
+            this.ManagedObjectsList.AddObject(managedObject);
 
-            return this.ModifyServersSettings(settings => settings.ManagedObjects.Add(obj));
+            return this.ModifyServersSettings(settings => settings.ManagedObjects.Add(managedObject));
         }
 
         public bool RemoveManagedObject(ManagedObjectTypes type, string name)
