@@ -358,8 +358,8 @@ namespace ALService
             {
                 try
                 {
-                    var key = DB_Utils.GetOrCreateWorkedRegistryKey("EllaVan\\"+Resources.ProductCode,Registry.LocalMachine).ToString();
-                    return (SubsystemCodes)Registry.GetValue(key,
+                    var keyName = DB_Utils.GetOrCreateWorkedRegistryKey("EllaVan\\"+Resources.ProductCode,Registry.LocalMachine).ToString();
+                    return (SubsystemCodes)Registry.GetValue(keyName,
                                                              "trace_settings",
                                                              SubsystemCodes.Default);
                 }
