@@ -107,8 +107,8 @@ namespace ALService
             {
                 if (stopwatch != null)
                 {
-                    var str = String.Format(format, objects);
-                    Console.WriteLine("{0} : {1}", stopwatch.Elapsed, str);
+                    var message = String.Format(format, objects);
+                    Console.WriteLine("{0} : {1}", stopwatch.Elapsed, message);
                 }
             }
         }
