@@ -48,11 +48,11 @@ namespace ALService
 
                     PrintConsoleInfo("Alservice creation...");
 
-                    var sp = new ALService();
+                    var service = new ALService();
                     
                     PrintConsoleInfo("Alservice instance created");
 
-                    sp.StartConsole(args);
+                    service.StartConsole(args);
                     {
                         Console.WriteLine("Press any key to stop alservice...");
                         // With -onstartdebug the service is stopped right after start, without
@@ -65,7 +65,7 @@ namespace ALService
 
                     Console.WriteLine("Stopping...");
 
-                    sp.StopConsole();
+                    service.StopConsole();
                 }
                 catch (Exception ex)
                 {
@@ -107,8 +107,8 @@ namespace ALService
             {
                 if (stopwatch != null)
                 {
-                    var str = String.Format(format, objects);
-                    Console.WriteLine("{0} : {1}", stopwatch.Elapsed, str);
+                    var message = String.Format(format, objects);
+                    Console.WriteLine("{0} : {1}", stopwatch.Elapsed, message);
                 }
             }
         }
@@ -129,8 +129,7 @@ namespace ALService
                 {
                     if (String.Compare(Path.GetFileName(dllPath), assemblyToFind, true) == 0)
                     {
-                        var assembly = Assembly.LoadFile(dllPath);
-                        return assembly;
+                        return Assembly.LoadFile(dllPath);
                     }
                 }
             }

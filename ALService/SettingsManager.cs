@@ -129,9 +129,7 @@ namespace ALService
 
                     using (var stream = FileOpenSync(strDataFile, true))
                     {
-                        var settings = this.serializer.ReadObject(stream) as Settings;
-
-                        return settings;
+                        return this.serializer.ReadObject(stream) as Settings;
                     }
                 }
             }
@@ -177,8 +175,7 @@ namespace ALService
 
         private bool ModifyServersSettings(Action<Settings> modifier)
         {
-            var result = this.ModifySettings(modifier);            
-            return result;
+            return this.ModifySettings(modifier);
         }
 
         #region ISettingsManager implementation
@@ -261,12 +258,12 @@ namespace ALService
         {
             TraceLog.Instance.TraceInformation(TraceSubsystem.Core, "Adding object {0}", name);
 
-            var obj = new ManagedObject { Kind = type, Name = name };
+            var managedObject = new ManagedObject { Kind = type, Name = name };
 
             // The in-memory list is updated even when persisting the object then fails.
-            this.ManagedObjectsList.AddObject(obj);
+            this.ManagedObjectsList.AddObject(managedObject);
 
-            return this.ModifyServersSettings(settings => settings.ManagedObjects.Add(obj));
+            return this.ModifyServersSettings(settings => settings.ManagedObjects.Add(managedObject));
         }
 
         public bool RemoveManagedObject(ManagedObjectTypes type, string name)

@@ -15,7 +15,7 @@ namespace ALService
     public class TraceLog:ITraceLog
     {
         static TraceLog instance = null;
-        static readonly object obj = new object();
+        static readonly object instanceLock = new object();
 
         TraceLog()
         {            
@@ -29,7 +29,7 @@ namespace ALService
         {
             get
             {
-                lock (obj)
+                lock (instanceLock)
                 {
                     if (instance == null)
                     {
@@ -358,8 +358,8 @@ namespace ALService
             {
                 try
                 {
-                    var key = DB_Utils.GetOrCreateWorkedRegistryKey("EllaVan\\"+Resources.ProductCode,Registry.LocalMachine).ToString();
-                    return (SubsystemCodes)Registry.GetValue(key,
+                    var keyName = DB_Utils.GetOrCreateWorkedRegistryKey("EllaVan\\"+Resources.ProductCode,Registry.LocalMachine).ToString();
+                    return (SubsystemCodes)Registry.GetValue(keyName,
                                                              "trace_settings",
                                                              SubsystemCodes.Default);
                 }

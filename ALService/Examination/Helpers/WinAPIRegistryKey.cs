@@ -100,7 +100,7 @@ namespace ALService.Examination.Helpers
             var className = new StringBuilder();
             int classLen = 0;
             int subKeyCount, maxSubKeyLen, maxClassLen, valueCount, 
-                maxValueNameLen, maxValueLen, securityDescriptor;
+                maxValueNameLen, maxValueLen, securityDescriptorLen;
             
             RegQueryInfoKey(Handle,
                 className,
@@ -112,7 +112,7 @@ namespace ALService.Examination.Helpers
                 out valueCount,
                 out maxValueNameLen,
                 out maxValueLen,
-                out securityDescriptor,
+                out securityDescriptorLen,
                 IntPtr.Zero);
             // Longest subkey name in characters, without the terminating null; GetSubKeyNames adds
             // one for it.
@@ -125,16 +125,16 @@ namespace ALService.Examination.Helpers
         /// call reads the data. The buffer is sized in characters from a byte count, which only
         /// over-allocates for Unicode text.
         /// </summary>
-        public string GetValue(string p)
+        public string GetValue(string valueName)
         {
             var lpType = RegType.REG_NONE;
             var data = new StringBuilder();
             int lpcbData = 0;
             // The result of the sizing call is overwritten; only the second call's result is
             // checked.
-            var lresult = RegQueryValueEx(Handle, p, IntPtr.Zero, ref lpType, data, ref lpcbData);
+            var lresult = RegQueryValueEx(Handle, valueName, IntPtr.Zero, ref lpType, data, ref lpcbData);
             data = new StringBuilder(lpcbData);
-            lresult = RegQueryValueEx(Handle, p, IntPtr.Zero, ref lpType, data, ref lpcbData);
+            lresult = RegQueryValueEx(Handle, valueName, IntPtr.Zero, ref lpType, data, ref lpcbData);
             if (lresult != 0)
             {
                 throw ALService.GetExceptionForWin32Error(lresult);
@@ -158,12 +158,12 @@ namespace ALService.Examination.Helpers
             return new WinAPIRegistryKey(phKResult);
         }
 
-        public IRegistryKey OpenSubKey(string p)
+        public IRegistryKey OpenSubKey(string subKeyName)
         {
             var phKResult = 0;
             var result = RegOpenKey(
                 Handle,
-                p,
+                subKeyName,
                 ref phKResult);
             if (result != 0)
             {
@@ -181,13 +181,13 @@ namespace ALService.Examination.Helpers
         {
             var names = new List<string>();
             int index = 0;
-            int count = MaxKeySize + 1;
+            int nameLength = MaxKeySize + 1;
             var sb = new StringBuilder(MaxKeySize + 1);
-            while (RegEnumKeyEx(Handle, index, sb, ref count, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero) == 0)
+            while (RegEnumKeyEx(Handle, index, sb, ref nameLength, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero) == 0)
             {
                 names.Add(sb.ToString());
                 index++;
-                count = MaxKeySize + 1;
+                nameLength = MaxKeySize + 1;
             }
             return names.ToArray();
         }
