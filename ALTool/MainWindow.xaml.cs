@@ -48,7 +48,7 @@ namespace ALTool
 		private System.Windows.Controls.ComboBoxItem examineComboItem;
 		private System.Windows.Controls.ComboBoxItem examineOnComboItem;
 		private bool disposed;
-		private ALTool.Clients.SchedulerServiceClient schedulerClent = new ALTool.Clients.SchedulerServiceClient();
+		private ALTool.Clients.SchedulerServiceClient schedulerClient = new ALTool.Clients.SchedulerServiceClient();
 		/// <summary>
 		/// 30 seconds is 30000 ms. The timer first fires 30000 ms after creation and then every
 		/// 30000 ms.
@@ -169,7 +169,7 @@ namespace ALTool
 				{
 					"ALE"
 				}, false, true, version.Major, version.Minor);
-				this.examinClient = new ALTool.Clients.ExaminationClient(this.schedulerClent, this.Dispatcher, this);
+				this.examinClient = new ALTool.Clients.ExaminationClient(this.schedulerClient, this.Dispatcher, this);
 				this.tabs = new TabCollection(this.examinClient, this, this.tabControl);
 				this.tabControl.Items.Clear();
 				this.tabControl.ItemsSource = this.tabs;
@@ -341,8 +341,8 @@ namespace ALTool
 			Monitor.Enter(this.alObjsCollection);
 			try
 			{
-				ALObjData aLObjData = this.alObjsCollection.FirstOrDefault((ALObjData x) => x.Sid == sid);
-				if (aLObjData == null)
+				ALObjData alObj = this.alObjsCollection.FirstOrDefault((ALObjData x) => x.Sid == sid);
+				if (alObj == null)
 				{
 					result = false;
 				}
@@ -350,7 +350,7 @@ namespace ALTool
 				{
 					// An account can be examined only when it has a workstation and no examination
 					// is already running for it. Unknown SIDs give false.
-					result = (this.alObjsCollection.Any((ALObjData x) => x.Sid == sid && !string.IsNullOrEmpty(x.Workstation)) && !this.ExaminingNow(aLObjData));
+					result = (this.alObjsCollection.Any((ALObjData x) => x.Sid == sid && !string.IsNullOrEmpty(x.Workstation)) && !this.ExaminingNow(alObj));
 				}
 			}
 			finally
@@ -583,11 +583,11 @@ namespace ALTool
 		{
 			// When called from an ExamineControl, every control showing the same SID is acted on,
 			// not only the sender.
-			IEnumerable<ALObjData> enumerable = (sender is ExamineControl) ? ((from x in this.tabs.GetControlsBySid((sender as ExamineControl).AlObj.Sid)
+			IEnumerable<ALObjData> targets = (sender is ExamineControl) ? ((from x in this.tabs.GetControlsBySid((sender as ExamineControl).AlObj.Sid)
 			select x.AlObj).ToList<ALObjData>()) : this.GetCurrentTabAlObjects();
-			foreach (ALObjData current in enumerable)
+			foreach (ALObjData current in targets)
 			{
-				this.schedulerClent.AddTask(TaskTypes.Unlock, current.Sid, null);
+				this.schedulerClient.AddTask(TaskTypes.Unlock, current.Sid, null);
 				this.tabs.ActivateExamineControl(current);
 				this.tabs.SwitchToUser(current.Sid);
 			}
@@ -595,9 +595,9 @@ namespace ALTool
 
 		internal void ButtonResetPasswordClick(object sender, RoutedEventArgs e)
 		{
-			IEnumerable<ALObjData> enumerable = (sender is ExamineControl) ? ((from x in this.tabs.GetControlsBySid((sender as ExamineControl).AlObj.Sid)
+			IEnumerable<ALObjData> targets = (sender is ExamineControl) ? ((from x in this.tabs.GetControlsBySid((sender as ExamineControl).AlObj.Sid)
 			select x.AlObj).ToList<ALObjData>()) : this.GetCurrentTabAlObjects();
-			foreach (ALObjData current in enumerable)
+			foreach (ALObjData current in targets)
 			{
 				ClassRPParams classRPParams;
 				string fullName = current.FullName;
@@ -612,14 +612,14 @@ namespace ALTool
 				{
 					// The tasks are queued in this order: reset, then unlock, then expire at next
 					// logon.
-					this.schedulerClent.AddTask(TaskTypes.PasswordReset, current.Sid, classRPParams.Password);
+					this.schedulerClient.AddTask(TaskTypes.PasswordReset, current.Sid, classRPParams.Password);
 					if (classRPParams.Unlock)
 					{
-						this.schedulerClent.AddTask(TaskTypes.Unlock, current.Sid, null);
+						this.schedulerClient.AddTask(TaskTypes.Unlock, current.Sid, null);
 					}
 					if (classRPParams.ExpirePassword)
 					{
-						this.schedulerClent.AddTask(TaskTypes.NextLogonPwdReset, current.Sid, null);
+						this.schedulerClient.AddTask(TaskTypes.NextLogonPwdReset, current.Sid, null);
 					}
 					this.tabs.ActivateExamineControl(current);
 					this.tabs.SwitchToUser(current.Sid);
@@ -659,10 +659,10 @@ namespace ALTool
 			}
 		}
 
-		private static bool IsItemSelected(ALObjData item, IEnumerable<ALObjData> selIt)
+		private static bool IsItemSelected(ALObjData item, IEnumerable<ALObjData> selectedItems)
 		{
 			// SIDs are compared case-insensitively.
-			return selIt.Any((ALObjData selItem) => string.Compare(item.Sid, selItem.Sid, true) == 0);
+			return selectedItems.Any((ALObjData selItem) => string.Compare(item.Sid, selItem.Sid, true) == 0);
 		}
 
 		private void ReportServiceUnavailable(Exception ex)
@@ -684,11 +684,11 @@ namespace ALTool
 				System.Windows.Controls.ListViewItem listViewItem = sender as System.Windows.Controls.ListViewItem;
 				if (listViewItem != null)
 				{
-					ALObjData aLObjData = listViewItem.DataContext as ALObjData;
-					if (aLObjData != null && this.examinClient.HasDetails(aLObjData))
+					ALObjData alObj = listViewItem.DataContext as ALObjData;
+					if (alObj != null && this.examinClient.HasDetails(alObj))
 					{
-						this.tabs.ActivateExamineControl(aLObjData);
-						this.tabs.SwitchToUser(aLObjData.Sid);
+						this.tabs.ActivateExamineControl(alObj);
+						this.tabs.SwitchToUser(alObj.Sid);
 					}
 				}
 			}
@@ -705,30 +705,30 @@ namespace ALTool
 		internal void ListViewAccountsSelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			this.examineComboBox.IsEnabled = (this.listViewAccounts.SelectedItems.Count != 0);
-			List<ALObjData> list = this.ObjectsToExamine.ToList<ALObjData>();
-			List<ALObjData> list2 = this.ObjectsToDetails.ToList<ALObjData>();
+			List<ALObjData> examinable = this.ObjectsToExamine.ToList<ALObjData>();
+			List<ALObjData> withDetails = this.ObjectsToDetails.ToList<ALObjData>();
 			System.Windows.Controls.ComboBoxItem comboBoxItem = this.examineComboItem;
 			System.Windows.Controls.ComboBoxItem comboBoxItem2 = this.examineOnComboItem;
-			List<ALObjData> list3 = (from x in this.GetCurrentTabAlObjects()
+			List<ALObjData> examinableOn = (from x in this.GetCurrentTabAlObjects()
 			where !this.ExaminingNow(x)
 			select x).ToList<ALObjData>();
-			comboBoxItem.IsEnabled = (list.Count != 0);
-			comboBoxItem2.IsEnabled = (list3.Count != 0);
+			comboBoxItem.IsEnabled = (examinable.Count != 0);
+			comboBoxItem2.IsEnabled = (examinableOn.Count != 0);
 			this.examineButton.IsEnabled = (comboBoxItem.IsEnabled || comboBoxItem2.IsEnabled);
-			this.menuItemViewDetails.IsEnabled = (this.menuItemDetails.IsEnabled = (this.detailsButton.IsEnabled = (list2.Count != 0)));
-			List<ALObjData> list4 = this.listViewAccounts.SelectedItems.Cast<ALObjData>().ToList<ALObjData>();
+			this.menuItemViewDetails.IsEnabled = (this.menuItemDetails.IsEnabled = (this.detailsButton.IsEnabled = (withDetails.Count != 0)));
+			List<ALObjData> selected = this.listViewAccounts.SelectedItems.Cast<ALObjData>().ToList<ALObjData>();
 			this.menuItemExamine.IsEnabled = comboBoxItem.IsEnabled;
-			this.menuItemUnlock.IsEnabled = list4.Any((ALObjData x) => x.IsLockedOut.GetValueOrDefault() && x.IsLockedOut.HasValue);
-			bool flag = this.listViewAccounts.SelectedItems.Count != 0;
-			this.menuItemResetPwd.IsEnabled = flag;
-			this.buttonUnlock.IsEnabled = flag;
-			this.buttonRemove.IsEnabled = flag;
-			this.buttonResetPassword.IsEnabled = flag;
-			this.menuItemExamineOn.IsEnabled = (list3.Count != 0);
+			this.menuItemUnlock.IsEnabled = selected.Any((ALObjData x) => x.IsLockedOut.GetValueOrDefault() && x.IsLockedOut.HasValue);
+			bool anySelected = this.listViewAccounts.SelectedItems.Count != 0;
+			this.menuItemResetPwd.IsEnabled = anySelected;
+			this.buttonUnlock.IsEnabled = anySelected;
+			this.buttonRemove.IsEnabled = anySelected;
+			this.buttonResetPassword.IsEnabled = anySelected;
+			this.menuItemExamineOn.IsEnabled = (examinableOn.Count != 0);
 			// Remove is unavailable while an examine tab is selected.
-			this.menuItemRemove.IsEnabled = (flag && !(this.tabControl.SelectedItem is ExamineTabItem));
+			this.menuItemRemove.IsEnabled = (anySelected && !(this.tabControl.SelectedItem is ExamineTabItem));
 			// Unlock stays disabled unless at least one selected account is locked out.
-			if (flag && !this.listViewAccounts.SelectedItems.Cast<ALObjData>().Any((ALObjData x) => x.IsLockedOut.GetValueOrDefault() && x.IsLockedOut.HasValue))
+			if (anySelected && !this.listViewAccounts.SelectedItems.Cast<ALObjData>().Any((ALObjData x) => x.IsLockedOut.GetValueOrDefault() && x.IsLockedOut.HasValue))
 			{
 				this.buttonUnlock.IsEnabled = false;
 			}
@@ -761,17 +761,17 @@ namespace ALTool
 			}
 			try
 			{
-				Timer obj;
+				Timer refreshTimer;
 				// Monitor is reentrant, so this second Enter on the same timer object succeeds on
 				// the thread that already holds it. Each Enter is matched by its own Exit.
-				Monitor.Enter(obj = this.tmrAutorefresh);
+				Monitor.Enter(refreshTimer = this.tmrAutorefresh);
 				try
 				{
 					this.aic.SubscribeOnALInfo();
 				}
 				finally
 				{
-					Monitor.Exit(obj);
+					Monitor.Exit(refreshTimer);
 				}
 			}
 			catch (Exception ex)
@@ -802,24 +802,24 @@ namespace ALTool
 
 		private void Examine(string compName, IEnumerable<ALObjData> objs)
 		{
-			List<ExamineControl> list = (from x in objs
+			List<ExamineControl> controls = (from x in objs
 			select this.tabs.ActivateExamineControl(x)).ToList<ExamineControl>();
 			// WaitForObject is set on every control before any examination starts.
-			list.ForEach(delegate(ExamineControl x)
+			controls.ForEach(delegate(ExamineControl x)
 			{
 				x.WaitForObject = true;
 			});
 			// An empty computer name means each control examines its own recorded workstation.
 			if (string.IsNullOrEmpty(compName))
 			{
-				list.ForEach(delegate(ExamineControl x)
+				controls.ForEach(delegate(ExamineControl x)
 				{
 					x.Examine();
 				});
 			}
 			else
 			{
-				list.ForEach(delegate(ExamineControl x)
+				controls.ForEach(delegate(ExamineControl x)
 				{
 					x.Examine(compName);
 				});
@@ -876,13 +876,13 @@ namespace ALTool
 			// Accounts with a known workstation are examined directly. Those without one are then
 			// prompted for a computer name one at a time.
 			this.Examine("", this.ObjectsToExamine);
-			List<ALObjData> list = (from x in this.GetCurrentTabAlObjects()
+			List<ALObjData> withoutWorkstation = (from x in this.GetCurrentTabAlObjects()
 			where string.IsNullOrEmpty(x.Workstation)
 			where !this.ExaminingNow(x)
 			select x).ToList<ALObjData>();
-			if (list.Count != 0)
+			if (withoutWorkstation.Count != 0)
 			{
-				this.AskExamineOnForObjects(list);
+				this.AskExamineOnForObjects(withoutWorkstation);
 			}
 		}
 
@@ -895,9 +895,9 @@ namespace ALTool
 					Owner = this,
 					WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner
 				};
-				bool? flag = examineOnWindow.ShowDialog();
+				bool? dialogResult = examineOnWindow.ShowDialog();
 				// Cancelling the prompt for one account also skips every account after it.
-				if (!flag.GetValueOrDefault() || !flag.HasValue)
+				if (!dialogResult.GetValueOrDefault() || !dialogResult.HasValue)
 				{
 					break;
 				}
