@@ -93,10 +93,10 @@ namespace ALTool
 
         {
 
-            var msd = new MonitoredServerData(obj);
+            var serverData = new MonitoredServerData(obj);
             // An entry with an empty name matches any server in the same domain, so a domain
             // placeholder is replaced by its first real server.
-            return this.Where(x => (string.Compare(msd.Name, x.Name, true) == 0 || string.IsNullOrEmpty(x.Name)) && string.Compare(msd.Domain, x.Domain, true) == 0);
+            return this.Where(x => (string.Compare(serverData.Name, x.Name, true) == 0 || string.IsNullOrEmpty(x.Name)) && string.Compare(serverData.Domain, x.Domain, true) == 0);
 
         }
 

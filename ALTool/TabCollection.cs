@@ -118,9 +118,9 @@ namespace ALTool
                 // Throws if the SID is in the dictionary but no matching tab is in the collection.
                 LastItem = this.Where(x => (x is ALTool.Examination.ExamineTabItem) && (x as ALTool.Examination.ExamineTabItem).Sid.Equals(sid)).ToList().Last();
 
-                List<TabItem> list = this.Where(x => (x is ALTool.Examination.ExamineTabItem) && (x as ALTool.Examination.ExamineTabItem).Sid.Equals(sid)).ToList();
+                List<TabItem> userTabs = this.Where(x => (x is ALTool.Examination.ExamineTabItem) && (x as ALTool.Examination.ExamineTabItem).Sid.Equals(sid)).ToList();
 
-                list.ForEach(x => x.Visibility = System.Windows.Visibility.Visible);
+                userTabs.ForEach(x => x.Visibility = System.Windows.Visibility.Visible);
 
             }
 
@@ -136,12 +136,12 @@ namespace ALTool
         {
 
             // ReSharper disable once SuspiciousTypeConversion.Global
-            TabItem curLasItem = this.ActivateUsersTabs(sid);
+            TabItem lastItem = this.ActivateUsersTabs(sid);
 
             // Selects only a tab the TabControl actually holds.
-            if (tabControl.Items.Contains(curLasItem))
+            if (tabControl.Items.Contains(lastItem))
 
-                tabControl.SelectedItem = curLasItem;
+                tabControl.SelectedItem = lastItem;
         }
 
 

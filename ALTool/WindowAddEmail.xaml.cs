@@ -36,12 +36,12 @@ namespace ALTool
             }
             // The owner must be a WindowSettings whose list view is bound to an
             // ObservableCollection<string>; adding to that collection updates the view directly.
-            var recievers = (Owner as WindowSettings).listViewNotificationList.ItemsSource as System.Collections.ObjectModel.ObservableCollection<string>; 
+            var recipients = (Owner as WindowSettings).listViewNotificationList.ItemsSource as System.Collections.ObjectModel.ObservableCollection<string>; 
             // Duplicates are found ignoring case, so "A@x" is not added next to "a@x"; the dialog
             // still closes either way.
-            if (!recievers.Contains(textBox.Text, StringComparer.InvariantCultureIgnoreCase))
+            if (!recipients.Contains(textBox.Text, StringComparer.InvariantCultureIgnoreCase))
             {
-                recievers.Add(textBox.Text);
+                recipients.Add(textBox.Text);
             }
             Close();
         }

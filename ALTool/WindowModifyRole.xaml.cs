@@ -144,7 +144,7 @@ namespace ALTool
                 var result = picker.ShowDialog();
                 if (result == System.Windows.Forms.DialogResult.Cancel) return;
                 // Each new entity takes the role being edited and the SID in string form.
-                var list =
+                var entities =
                     picker.SelectedObjects.Select(DirectoryObjectToSid)
                         .Where(x => x != null)
                         .Select(x => new SecurityEntity
@@ -153,7 +153,7 @@ namespace ALTool
                                              Sid = x.Value
                                          })
                         .ToList();
-                list.ForEach(x => collection.Add(x));
+                entities.ForEach(x => collection.Add(x));
             }
             catch (Exception er)
             {
@@ -167,8 +167,8 @@ namespace ALTool
             {
                 // The selection is copied first, because removing bound items would change
                 // SelectedItems while it was being enumerated.
-                var list = listBox.SelectedItems.Cast<SecurityEntity>().ToList();
-                list.ForEach(x => collection.Remove(x));
+                var selected = listBox.SelectedItems.Cast<SecurityEntity>().ToList();
+                selected.ForEach(x => collection.Remove(x));
             }
             catch (Exception er)
             {

@@ -51,9 +51,9 @@ namespace ALTool.Clients
             ServiceAction(x => x.RemoveALObj(sid), false, false);
         }
 
-        internal void AddALObjByLDAPPath(string p)
+        internal void AddALObjByLDAPPath(string ldapPath)
         {
-            ServiceAction(x => x.AddALObjByLDAPPath(p), false, false);
+            ServiceAction(x => x.AddALObjByLDAPPath(ldapPath), false, false);
         }
 
         public int LockedCount

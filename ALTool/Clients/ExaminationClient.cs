@@ -160,11 +160,11 @@ namespace ALTool.Clients
 						x.Type = y.Type;
 						if (x is InvestigationResultData && y is InvestigationResultData)
 						{
-							var x1 = x as InvestigationResultData;
-							var y1 = y as InvestigationResultData;
-							x1.IsShown = y1.IsShown;
-							x1.ExceptionMessage = y1.ExceptionMessage;
-							x1.InnerResults = y1.InnerResults;
+							var xResult = x as InvestigationResultData;
+							var yResult = y as InvestigationResultData;
+							xResult.IsShown = yResult.IsShown;
+							xResult.ExceptionMessage = yResult.ExceptionMessage;
+							xResult.InnerResults = yResult.InnerResults;
 						}
 					}
 				}

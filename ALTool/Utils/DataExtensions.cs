@@ -83,13 +83,13 @@ namespace ALTool.Utils
                 // InvestigationResultData.
                 if (el is InvestigationResultData && element is InvestigationResultData)
                 {
-                    var investigRes = el as InvestigationResultData;
-                    var elIRes = element as InvestigationResultData;
+                    var targetResult = el as InvestigationResultData;
+                    var sourceResult = element as InvestigationResultData;
 
-                    investigRes.ExceptionMessage = elIRes.ExceptionMessage;
-                    investigRes.InnerResults = elIRes.InnerResults;
-                    investigRes.IsShown = elIRes.IsShown;
-                    investigRes.ParentID = elIRes.ParentID;
+                    targetResult.ExceptionMessage = sourceResult.ExceptionMessage;
+                    targetResult.InnerResults = sourceResult.InnerResults;
+                    targetResult.IsShown = sourceResult.IsShown;
+                    targetResult.ParentID = sourceResult.ParentID;
 
                 }
             }

@@ -38,12 +38,12 @@ namespace ALTool.Utils
             // value type returns null, so no image is shown.
             if ( value is CommonState)
             {
-                CommonState temp = ( CommonState )value;
-                if ( temp.Equals( CommonState.Ok ) )
+                CommonState state = ( CommonState )value;
+                if ( state.Equals( CommonState.Ok ) )
                     result = GetSourceForKey(ResourceKeys.Ok);
-                if ( temp.Equals( CommonState.Error ) )
+                if ( state.Equals( CommonState.Error ) )
                     result = GetSourceForKey(ResourceKeys.Error);
-                if ( temp.Equals( CommonState.Warning ) )
+                if ( state.Equals( CommonState.Warning ) )
                     result = GetSourceForKey( ResourceKeys.Empty );
             }
             return result;

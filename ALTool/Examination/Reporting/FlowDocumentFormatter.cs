@@ -12,29 +12,29 @@ namespace ALTool.Examination.Reporting
     {
         public object GetReport(InvestigationResultData report)
         {
-            List l = new List();
+            List innerList = new List();
 
             // Here the top level lists every inner result. Deeper levels, in Loop, list only the
             // shown ones.
             lock (report)
             {
-                var ir = report.InnerResults.ToList();
-                l.ListItems.AddRange(ir.Select(Loop));
+                var innerResults = report.InnerResults.ToList();
+                innerList.ListItems.AddRange(innerResults.Select(Loop));
             }
-            return new FlowDocument { Blocks = { FormatStr(report), l } };
+            return new FlowDocument { Blocks = { FormatStr(report), innerList } };
         }
 
         public void GetReport(InvestigationResultData report, FlowDocument document)
         {
-            List l = new List();
+            List innerList = new List();
 
             lock (report)
             {
-                var ir = report.InnerResults.ToList();
-                l.ListItems.AddRange(ir.Select(Loop));
+                var innerResults = report.InnerResults.ToList();
+                innerList.ListItems.AddRange(innerResults.Select(Loop));
             }
             document.Blocks.Add(FormatStr(report));
-            document.Blocks.Add(l);
+            document.Blocks.Add(innerList);
         }
 
         /// <summary>
@@ -48,15 +48,15 @@ namespace ALTool.Examination.Reporting
                 result.InnerResults.Where(x => x.IsShown).Count() == 0)
                 return li;
 
-            List l = new List();
+            List innerList = new List();
             lock (result.InnerResults)
             {
                 var innerResults = result.InnerResults.ToArray();
-                l.ListItems.AddRange(innerResults.Where(x => x.IsShown).Select(Loop));
+                innerList.ListItems.AddRange(innerResults.Where(x => x.IsShown).Select(Loop));
             }
-            li.Blocks.Add(l);
+            li.Blocks.Add(innerList);
             // Only the top margin is fixed at 1. The NaN sides keep the block's automatic margin.
-            l.Margin = new System.Windows.Thickness(Double.NaN, 1, Double.NaN, Double.NaN);
+            innerList.Margin = new System.Windows.Thickness(Double.NaN, 1, Double.NaN, Double.NaN);
             return li;
         }
 
@@ -100,13 +100,13 @@ namespace ALTool.Examination.Reporting
         {
 
             var p = new Paragraph();
-            Run res = new Run(ExpandDateTimes(result.Text));
+            Run textRun = new Run(ExpandDateTimes(result.Text));
             if (!string.IsNullOrEmpty(result.Description))
-                res = new Run(result.Description);
+                textRun = new Run(result.Description);
 
             if (result.Status == TaskStatuses.Warning)
-                res.Foreground = System.Windows.Media.Brushes.Red;
-            p.Inlines.Add(res);
+                textRun.Foreground = System.Windows.Media.Brushes.Red;
+            p.Inlines.Add(textRun);
 
             if (result.Status == TaskStatuses.Error)
             {
