@@ -130,7 +130,6 @@ namespace ALTool {
                 }
             }
 
-            SessionElemData selectionIsNull = SyncronizedSelectedElement;
             // A non-result change rebuilds the selected report. A result patches the report
             // already at index 1.
             if (updatedElement as InvestigationResultData == null) {

@@ -244,8 +244,7 @@ namespace ALTool
 
 		private static RegistryKey GetCurrentUserRegistryKey()
 		{
-			RegistryKey result = Registry.CurrentUser.CreateSubKey("Software\\EllaVan\\Account Lockout Examiner");
-			return result;
+			return Registry.CurrentUser.CreateSubKey("Software\\EllaVan\\Account Lockout Examiner");
 		}
 
 		public void ReadAndSetViewFlags()
@@ -262,8 +261,7 @@ namespace ALTool
 				RegistryKey currentUserRegistryKey = MainWindow.GetCurrentUserRegistryKey();
 				// The default of 3 is showLocked | showNotLocked, so both filters are on when no
 				// value is stored. A stored 1 shows only locked accounts and 2 only unlocked ones.
-				int num = (int)currentUserRegistryKey.GetValue("viewFlags", 3);
-				MainWindow.ViewFlags viewFlags = (MainWindow.ViewFlags)num;
+				MainWindow.ViewFlags viewFlags = (MainWindow.ViewFlags)(int)currentUserRegistryKey.GetValue("viewFlags", 3);
 				this.menuItemLockedOut.IsChecked = ((viewFlags & MainWindow.ViewFlags.showLocked) == MainWindow.ViewFlags.showLocked);
 				this.menuItemNotLocked.IsChecked = ((viewFlags & MainWindow.ViewFlags.showNotLocked) == MainWindow.ViewFlags.showNotLocked);
 			}
@@ -707,17 +705,15 @@ namespace ALTool
 			this.examineComboBox.IsEnabled = (this.listViewAccounts.SelectedItems.Count != 0);
 			List<ALObjData> examinable = this.ObjectsToExamine.ToList<ALObjData>();
 			List<ALObjData> withDetails = this.ObjectsToDetails.ToList<ALObjData>();
-			System.Windows.Controls.ComboBoxItem comboBoxItem = this.examineComboItem;
-			System.Windows.Controls.ComboBoxItem comboBoxItem2 = this.examineOnComboItem;
 			List<ALObjData> examinableOn = (from x in this.GetCurrentTabAlObjects()
 			where !this.ExaminingNow(x)
 			select x).ToList<ALObjData>();
-			comboBoxItem.IsEnabled = (examinable.Count != 0);
-			comboBoxItem2.IsEnabled = (examinableOn.Count != 0);
-			this.examineButton.IsEnabled = (comboBoxItem.IsEnabled || comboBoxItem2.IsEnabled);
+			this.examineComboItem.IsEnabled = (examinable.Count != 0);
+			this.examineOnComboItem.IsEnabled = (examinableOn.Count != 0);
+			this.examineButton.IsEnabled = (this.examineComboItem.IsEnabled || this.examineOnComboItem.IsEnabled);
 			this.menuItemViewDetails.IsEnabled = (this.menuItemDetails.IsEnabled = (this.detailsButton.IsEnabled = (withDetails.Count != 0)));
 			List<ALObjData> selected = this.listViewAccounts.SelectedItems.Cast<ALObjData>().ToList<ALObjData>();
-			this.menuItemExamine.IsEnabled = comboBoxItem.IsEnabled;
+			this.menuItemExamine.IsEnabled = this.examineComboItem.IsEnabled;
 			this.menuItemUnlock.IsEnabled = selected.Any((ALObjData x) => x.IsLockedOut.GetValueOrDefault() && x.IsLockedOut.HasValue);
 			bool anySelected = this.listViewAccounts.SelectedItems.Count != 0;
 			this.menuItemResetPwd.IsEnabled = anySelected;

@@ -55,8 +55,7 @@ namespace ALTool {
                     // The union is case-insensitive and keeps the first spelling. For example,
                     // history ["a","b"] with current "B" gives ["a","b"], and current "c" gives
                     // ["a","b","c"].
-                    var links = this.usedLinks.Union(new string[] { CurrentString }, StringComparer.InvariantCultureIgnoreCase).ToArray();
-                    return links;
+                    return this.usedLinks.Union(new string[] { CurrentString }, StringComparer.InvariantCultureIgnoreCase).ToArray();
                 }
                 return this.usedLinks;
             }

@@ -107,13 +107,11 @@ namespace ALTool
 
         private SecurityIdentifier GetSidFromPath(string path)
         {
-            SecurityIdentifier sid;
             try
             {
                 var entry = new DirectoryEntry(path);
                 // objectSid is stored in binary form, and the SID starts at offset 0.
-                sid = new SecurityIdentifier((byte[])entry.Properties["objectsid"][0], 0);
-                return sid;
+                return new SecurityIdentifier((byte[])entry.Properties["objectsid"][0], 0);
             }
             catch (Exception e)
             {

@@ -309,8 +309,7 @@ namespace ALTool
                 // "dc1.corp.example.com" gives "corp.example.com" and the name "dc1".
                 string domain = mo.Kind == ManagedObjectTypes.AllDomainControllers || mo.Kind == ManagedObjectTypes.PDCOnly ? mo.Name : new String(mo.Name.SkipWhile(x => x != '.').Skip(1).ToArray());
                 string name = mo.Kind == ManagedObjectTypes.DC ? mo.Name.Split('.')[0] : "";
-                MonitoredServerState mss = new MonitoredServerState { AuditState = AuditStates.Unknown, ConnectionState = ConnectionStates.Connecting, Domain = domain, Name = name, Type = mo.Kind };
-                return mss;
+                return new MonitoredServerState { AuditState = AuditStates.Unknown, ConnectionState = ConnectionStates.Connecting, Domain = domain, Name = name, Type = mo.Kind };
             }
             catch (Exception ex)
             {

@@ -19,8 +19,7 @@ namespace ALTool.Clients
         {
             // Each new client gets a fresh InstanceContext that wraps the same callback object.
             ctx = new InstanceContext(callback);
-            var cl = new ALInfoClient(ctx);
-            return cl;
+            return new ALInfoClient(ctx);
         }
 
         /// <summary>
@@ -79,8 +78,7 @@ namespace ALTool.Clients
         internal void LoadAllObjects(bool locked, bool notlocked)
         {
             var transferModel = ServiceAction(x => x.GetAllObjects(locked, notlocked), false);
-            var col = transferModel.Objects;
-            foreach (var obj in col)
+            foreach (var obj in transferModel.Objects)
             {
                 callback.OnCollectionChanged(CollectionChangeTypes.Add, obj, transferModel.LockedCount, transferModel.NotLockedCount);
             }

@@ -14,8 +14,7 @@ namespace ALTool.Clients
         {
             using (var client = new UtilsServiceClient())
             {
-                var old = client.ResolveSID(sid);
-                return old;
+                return client.ResolveSID(sid);
             }
         }
     }

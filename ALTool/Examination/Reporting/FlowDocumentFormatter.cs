@@ -87,8 +87,7 @@ namespace ALTool.Examination.Reporting
         private static string ExpandDateTimes(string text)
         {
             var regex = new System.Text.RegularExpressions.Regex("##(?<ticks>\\d+)##");
-            var res = regex.Replace(text, GetDateTimeFromTicksString);
-            return res;
+            return regex.Replace(text, GetDateTimeFromTicksString);
         }
 
         /// <summary>

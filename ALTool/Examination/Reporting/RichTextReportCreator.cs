@@ -71,11 +71,10 @@ namespace ALTool.Examination.Reporting
                                                 var rtb = control() as RichTextBox;
                                                 var document = rtb.Document;
                                                 document.Blocks.Clear();
-                                                var doc = newDoc;
                                                 // The blocks are copied to an array first, so their
                                                 // source collection is not enumerated while they
                                                 // move into the displayed document.
-                                                document.Blocks.AddRange( doc.Blocks.ToArray() );
+                                                document.Blocks.AddRange( newDoc.Blocks.ToArray() );
                                         }
                                     )
                              );

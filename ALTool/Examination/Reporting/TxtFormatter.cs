@@ -85,11 +85,10 @@ namespace ALTool.Examination.Reporting
             }
             // Hidden children and their subtrees are left out; the shown ones follow their parent,
             // each on its own line.
-            var text = result.InnerResults
+            return result.InnerResults
                           .Where(x => x.IsShown)
                           .Select(x => { return CreateReport(x, level + 1); })
                           .Aggregate(resultLine, (acc, x) => acc + Environment.NewLine + x);
-            return text;
 
         }
 

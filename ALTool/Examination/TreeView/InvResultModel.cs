@@ -236,8 +236,7 @@ namespace ALTool.Examination.TreeView
         private static string ExpandDateTimes(string text)
         {
             var regex = new Regex("##(?<ticks>\\d+)##");
-            var res = regex.Replace(text, GetDateTimeFromTicksString);
-            return res;
+            return regex.Replace(text, GetDateTimeFromTicksString);
         }
 
         private InvResultModel()
