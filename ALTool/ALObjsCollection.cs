@@ -104,8 +104,8 @@ namespace ALTool
 
 				// Counts come from the service, not from this collection, so they include accounts
 				// hidden by the filters.
-				Locked.Content   = (object)lockedCount;
-				Unlocked.Content = (object)notLockedCount;
+				Locked.Content   = lockedCount;
+				Unlocked.Content = notLockedCount;
 
 				if (type == CollectionChangeTypes.Modify)
 				{

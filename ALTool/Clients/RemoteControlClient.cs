@@ -19,14 +19,14 @@ namespace ALTool.Clients
 
 		internal void SetRemoteControlSettings(RemoteControlSettings remoteSettings)
 		{
-			// The local settings type is cast to the generated service type, so an explicit
-			// conversion between the two must exist.
-			ServiceAction(x => x.SetRemoteControlSettings((ALService.RemoteControlSettings)remoteSettings));
+			// The local settings type converts implicitly to the generated service type, through
+			// the conversion operators of RemoteControlSettings.
+			ServiceAction(x => x.SetRemoteControlSettings(remoteSettings));
 		}
 
 		internal RemoteControlSettings GetRemoteControlSettings()
 		{
-			return (RemoteControlSettings) ServiceAction(x => x.GetRemoteControlSettings());
+			return ServiceAction(x => x.GetRemoteControlSettings());
 		}
 	}
 }
