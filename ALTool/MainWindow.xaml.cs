@@ -261,7 +261,7 @@ namespace ALTool
 				RegistryKey currentUserRegistryKey = MainWindow.GetCurrentUserRegistryKey();
 				// The default of 3 is showLocked | showNotLocked, so both filters are on when no
 				// value is stored. A stored 1 shows only locked accounts and 2 only unlocked ones.
-				MainWindow.ViewFlags viewFlags = (MainWindow.ViewFlags)(int)currentUserRegistryKey.GetValue("viewFlags", 3);
+				MainWindow.ViewFlags viewFlags = (MainWindow.ViewFlags)(int)currentUserRegistryKey.GetValue(viewFlagsValue, 3);
 				this.menuItemLockedOut.IsChecked = ((viewFlags & MainWindow.ViewFlags.showLocked) == MainWindow.ViewFlags.showLocked);
 				this.menuItemNotLocked.IsChecked = ((viewFlags & MainWindow.ViewFlags.showNotLocked) == MainWindow.ViewFlags.showNotLocked);
 			}
@@ -287,7 +287,7 @@ namespace ALTool
 				{
 					viewFlags |= MainWindow.ViewFlags.showNotLocked;
 				}
-				currentUserRegistryKey.SetValue("viewFlags", (int)viewFlags);
+				currentUserRegistryKey.SetValue(viewFlagsValue, (int)viewFlags);
 			}
 			catch (Exception ex)
 			{

@@ -19,7 +19,7 @@ namespace ALTool.Utils
 		public static MessageBoxResult Show(String text, String caption)
 		{
 			// Type 0 shows a plain box with only an OK button.
-			return (MessageBoxResult)MessageBox(IntPtr.Zero, text, caption, 0u);
+			return (MessageBoxResult)MessageBox(IntPtr.Zero, text, caption, (uint)MessageBoxTypes.OK);
 		}		
 	}
 }
