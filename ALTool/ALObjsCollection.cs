@@ -28,11 +28,11 @@ namespace ALTool
 
 		static readonly object csCollChange = new object();
 
-		private readonly Label      Unlocked;
-		private readonly Label      Locked;
+		private readonly Label      labelNotLocked;
+		private readonly Label      labelLocked;
 		private readonly MenuItem   miLocked;
 		private readonly MenuItem   miNotlocked;
-		private readonly ListView   lv;
+		private readonly ListView   accountsView;
 		private readonly Button     unlockButton;
 		private readonly MainWindow window;
 
@@ -42,13 +42,13 @@ namespace ALTool
 
 		public ALObjsCollection(MainWindow mw)
 		{
-			window       = mw;
-			Unlocked     = mw.labelNotLocked;
-			Locked       = mw.labelLocked;
-			miLocked     = mw.menuItemLockedOut;
-			miNotlocked  = mw.menuItemNotLocked;
-			unlockButton = mw.buttonUnlock;
-			lv           = mw.listViewAccounts;
+			window         = mw;
+			labelNotLocked = mw.labelNotLocked;
+			labelLocked    = mw.labelLocked;
+			miLocked       = mw.menuItemLockedOut;
+			miNotlocked    = mw.menuItemNotLocked;
+			unlockButton   = mw.buttonUnlock;
+			accountsView   = mw.listViewAccounts;
 		}
 
 		#endregion
@@ -104,8 +104,8 @@ namespace ALTool
 
 				// Counts come from the service, not from this collection, so they include accounts
 				// hidden by the filters.
-				Locked.Content   = lockedCount;
-				Unlocked.Content = notLockedCount;
+				labelLocked.Content    = lockedCount;
+				labelNotLocked.Content = notLockedCount;
 
 				if (type == CollectionChangeTypes.Modify)
 				{

@@ -20,7 +20,7 @@ namespace ALTool {
     public partial class ExamineControl : UserControl {
         
         ExaminationClient client;
-        IControlReportCreator formatter;
+        IControlReportCreator reportCreator;
         MainWindow window;
 
         public ALObjData AlObj { get; private set; }
@@ -42,16 +42,16 @@ namespace ALTool {
         readonly private Object selectedElLock = new Object();
 
         internal ExamineControl(ExaminationClient client, ALObjData alObj,
-            MainWindow mainWindow, IControlReportCreator formatter) {
+            MainWindow mainWindow, IControlReportCreator reportCreator) {
             this.InitializeComponent();
             this.client = client;
             this.AlObj = alObj;
-            this.formatter = formatter;
+            this.reportCreator = reportCreator;
             this.window = mainWindow;
             // The report always sits at index 1 of groupGrid, right after the list view. Update
             // and ListViewSelectionChanged replace Children[1], so listView must stay the first
             // child.
-            FrameworkElement emptyReport = formatter.GetEmptyReport();
+            FrameworkElement emptyReport = reportCreator.GetEmptyReport();
             Grid.SetColumn(emptyReport, 1);
             groupGrid.Children.Insert(1, emptyReport);
             // The control stays hidden until OnLoad has a session model to show.
@@ -138,7 +138,7 @@ namespace ALTool {
                 });
             }
             else {
-                formatter.UpdateReport(groupGrid.Children[1], null, updatedElement as InvestigationResultData);
+                reportCreator.UpdateReport(groupGrid.Children[1], null, updatedElement as InvestigationResultData);
             }
             UpdateButtons();
         }
@@ -168,7 +168,7 @@ namespace ALTool {
             if (el == null) {
                 return;
             }
-            FrameworkElement report = formatter.GetReport(el);
+            FrameworkElement report = reportCreator.GetReport(el);
             // The report is dropped if the selection changed while it was being built, so it never
             // replaces the current one.
             if (el != (listView.SelectedItem as SessionElemData)) {

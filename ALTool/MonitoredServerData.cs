@@ -14,7 +14,7 @@ namespace ALTool
 		private ManagedObjectTypes type;
 		private PropertyChangedEventHandler propertyChanged;
 
-		private readonly object obj = new object();
+		private readonly object csLock = new object();
 
 		public MonitoredServerData(MonitoredServerState ms)
 		{
@@ -120,19 +120,19 @@ namespace ALTool
 		{
 			add
 			{
-				lock(obj)
+				lock(csLock)
 					propertyChanged += value;
 			}
 			remove
 			{
-				lock(obj)
+				lock(csLock)
 					propertyChanged -= value;
 			}
 		}
 
 		public void RaiseOnPropertyChanged(String property)
 		{
-			lock(obj)
+			lock(csLock)
 			{
 				if(propertyChanged != null)
 				{

@@ -7,7 +7,7 @@ using ResStrings;
 
 namespace ALTool
 {
-	using SecuritySettings = ALService.RemoteControlSettings;
+	using ServiceRemoteControlSettings = ALService.RemoteControlSettings;
 
 	/// <summary>
 	/// View model for the remote control settings page; every check passes while IsEnabled is
@@ -248,7 +248,7 @@ namespace ALTool
 
 		#endregion
 
-		public static implicit operator RemoteControlSettings(SecuritySettings serviceSettings)
+		public static implicit operator RemoteControlSettings(ServiceRemoteControlSettings serviceSettings)
 		{
 			// The Exchange branch copies neither port nor password, so Port stays 110 and Password
 			// stays null.
@@ -281,9 +281,9 @@ namespace ALTool
 		/// MapiSelected and Pop3Selected are exact opposites, so the else branch is always the POP3
 		/// case.
 		/// </summary>
-		public static implicit operator SecuritySettings(RemoteControlSettings clientSettings)
+		public static implicit operator ServiceRemoteControlSettings(RemoteControlSettings clientSettings)
 		{
-			var result = new SecuritySettings { IsEnabled = clientSettings.IsEnabled };
+			var result = new ServiceRemoteControlSettings { IsEnabled = clientSettings.IsEnabled };
 			if (!clientSettings.IsEnabled)
 				return result;
 			result.ConfirmationPassword = clientSettings.PassCode;
