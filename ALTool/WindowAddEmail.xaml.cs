@@ -21,7 +21,7 @@ namespace ALTool
         /// Checks the address, then adds it to the owner's notification list unless it is already
         /// there.
         /// </summary>
-        private void ButtonClick(object sender, RoutedEventArgs e)
+        private void ButtonOkClick(object sender, RoutedEventArgs e)
         {
             string newAddress = textBox.Text;
             if (String.IsNullOrEmpty(newAddress))

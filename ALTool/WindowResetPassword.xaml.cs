@@ -19,8 +19,8 @@ namespace ALTool
         {
             InitializeComponent();
             Title = ResStrings.ResetPasswordStrings.ResetPwd;
-            TextBlock2.Text = ResStrings.ResetPasswordStrings.EnterPwd;
-            label3.Text = ResStrings.ResetPasswordStrings.ConfirmPwd;
+            textBlockNewPwd.Text = ResStrings.ResetPasswordStrings.EnterPwd;
+            textBlockNewPwdConfirm.Text = ResStrings.ResetPasswordStrings.ConfirmPwd;
             checkBoxUsrMustChngPwd.Content = ResStrings.ResetPasswordStrings.MustChangePwd;
             checkBoxUnlock.Content = ResStrings.ResetPasswordStrings.Unlock;
             textBoxNewPwd.Focus();

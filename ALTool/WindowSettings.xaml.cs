@@ -347,12 +347,12 @@ namespace ALTool
 
         }
 
-        private void ButtonClick(object sender, RoutedEventArgs e)
+        private void ButtonAddEmailClick(object sender, RoutedEventArgs e)
         {
             new WindowAddEmail() { Owner = this }.ShowDialog();
         }
 
-        private void ButtonClick1(object sender, RoutedEventArgs e)
+        private void ButtonRemoveEmailClick(object sender, RoutedEventArgs e)
         {
             (listViewNotificationList.ItemsSource as ObservableCollection<string>).Remove(listViewNotificationList.SelectedItem as string);
         }

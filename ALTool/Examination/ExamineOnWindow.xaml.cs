@@ -14,7 +14,7 @@ namespace ALTool.Examination
         {
             InitializeComponent();
             Title = ResStrings.MainWindow.ExamineOn;
-            textBlock1.Text = string.Format( ResStrings.ExaminationStrings.ExamineOnAccountText, accName );
+            promptTextBlock.Text = string.Format( ResStrings.ExaminationStrings.ExamineOnAccountText, accName );
             computerTextBox.Focus();
         }
 
