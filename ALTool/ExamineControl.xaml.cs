@@ -148,7 +148,7 @@ namespace ALTool {
         }
 
         SessionElemData _selectedElement = null;
-        SessionElemData SyncronizedSelectedElement {
+        SessionElemData SynchronizedSelectedElement {
             get {
                 lock (selectedElLock) {
                     return _selectedElement;
@@ -163,7 +163,7 @@ namespace ALTool {
 
         private void ListViewSelectionChanged(object sender, SelectionChangedEventArgs e) {
             SessionElemData el = listView.SelectedItem as SessionElemData;
-            SyncronizedSelectedElement = el;
+            SynchronizedSelectedElement = el;
 
             if (el == null) {
                 return;

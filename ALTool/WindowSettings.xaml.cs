@@ -208,11 +208,11 @@ namespace ALTool
             string from = textBoxFromAddress.Text;
             // When the user is on another tab, extra text is added to the message so they know
             // where to look.
-            string tabAddittion = tabControlSettings.SelectedItem==notificationTabs ? "" :  ResStrings.NotificationsStrings.ErrorTabAddition;
+            string tabAddition = tabControlSettings.SelectedItem==notificationTabs ? "" :  ResStrings.NotificationsStrings.ErrorTabAddition;
 
             if (string.IsNullOrEmpty(server))
             {
-                errorMessage = ResStrings.NotificationsStrings.ErrorEmptyServer + tabAddittion;
+                errorMessage = ResStrings.NotificationsStrings.ErrorEmptyServer + tabAddition;
                 return true;
             }
             int portNum;
@@ -220,22 +220,22 @@ namespace ALTool
             // rejected.
             if (string.IsNullOrEmpty(port) || !int.TryParse(port, out portNum) || portNum < 0 || portNum > 65535)
             {
-                errorMessage = ResStrings.NotificationsStrings.ErrorPort + tabAddittion;
+                errorMessage = ResStrings.NotificationsStrings.ErrorPort + tabAddition;
                 return true;
             }
             if (string.IsNullOrEmpty(from))
             {
-                errorMessage = ResStrings.NotificationsStrings.ErrorFromAddress + tabAddittion;
+                errorMessage = ResStrings.NotificationsStrings.ErrorFromAddress + tabAddition;
                 return true;
             }
             if (!Regex.IsMatch(from, Properties.Resources.MailPattern))
             {
-                errorMessage = ResStrings.NotificationsStrings.ErrorEmail + tabAddittion;
+                errorMessage = ResStrings.NotificationsStrings.ErrorEmail + tabAddition;
                 return true;
             }
             if (NotificationSettingsModel.IncludeWebConsoleLink && string.IsNullOrEmpty(NotificationSettingsModel.CurrentString))
             {
-                errorMessage = ResStrings.NotificationsStrings.WebConsoleEmptyLinkError + tabAddittion;
+                errorMessage = ResStrings.NotificationsStrings.WebConsoleEmptyLinkError + tabAddition;
                 return true;
             }
             return false;

@@ -13,7 +13,7 @@ namespace ALTool.Clients
         InstanceContext ctx;
         IALInfoCallback callback;
 
-        bool shouldSubsribe;
+        bool shouldSubscribe;
 
         protected override ALInfoClient CreateClient()
         {
@@ -33,10 +33,10 @@ namespace ALTool.Clients
             }
         }
 
-        public ALInfoServiceClient(IALInfoCallback callback, bool shouldSubsribe = true)
+        public ALInfoServiceClient(IALInfoCallback callback, bool shouldSubscribe = true)
             : base(null)
         {
-            this.shouldSubsribe = shouldSubsribe;
+            this.shouldSubscribe = shouldSubscribe;
             this.callback = callback;
         }
 
