@@ -126,23 +126,23 @@ namespace ALTool
 
 		protected ALObjData CastToData(IALObj obj)
 		{
-			ALObjEntry ace = (ALObjEntry)obj;
+			ALObjEntry entry = (ALObjEntry)obj;
 
 			// A null IsLockedOut becomes false. LockoutTime ticks are relabelled as UTC, then made
 			// local: 12:00 shows as 14:00 in a UTC+2 zone.
 			return new ALObjData()
 			{
-				Sid = ace.Sid,
-				BadPwdCount = ace.BadPwdCount,
-				CurrentOperation = ace.CurrentOperation,
-				DCName = ace.DCName,
-				ExtensionData = ace.ExtensionData,
-				FullName = ace.FullName,
-				IsLockedOut = ace.IsLockedOut ?? false,
-				IsLockedOutStr = ace.IsLockedOutStr,
-				LockoutsCount = ace.LockoutsCount,
-				LockoutTime = ace.LockoutTime.HasValue ? (DateTime?)new DateTime(ace.LockoutTime.Value.Ticks, DateTimeKind.Utc).ToLocalTime() : null,
-				Workstation = ace.Workstation
+				Sid = entry.Sid,
+				BadPwdCount = entry.BadPwdCount,
+				CurrentOperation = entry.CurrentOperation,
+				DCName = entry.DCName,
+				ExtensionData = entry.ExtensionData,
+				FullName = entry.FullName,
+				IsLockedOut = entry.IsLockedOut ?? false,
+				IsLockedOutStr = entry.IsLockedOutStr,
+				LockoutsCount = entry.LockoutsCount,
+				LockoutTime = entry.LockoutTime.HasValue ? (DateTime?)new DateTime(entry.LockoutTime.Value.Ticks, DateTimeKind.Utc).ToLocalTime() : null,
+				Workstation = entry.Workstation
 			};
 		}
 

@@ -46,9 +46,9 @@ namespace ALTool.Clients
             return ServiceAction(x => x.GetEntitiesByRole(role));
         }
 
-        internal void ChangeSecurityEntities(List<SecurityEntityChanging> list)
+        internal void ChangeSecurityEntities(List<SecurityEntityChanging> changes)
         {
-            ServiceAction(x => x.ChangeSecurityEntities(list));
+            ServiceAction(x => x.ChangeSecurityEntities(changes));
         }
 
         /// <summary>

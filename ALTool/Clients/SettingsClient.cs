@@ -43,11 +43,11 @@ namespace ALTool.Clients
 
 
 
-        internal bool ResetSettings(List<ManagedObject> list)
+        internal bool ResetSettings(List<ManagedObject> managedObjects)
 
         {
 
-            return this.ServiceAction((x) => x.ResetSettings(list), false);
+            return this.ServiceAction((x) => x.ResetSettings(managedObjects), false);
 
         }
 

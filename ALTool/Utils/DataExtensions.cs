@@ -63,28 +63,28 @@ namespace ALTool.Utils
         /// Copies under a lock on the target. InnerResults is assigned, so both objects then share
         /// one collection.
         /// </summary>
-        public static void CopyDataFrom(this SessionElemData el, SessionElemData element)
+        public static void CopyDataFrom(this SessionElemData target, SessionElemData source)
         {
-            lock (el)
+            lock (target)
             {
-                el.Id = element.Id;
-                el.IsTopLevel = element.IsTopLevel;
-                el.CallerSid = element.CallerSid;
-                el.ComputerName = element.ComputerName;
-                el.Description = element.Description;
-                el.ErrorText = element.ErrorText;
-                el.FinishTime = element.FinishTime;
-                el.SID = element.SID;
-                el.StartTime = element.StartTime;
-                el.Status = element.Status;
-                el.Type = element.Type;
-                el.Text = element.Text;
+                target.Id = source.Id;
+                target.IsTopLevel = source.IsTopLevel;
+                target.CallerSid = source.CallerSid;
+                target.ComputerName = source.ComputerName;
+                target.Description = source.Description;
+                target.ErrorText = source.ErrorText;
+                target.FinishTime = source.FinishTime;
+                target.SID = source.SID;
+                target.StartTime = source.StartTime;
+                target.Status = source.Status;
+                target.Type = source.Type;
+                target.Text = source.Text;
                 // The investigation fields are copied only when source and target are both
                 // InvestigationResultData.
-                if (el is InvestigationResultData && element is InvestigationResultData)
+                if (target is InvestigationResultData && source is InvestigationResultData)
                 {
-                    var targetResult = el as InvestigationResultData;
-                    var sourceResult = element as InvestigationResultData;
+                    var targetResult = target as InvestigationResultData;
+                    var sourceResult = source as InvestigationResultData;
 
                     targetResult.ExceptionMessage = sourceResult.ExceptionMessage;
                     targetResult.InnerResults = sourceResult.InnerResults;
