@@ -391,9 +391,9 @@ namespace ALTool
         /// </summary>
         private void onlyDigitsTextPreviewInput(object sender, TextCompositionEventArgs e)
         {
-            int num;
+            int parsed;
 
-            if (!int.TryParse(e.Text, out num))
+            if (!int.TryParse(e.Text, out parsed))
                 e.Handled = true;
         }
 
