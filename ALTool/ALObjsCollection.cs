@@ -28,11 +28,11 @@ namespace ALTool
 
 		static readonly object csCollChange = new object();
 
-		private readonly Label      Unlocked;
-		private readonly Label      Locked;
+		private readonly Label      labelNotLocked;
+		private readonly Label      labelLocked;
 		private readonly MenuItem   miLocked;
 		private readonly MenuItem   miNotlocked;
-		private readonly ListView   lv;
+		private readonly ListView   accountsView;
 		private readonly Button     unlockButton;
 		private readonly MainWindow window;
 
@@ -42,13 +42,13 @@ namespace ALTool
 
 		public ALObjsCollection(MainWindow mw)
 		{
-			window       = mw;
-			Unlocked     = mw.labelNotLocked;
-			Locked       = mw.labelLocked;
-			miLocked     = mw.menuItemLockedOut;
-			miNotlocked  = mw.menuItemNotLocked;
-			unlockButton = mw.buttonUnlock;
-			lv           = mw.listViewAccounts;
+			window         = mw;
+			labelNotLocked = mw.labelNotLocked;
+			labelLocked    = mw.labelLocked;
+			miLocked       = mw.menuItemLockedOut;
+			miNotlocked    = mw.menuItemNotLocked;
+			unlockButton   = mw.buttonUnlock;
+			accountsView   = mw.listViewAccounts;
 		}
 
 		#endregion
@@ -104,8 +104,8 @@ namespace ALTool
 
 				// Counts come from the service, not from this collection, so they include accounts
 				// hidden by the filters.
-				Locked.Content   = (object)lockedCount;
-				Unlocked.Content = (object)notLockedCount;
+				labelLocked.Content    = lockedCount;
+				labelNotLocked.Content = notLockedCount;
 
 				if (type == CollectionChangeTypes.Modify)
 				{
@@ -126,23 +126,23 @@ namespace ALTool
 
 		protected ALObjData CastToData(IALObj obj)
 		{
-			ALObjEntry ace = (ALObjEntry)obj;
+			ALObjEntry entry = (ALObjEntry)obj;
 
 			// A null IsLockedOut becomes false. LockoutTime ticks are relabelled as UTC, then made
 			// local: 12:00 shows as 14:00 in a UTC+2 zone.
 			return new ALObjData()
 			{
-				Sid = ace.Sid,
-				BadPwdCount = ace.BadPwdCount,
-				CurrentOperation = ace.CurrentOperation,
-				DCName = ace.DCName,
-				ExtensionData = ace.ExtensionData,
-				FullName = ace.FullName,
-				IsLockedOut = ace.IsLockedOut ?? false,
-				IsLockedOutStr = ace.IsLockedOutStr,
-				LockoutsCount = ace.LockoutsCount,
-				LockoutTime = ace.LockoutTime.HasValue ? (DateTime?)new DateTime(ace.LockoutTime.Value.Ticks, DateTimeKind.Utc).ToLocalTime() : null,
-				Workstation = ace.Workstation
+				Sid = entry.Sid,
+				BadPwdCount = entry.BadPwdCount,
+				CurrentOperation = entry.CurrentOperation,
+				DCName = entry.DCName,
+				ExtensionData = entry.ExtensionData,
+				FullName = entry.FullName,
+				IsLockedOut = entry.IsLockedOut ?? false,
+				IsLockedOutStr = entry.IsLockedOutStr,
+				LockoutsCount = entry.LockoutsCount,
+				LockoutTime = entry.LockoutTime.HasValue ? (DateTime?)new DateTime(entry.LockoutTime.Value.Ticks, DateTimeKind.Utc).ToLocalTime() : null,
+				Workstation = entry.Workstation
 			};
 		}
 

@@ -208,11 +208,11 @@ namespace ALTool
             string from = textBoxFromAddress.Text;
             // When the user is on another tab, extra text is added to the message so they know
             // where to look.
-            string tabAddittion = tabControlSettings.SelectedItem==notificationTabs ? "" :  ResStrings.NotificationsStrings.ErrorTabAddition;
+            string tabAddition = tabControlSettings.SelectedItem==notificationTabs ? "" :  ResStrings.NotificationsStrings.ErrorTabAddition;
 
             if (string.IsNullOrEmpty(server))
             {
-                errorMessage = ResStrings.NotificationsStrings.ErrorEmptyServer + tabAddittion;
+                errorMessage = ResStrings.NotificationsStrings.ErrorEmptyServer + tabAddition;
                 return true;
             }
             int portNum;
@@ -220,22 +220,22 @@ namespace ALTool
             // rejected.
             if (string.IsNullOrEmpty(port) || !int.TryParse(port, out portNum) || portNum < 0 || portNum > 65535)
             {
-                errorMessage = ResStrings.NotificationsStrings.ErrorPort + tabAddittion;
+                errorMessage = ResStrings.NotificationsStrings.ErrorPort + tabAddition;
                 return true;
             }
             if (string.IsNullOrEmpty(from))
             {
-                errorMessage = ResStrings.NotificationsStrings.ErrorFromAddress + tabAddittion;
+                errorMessage = ResStrings.NotificationsStrings.ErrorFromAddress + tabAddition;
                 return true;
             }
             if (!Regex.IsMatch(from, Properties.Resources.MailPattern))
             {
-                errorMessage = ResStrings.NotificationsStrings.ErrorEmail + tabAddittion;
+                errorMessage = ResStrings.NotificationsStrings.ErrorEmail + tabAddition;
                 return true;
             }
             if (NotificationSettingsModel.IncludeWebConsoleLink && string.IsNullOrEmpty(NotificationSettingsModel.CurrentString))
             {
-                errorMessage = ResStrings.NotificationsStrings.WebConsoleEmptyLinkError + tabAddittion;
+                errorMessage = ResStrings.NotificationsStrings.WebConsoleEmptyLinkError + tabAddition;
                 return true;
             }
             return false;
@@ -309,8 +309,7 @@ namespace ALTool
                 // "dc1.corp.example.com" gives "corp.example.com" and the name "dc1".
                 string domain = mo.Kind == ManagedObjectTypes.AllDomainControllers || mo.Kind == ManagedObjectTypes.PDCOnly ? mo.Name : new String(mo.Name.SkipWhile(x => x != '.').Skip(1).ToArray());
                 string name = mo.Kind == ManagedObjectTypes.DC ? mo.Name.Split('.')[0] : "";
-                MonitoredServerState mss = new MonitoredServerState { AuditState = AuditStates.Unknown, ConnectionState = ConnectionStates.Connecting, Domain = domain, Name = name, Type = mo.Kind };
-                return mss;
+                return new MonitoredServerState { AuditState = AuditStates.Unknown, ConnectionState = ConnectionStates.Connecting, Domain = domain, Name = name, Type = mo.Kind };
             }
             catch (Exception ex)
             {
@@ -348,12 +347,12 @@ namespace ALTool
 
         }
 
-        private void ButtonClick(object sender, RoutedEventArgs e)
+        private void ButtonAddEmailClick(object sender, RoutedEventArgs e)
         {
             new WindowAddEmail() { Owner = this }.ShowDialog();
         }
 
-        private void ButtonClick1(object sender, RoutedEventArgs e)
+        private void ButtonRemoveEmailClick(object sender, RoutedEventArgs e)
         {
             (listViewNotificationList.ItemsSource as ObservableCollection<string>).Remove(listViewNotificationList.SelectedItem as string);
         }
@@ -392,9 +391,9 @@ namespace ALTool
         /// </summary>
         private void onlyDigitsTextPreviewInput(object sender, TextCompositionEventArgs e)
         {
-            int num;
+            int parsed;
 
-            if (!int.TryParse(e.Text, out num))
+            if (!int.TryParse(e.Text, out parsed))
                 e.Handled = true;
         }
 

@@ -13,14 +13,13 @@ namespace ALTool.Clients
         InstanceContext ctx;
         IALInfoCallback callback;
 
-        bool shouldSubsribe;
+        bool shouldSubscribe;
 
         protected override ALInfoClient CreateClient()
         {
             // Each new client gets a fresh InstanceContext that wraps the same callback object.
             ctx = new InstanceContext(callback);
-            var cl = new ALInfoClient(ctx);
-            return cl;
+            return new ALInfoClient(ctx);
         }
 
         /// <summary>
@@ -34,10 +33,10 @@ namespace ALTool.Clients
             }
         }
 
-        public ALInfoServiceClient(IALInfoCallback callback, bool shouldSubsribe = true)
+        public ALInfoServiceClient(IALInfoCallback callback, bool shouldSubscribe = true)
             : base(null)
         {
-            this.shouldSubsribe = shouldSubsribe;
+            this.shouldSubscribe = shouldSubscribe;
             this.callback = callback;
         }
 
@@ -51,9 +50,9 @@ namespace ALTool.Clients
             ServiceAction(x => x.RemoveALObj(sid), false, false);
         }
 
-        internal void AddALObjByLDAPPath(string p)
+        internal void AddALObjByLDAPPath(string ldapPath)
         {
-            ServiceAction(x => x.AddALObjByLDAPPath(p), false, false);
+            ServiceAction(x => x.AddALObjByLDAPPath(ldapPath), false, false);
         }
 
         public int LockedCount
@@ -79,8 +78,7 @@ namespace ALTool.Clients
         internal void LoadAllObjects(bool locked, bool notlocked)
         {
             var transferModel = ServiceAction(x => x.GetAllObjects(locked, notlocked), false);
-            var col = transferModel.Objects;
-            foreach (var obj in col)
+            foreach (var obj in transferModel.Objects)
             {
                 callback.OnCollectionChanged(CollectionChangeTypes.Add, obj, transferModel.LockedCount, transferModel.NotLockedCount);
             }
