@@ -374,14 +374,12 @@ namespace ALService
 				{
 					try
 					{
-						int interval =
+						return
 							(int)
 							Registry.GetValue(
 								DB_Utils.GetOrCreateWorkedRegistryKey("Netwrix\\" + Properties.Resources.ProductCode, Registry.LocalMachine).Name,
 								"InvLogonCleaningPeriod",
 								30);
-
-						return interval;
 					}
 					catch (Exception e)
 					{
@@ -402,14 +400,12 @@ namespace ALService
 				{
 					try
 					{
-						int time =
+						return
 							(int)
 							Registry.GetValue(
 								DB_Utils.GetOrCreateWorkedRegistryKey("Netwrix\\" + Properties.Resources.ProductCode, Registry.LocalMachine).Name,
 								"invLogonKeepTime",
 								30);
-
-						return time;
 					}
 					catch (Exception e)
 					{

@@ -78,8 +78,7 @@ namespace ALService.EventWatch
             }
             // WITHIN 1 polls for new log records every second.
             var monitoringQuaery = string.Format("SELECT * FROM __InstanceCreationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_NTLogEvent' AND TargetInstance.LogFile = 'Security' AND ({0})", idMappingPart);
-            var query = new EventQuery(monitoringQuaery);
-            return query;
+            return new EventQuery(monitoringQuaery);
         }
 
     }

@@ -199,8 +199,7 @@ namespace ALService.EventWatch
                 try
                 {
                     RegistryKey regKey = DB_Utils.GetOrCreateWorkedRegistryKey("Ellavan\\" + Resources.ProductCode, Registry.LocalMachine);
-                    var value = (int) Registry.GetValue(regKey.Name, "LockoutStatusRefreshPeriod", 300);
-                    return value;
+                    return (int) Registry.GetValue(regKey.Name, "LockoutStatusRefreshPeriod", 300);
                 }
                 catch (Exception exc)
                 {

@@ -33,7 +33,7 @@ namespace ALService.EventWatch
                     // the value is set to something else.
                     int value = (int)key.GetValue(readLogField, 1);
 
-                    return (value == 1) ? true : false;
+                    return value == 1;
                 }
                 catch (Exception ex)
                 {
@@ -219,7 +219,7 @@ namespace ALService.EventWatch
 
         protected System.Management.ManagementScope CreateDefaultCimv2Scope()
         {
-            var result = new System.Management.ManagementScope
+            return new System.Management.ManagementScope
             {
                 Path =
                 {
@@ -233,8 +233,6 @@ namespace ALService.EventWatch
                     EnablePrivileges = true
                 }
             };
-
-            return result;
         }
 
         #region read log helpers

@@ -41,8 +41,7 @@ namespace ALService.EventWatch.Factory
                     // The cast throws if the value is not a DWORD, which lands in the catch and
                     // returns true.
                     int useWMI = (int)AL_Key.GetValue("UseWMI", 1);
-                    bool result = (useWMI != 0);
-                    return result;
+                    return useWMI != 0;
                 }
                 catch (Exception err)
                 {

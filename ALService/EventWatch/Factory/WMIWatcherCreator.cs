@@ -46,8 +46,7 @@ namespace ALService.EventWatch.Factory
                         "Ellavan\\" + Resources.ProductCode,
                         Microsoft.Win32.Registry.LocalMachine);
                     var val = (int) key.GetValue("UseWatcher", 0);
-                    var use = val != 0;
-                    return use;
+                    return val != 0;
                 }
                 catch (Exception e)
                 {

@@ -43,8 +43,7 @@ namespace ALService.EventWatch.ProcessFinding
                 // Each WMI object is disposed once the caller moves to the next item.
                 using (el)
                 {
-                    var info = new EventInfo(el);
-                    yield return info;
+                    yield return new EventInfo(el);
                 }
             }
         }
