@@ -29,7 +29,7 @@ namespace ALService.EventWatch
 
         public static readonly int[] EvNtlmWin2003LogonFailure = { 680, 681 };
         public static readonly long[] EvAccLockout = { 644L, 4740L };
-        public static readonly long[] EvKerberosLogonFailure = { 675L, 4771L };
+        public static readonly long[] EvKerberosLogonFailure = { KerberosWin2003LogonFailure, KerberosWin2008LogonFailure };
         /// <summary>
         /// Kerberos pre-authentication failure IDs, old (675) and new (4771) event log formats.
         /// </summary>

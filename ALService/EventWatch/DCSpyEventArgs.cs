@@ -329,7 +329,7 @@ namespace ALService.EventWatch
                 if (!DCSpy.EvLogonFailure.Contains(nEventID)) { return; }
                 var index = 5;
                 // Event 4771 carries the client address at index 6 instead of 5.
-                if (nEventID == 4771) { index = 6; }
+                if (nEventID == DCSpy.KerberosWin2008LogonFailure) { index = 6; }
                 // NTLM failures carry a NetBIOS workstation name at index 2 rather than an
                 // address, so they take a separate path.
                 if (DCSpy.EvNtlmLogonFailure.Contains(nEventID))
