@@ -310,13 +310,13 @@ namespace ALService.EventWatch
         {
             using (var de = new DirectoryEntry(path))
             {
-                var SIDobj = de.Properties["objectsid"];
+                var objectSid = de.Properties["objectsid"];
 
                 // Falls back to a lookup by sAMAccountName when objectsid is not readable.
-                var _SID = (SIDobj.Count == 0) ? ALObj.GetSIDFromDirectoryEntryBySamAccountName(de) : new SecurityIdentifier((byte[])SIDobj[0], 0);
+                var sid = (objectSid.Count == 0) ? ALObj.GetSIDFromDirectoryEntryBySamAccountName(de) : new SecurityIdentifier((byte[])objectSid[0], 0);
                 lock (lockedAccounts)
                 {
-                    lockedAccounts.Remove(_SID);
+                    lockedAccounts.Remove(sid);
                 }
             }
         }
@@ -446,20 +446,20 @@ namespace ALService.EventWatch
             if (!ILManager.Instance.Add(e))
                 return;
 
-            SecurityIdentifier _SID = e.Sid;
+            SecurityIdentifier sid = e.Sid;
 
             //remove account from list
             lock (lockedAccounts)
             {
                 // Removing the SID here lets the next lockout of this account notify again.
-                lockedAccounts.Remove(_SID);
+                lockedAccounts.Remove(sid);
             }
 
-            var tmp = ALInfo.Instance.GetALObj(_SID);
-            if (tmp != null)
+            var obj = ALInfo.Instance.GetALObj(sid);
+            if (obj != null)
             {
-                tmp.UpdateLockoutStatus();
-                tmp.UpdateBadPwdCount();
+                obj.UpdateLockoutStatus();
+                obj.UpdateBadPwdCount();
             }
         }
 
@@ -476,11 +476,11 @@ namespace ALService.EventWatch
                 return;
             }
 
-            var _SID = e.Sid;
+            var sid = e.Sid;
 
             // A temporary object re-checks the lockout status against the directory before any
             // state is stored.
-            using (var tmp = new ALObj(_SID))
+            using (var tmp = new ALObj(sid))
             {
                 tmp.DCName = e.DCName;
                 tmp.UpdateLockoutStatus();
@@ -488,7 +488,7 @@ namespace ALService.EventWatch
                 bool isNotificationDone;
                 lock (lockedAccounts)
                 {
-                    isNotificationDone = lockedAccounts.Contains(_SID);
+                    isNotificationDone = lockedAccounts.Contains(sid);
                 }
                 TraceLog.Instance.TraceInformation(TraceSubsystem.Extended, "tmp.Obj.isLocked = {0}, sid is already locked = {1}",isLocked, isNotificationDone);
 
@@ -500,7 +500,7 @@ namespace ALService.EventWatch
                 }
             }
 
-            var obj = ALInfo.Instance.GetOrAddALObjBySID(_SID.Value);
+            var obj = ALInfo.Instance.GetOrAddALObjBySID(sid.Value);
             // Assumes insertion string 1 holds the caller workstation name.
             obj.Workstation = e.InsertionStrings[1];
             obj.DCName = e.DCName;
@@ -520,7 +520,7 @@ namespace ALService.EventWatch
             {
                 // Once added, the same SID is not stored or mailed again until an unlock event or
                 // polling removes it.
-                lockedAccounts.Add(_SID);
+                lockedAccounts.Add(sid);
             }
 
             var notificationSettings = SettingsManager.Instance.GetNotificationsSettings();
