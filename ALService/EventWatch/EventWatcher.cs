@@ -48,8 +48,8 @@ namespace ALService.EventWatch
 
                     var key = DB_Utils.GetOrCreateWorkedRegistryKey(@"Ellavan\" + Properties.Resources.ProductCode, Microsoft.Win32.Registry.LocalMachine);
 
-                    var value1 = (int) key.GetValue(valueName, 1);
-                    return value1 == 1;
+                    var value = (int) key.GetValue(valueName, 1);
+                    return value == 1;
                 }
                 catch (Exception e)
                 {
@@ -76,12 +76,12 @@ namespace ALService.EventWatch
             return (uint)entry.Index;
         }
 
-        private readonly DateTime lockoutDuration = DateTime.Now.Date;
+        private readonly DateTime readLogFrom = DateTime.Now.Date;
         
         public EventWatcher(int readLogHours)
             : this()
         {
-            lockoutDuration = DateTime.Now - TimeSpan.FromHours(readLogHours);
+            readLogFrom = DateTime.Now - TimeSpan.FromHours(readLogHours);
         }
 
         public EventWatcher()
@@ -136,7 +136,7 @@ namespace ALService.EventWatch
                     var span = entry.TimeGenerated.ToUniversalTime() - stopPoint.TimeGenerated.ToUniversalTime();
                     bool greaterThenEpsilon = (span > TimeSpan.FromSeconds(1) || span < TimeSpan.FromSeconds(-1));
                     if (GetRecordNumber(entry) == stopPoint.RecordNumber && !greaterThenEpsilon
-                        || entry.TimeGenerated < lockoutDuration)
+                        || entry.TimeGenerated < readLogFrom)
                     {
                         entry.Dispose();
                         break;
@@ -178,13 +178,13 @@ namespace ALService.EventWatch
 
         private void ReadEventsFromUpToDown(LinkedList<EventLogEntry> list, int lastIndex, uint lastRecordNumberBeforeException)
         {
-            var reonce = false;
+            var retry = false;
 
             var localMax = Math.Max(lastProcessedRecordNumber, lastRecordNumberBeforeException);
 
             do
             {
-                reonce = false;
+                retry = false;
                 try
                 {
                     var entries = el.Entries;
@@ -218,12 +218,12 @@ namespace ALService.EventWatch
                 {
                     TraceLog.Instance.TraceWarning(TraceSubsystem.MonitoringExtended, "EventWatcher {0}: still corrupted");
                     CreateEventLogInstance();
-                    reonce = true;
+                    retry = true;
                 }
                 catch (ArgumentException)
                 {
                     TraceLog.Instance.TraceWarning(TraceSubsystem.MonitoringExtended, "EventWatcher {0}: still out of index", new object[] { ServerState.Name });
-                    reonce = true;
+                    retry = true;
                 }
                 catch (Exception)
                 {
@@ -233,7 +233,7 @@ namespace ALService.EventWatch
                     list.ToList().ForEach(x => x.Dispose());
                     throw;
                 }
-            } while (reonce);
+            } while (retry);
         }
 
         private void CreateEventLogInstance()
