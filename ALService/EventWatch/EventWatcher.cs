@@ -119,7 +119,6 @@ namespace ALService.EventWatch
             ServerState.ConnectionState = ConnectionStates.ReadingLog;
             try
             {
-                var lindex = 0;
                 var stopPoint = GetLastEvent();
                 var entries = el.Entries;
                 var index = entries.Count - 1;
@@ -129,7 +128,6 @@ namespace ALService.EventWatch
                 {
                     lastProcessedRecordNumber = GetRecordNumber(entry);
                 }
-                lindex = index;
                 for (var i = index; i >= 0; i--)
                 {
                     var entry = entries[i];
@@ -146,8 +144,6 @@ namespace ALService.EventWatch
                     else
                         entry.Dispose();
                 }
-                if (lindex < 0)
-                    lindex = 0;
             }
             catch (Exception)
             {
