@@ -66,20 +66,20 @@ namespace ALService.EventWatch
         {
             // Two stores keep a last event; the newer one wins, so a read that stops partway still
             // moves the start point forward.
-            EventLogRecord applInfo = ILManager.Instance.GetLastEvent(ServerState.Name);
-            EventLogRecord applReadLogInfo = ReadEventsManager.Instance.GetLastEventLogRecord(ServerState.Name);
+            EventLogRecord ilManagerLastEvent = ILManager.Instance.GetLastEvent(ServerState.Name);
+            EventLogRecord readEventsLastEvent = ReadEventsManager.Instance.GetLastEventLogRecord(ServerState.Name);
 
             // RecordNumber resets to zero after roll over
-            if (applInfo.TimeGenerated > applReadLogInfo.TimeGenerated)
-                return applInfo;
+            if (ilManagerLastEvent.TimeGenerated > readEventsLastEvent.TimeGenerated)
+                return ilManagerLastEvent;
             // Time is compared before RecordNumber because record numbers start again from zero
             // after the log rolls over.
-            if (applReadLogInfo.TimeGenerated > applInfo.TimeGenerated)
-                return applReadLogInfo;
+            if (readEventsLastEvent.TimeGenerated > ilManagerLastEvent.TimeGenerated)
+                return readEventsLastEvent;
             // Only when both times are equal does the larger record number decide.
-            if (applReadLogInfo.RecordNumber > applInfo.RecordNumber)
-                return applReadLogInfo;
-            return applInfo;
+            if (readEventsLastEvent.RecordNumber > ilManagerLastEvent.RecordNumber)
+                return readEventsLastEvent;
+            return ilManagerLastEvent;
         }
 
         protected void EventRecordRead(uint recordNumber, DateTime timeGenerated)
@@ -193,18 +193,18 @@ namespace ALService.EventWatch
             var eventCodePropName = withTargetInstance ? "TargetInstance.EventCode" : "EventCode";
             var eventTypePropName = withTargetInstance ? "TargetInstance.EventType" : "EventType";
 
-            var type = DCSpy.EvArr[evArrIndex];
+            var eventId = DCSpy.EvArr[evArrIndex];
 
 
             // Codes in EvNtlmLogonFailure match only with EventType 5; other codes match on
             // EventCode alone.
-            if (DCSpy.EvNtlmLogonFailure.Contains(type))
+            if (DCSpy.EvNtlmLogonFailure.Contains(eventId))
             {
                 if (evArrIndex == 0)
                 {
-                    return String.Format("({2} = {0} AND {3} = {1})", type, 5, eventCodePropName, eventTypePropName);
+                    return String.Format("({2} = {0} AND {3} = {1})", eventId, 5, eventCodePropName, eventTypePropName);
                 }
-                return String.Format(" OR ({2} = {0} AND {3} = {1})", type, 5, eventCodePropName, eventTypePropName);
+                return String.Format(" OR ({2} = {0} AND {3} = {1})", eventId, 5, eventCodePropName, eventTypePropName);
             }
             
             if (evArrIndex == 0)
