@@ -89,7 +89,7 @@ namespace ALService.EventWatch
 
         #endregion
     }
-    #region partition: WMI
+    #region WMI
 
     /// <summary>
     /// WMI watcher: one optional catch-up read of the Security log, then a polling loop until Stop.
