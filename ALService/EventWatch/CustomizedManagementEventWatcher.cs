@@ -77,8 +77,8 @@ namespace ALService.EventWatch
                 idMappingPart += GetFormatedEventIdQueryPart(i, true);
             }
             // WITHIN 1 polls for new log records every second.
-            var monitoringQuaery = string.Format("SELECT * FROM __InstanceCreationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_NTLogEvent' AND TargetInstance.LogFile = 'Security' AND ({0})", idMappingPart);
-            return new EventQuery(monitoringQuaery);
+            var monitoringQuery = string.Format("SELECT * FROM __InstanceCreationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_NTLogEvent' AND TargetInstance.LogFile = 'Security' AND ({0})", idMappingPart);
+            return new EventQuery(monitoringQuery);
         }
 
     }

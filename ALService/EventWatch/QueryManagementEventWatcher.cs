@@ -51,13 +51,13 @@ namespace ALService.EventWatch
         {
             try
             {
-                using (var etw = GetLastEventInEventLog())
+                using (var lastEntry = GetLastEventInEventLog())
                 {
-                    if (DCSpy.EvArr.Contains(etw.InstanceId))
+                    if (DCSpy.EvArr.Contains(lastEntry.InstanceId))
                     {
                         return;
                     }
-                    EventRecordRead((uint)etw.Index, etw.TimeGenerated);
+                    EventRecordRead((uint)lastEntry.Index, lastEntry.TimeGenerated);
                 }
             }
             catch(Exception ex)
@@ -98,11 +98,11 @@ namespace ALService.EventWatch
                 var scope = CreateDefaultCimv2Scope();
                 // Lower time bound: ReadLogHours back from now, unless the last processed event is
                 // newer.
-                var timeDelta = DateTime.Now - TimeSpan.FromHours(ReadLogHours);
-                var lastEventinES = GetLastEvent();
+                var fromTime = DateTime.Now - TimeSpan.FromHours(ReadLogHours);
+                var lastEvent = GetLastEvent();
 
                 TraceLog.Instance.TraceInformation(TraceSubsystem.Extended,
-                    "Inquiring events: server name - {0}, last event record number - {1}, last event time - {2}", currentServer.Name, lastEventinES.RecordNumber, lastEventinES.TimeGenerated);
+                    "Inquiring events: server name - {0}, last event record number - {1}, last event time - {2}", currentServer.Name, lastEvent.RecordNumber, lastEvent.TimeGenerated);
 
                 // Builds the event id part of the WHERE clause from DCSpy.EvArr; when it is empty
                 // the clause gets "()" in it.
@@ -121,13 +121,13 @@ namespace ALService.EventWatch
                 // Two seconds of overlap before the last processed event, so events with the same
                 // second are not lost. Example: last event at 10:00:05 gives a bound of 10:00:03,
                 // unless ReadLogHours reaches later.
-                var minTimeGeneratedInEventLog = lastEventinES.TimeGenerated.Subtract(TimeSpan.FromSeconds(2));
+                var minTimeGeneratedInEventLog = lastEvent.TimeGenerated.Subtract(TimeSpan.FromSeconds(2));
 
-                timeDelta = timeDelta > minTimeGeneratedInEventLog ? timeDelta : minTimeGeneratedInEventLog;
+                fromTime = fromTime > minTimeGeneratedInEventLog ? fromTime : minTimeGeneratedInEventLog;
 
                 string select = "SELECT * FROM Win32_NTLogEvent Where LogFile='Security' AND ({0}) AND (TimeGenerated > '{1}')";
 
-                string query = string.Format(select, eventIdsQuery, timeDelta.ConvertDateToWmiDate());
+                string query = string.Format(select, eventIdsQuery, fromTime.ConvertDateToWmiDate());
 
                 // Marks the current end of the log before querying.
                 ReadLastEvent();
