@@ -254,16 +254,16 @@ namespace ALService.EventWatch
 
             // Drops the fractional part of the WMI datetime, keeping "yyyyMMddHHmmss". TimeWritten
             // is built with no kind and no offset applied.
-            string statrInvariant = mbo.Properties["TimeWritten"].Value.ToString().Split('.')[0];
+            string timeWritten = mbo.Properties["TimeWritten"].Value.ToString().Split('.')[0];
             var timeGen = mbo.Properties["TimeGenerated"].Value.ToString();
 
 
-            dtTimeWritten = new DateTime(int.Parse(statrInvariant.Substring(0, 4)),
-                                          int.Parse(statrInvariant.Substring(4, 2)),
-                                          int.Parse(statrInvariant.Substring(6, 2)),
-                                          int.Parse(statrInvariant.Substring(8, 2)),
-                                          int.Parse(statrInvariant.Substring(10, 2)),
-                                          int.Parse(statrInvariant.Substring(12, 2)));
+            dtTimeWritten = new DateTime(int.Parse(timeWritten.Substring(0, 4)),
+                                          int.Parse(timeWritten.Substring(4, 2)),
+                                          int.Parse(timeWritten.Substring(6, 2)),
+                                          int.Parse(timeWritten.Substring(8, 2)),
+                                          int.Parse(timeWritten.Substring(10, 2)),
+                                          int.Parse(timeWritten.Substring(12, 2)));
 
             // WMI datetime layout is "yyyyMMddHHmmss.mmmmmmsUUU". Characters 15-17 are the first
             // three fraction digits, giving milliseconds.
@@ -278,9 +278,9 @@ namespace ALService.EventWatch
 
             // Character 21 is the offset sign and characters 22-24 the offset in minutes. Example:
             // "+180" moves the time back 180 minutes to reach UTC, and "-060" moves it forward 60.
-            var utf = timeGen[21];
+            var offsetSign = timeGen[21];
             var shift = int.Parse(timeGen.Substring(22, 3));
-            if (!utf.Equals('-'))
+            if (!offsetSign.Equals('-'))
             {
                 shift = -shift;
             }
@@ -358,13 +358,13 @@ namespace ALService.EventWatch
         {
             try
             {
-                System.Net.IPAddress adderss;
-                var parsed = System.Net.IPAddress.TryParse(ip, out adderss);
+                System.Net.IPAddress address;
+                var parsed = System.Net.IPAddress.TryParse(ip, out address);
                 if (!parsed)
                 {
                     return false;
                 }
-                return System.Net.IPAddress.IsLoopback(adderss);
+                return System.Net.IPAddress.IsLoopback(address);
             }catch(Exception ex)
             {
                 TraceLog.Instance.TraceWarning(TraceSubsystem.Core, ex);
