@@ -112,22 +112,22 @@ namespace ALService
 				Func<string, bool> isEqual = c => string.Compare(serverName, c, true) == 0;
 
 				// A server with no stored events gets 0 instead of an exception.
-				return this.AsFlatAray().Where(x => isEqual(x.DCName)).Min(x => (uint?)x.RecordNumber) ?? 0;
+				return this.AsFlatArray().Where(x => isEqual(x.DCName)).Min(x => (uint?)x.RecordNumber) ?? 0;
 			}
 
 			public EventLogRecord GetLastEvent(string serverName)
 			{
 				Func<string, bool> isEqual = c => string.Compare(serverName, c, true) == 0;
 
-				List<DCSpyEventArgs> list = this.AsFlatAray().Where(x => isEqual (x.DCName)).ToList();
+				List<DCSpyEventArgs> list = this.AsFlatArray().Where(x => isEqual (x.DCName)).ToList();
 				// A server with no events gets a default record instead of an exception.
 				if (list.Count == 0) return new EventLogRecord();
 
 				// Several events can share the newest time; the highest record number among them
 				// is returned.
-				IGrouping<DateTime, DCSpyEventArgs> max_time = list.GroupBy(x => x.TimeGenerated).OrderByDescending(x => x.Key).First();
+				IGrouping<DateTime, DCSpyEventArgs> newestGroup = list.GroupBy(x => x.TimeGenerated).OrderByDescending(x => x.Key).First();
 
-				return new EventLogRecord(max_time.Max(x => x.RecordNumber), max_time.Key);
+				return new EventLogRecord(newestGroup.Max(x => x.RecordNumber), newestGroup.Key);
 			}
 
 			public DCSpyEventArgs[] GetILForSid (string strSid)
@@ -158,9 +158,9 @@ namespace ALService
 					if (!ILs.ContainsKey(args.Sid))
 						return 0;
 
-					HashSet<DCSpyEventArgs> user_events = ILs[args.Sid];
+					HashSet<DCSpyEventArgs> userEvents = ILs[args.Sid];
 					List<DCSpyEventArgs> list =
-						user_events.Where(x => string.Compare(x.ClientName, args.ClientName, true) == 0
+						userEvents.Where(x => string.Compare(x.ClientName, args.ClientName, true) == 0
 											&& x is ProcessEventArgs
 											&& (x as ProcessEventArgs).FailLogonEventNumber != 0
 							).ToList();
@@ -188,7 +188,7 @@ namespace ALService
 				}
 			}
 
-			private DCSpyEventArgs[] AsFlatAray()
+			private DCSpyEventArgs[] AsFlatArray()
 			{
 				lock (ILs)
 				{
@@ -242,10 +242,10 @@ namespace ALService
 								// previous data file in place.
 								using (FileStream fs = File.Create(newFileName))
 								{
-									// AsFlatAray copies the entries under the ILs lock, so
+									// AsFlatArray copies the entries under the ILs lock, so
 									// serialisation works on a snapshot while Add and Remove go
 									// on.
-									DCSpyEventArgs[] arr = AsFlatAray();
+									DCSpyEventArgs[] arr = AsFlatArray();
 									new DataContractSerializer(arr.GetType(), new Type[] { typeof(DCSpyEventArgs), typeof(ProcessEventArgs) }).WriteObject(fs, arr);
 								}
 
@@ -360,9 +360,9 @@ namespace ALService
 			/// </summary>
 			public void StartCleanLoop()
 			{
-				int InvLogonCleaningInterval = ILManager.InvLogonCleaningInterval;
+				int interval = InvLogonCleaningInterval;
 				ThreadPool.QueueUserWorkItem(
-					o => CleanLoop(InvLogonCleaningInterval));
+					o => CleanLoop(interval));
 			}
 
 			/// <summary>
@@ -470,8 +470,8 @@ namespace ALService
 							DCSpyEventArgs first = sorted.FirstOrDefault();
 							if (first != null)
 							{
-								List<DCSpyEventArgs> clean_list = new List<DCSpyEventArgs>();
-								clean_list.Add(first);
+								List<DCSpyEventArgs> keptEvents = new List<DCSpyEventArgs>();
+								keptEvents.Add(first);
 
 								for (int i = 1; i < sorted.Count; i++)
 								{
@@ -480,22 +480,22 @@ namespace ALService
 										break;
 
 									//Старые события
-									TimeSpan ts = first.TimeGenerated - sorted[i].TimeGenerated;
+									TimeSpan age = first.TimeGenerated - sorted[i].TimeGenerated;
 									// Age is measured from the newest event of this user, not from
 									// the current time, in hours; a value of 0 turns the age limit
 									// off.
-									if ((ts >= TimeSpan.FromHours(invLogonKeepTime)) && (invLogonKeepTime != 0))
+									if ((age >= TimeSpan.FromHours(invLogonKeepTime)) && (invLogonKeepTime != 0))
 										break;
 
 									//Помещаем в чистый список
-									clean_list.Add(sorted[i]);
+									keptEvents.Add(sorted[i]);
 								}
 
 								// Cleared and refilled rather than replaced, so the set keeps its
 								// DCSpyEventArgsComparer and no dictionary entry is reassigned
 								// while the foreach runs.
 								pair.Value.Clear();
-								pair.Value.UnionWith(clean_list);
+								pair.Value.UnionWith(keptEvents);
 							}
 						}
 					}
