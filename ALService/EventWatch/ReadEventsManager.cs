@@ -121,8 +121,8 @@ namespace ALService.EventWatch
         public void Start()
         {
             // A foreground thread keeps the process alive until Stop sets the event.
-            var ts = new Thread(FlushLoop) {IsBackground = false};
-            ts.Start();
+            var flushThread = new Thread(FlushLoop) {IsBackground = false};
+            flushThread.Start();
         }
 
         /// <summary>

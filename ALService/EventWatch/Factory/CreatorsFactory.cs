@@ -14,14 +14,14 @@ namespace ALService.EventWatch.Factory
     {
         public IEventWatcherCreator GetEventWatcherCreator()
         {
-            IEventWatcherCreator createror;
+            IEventWatcherCreator creator;
             if (UseWMI)
-                createror = new WMIWatcherCreator();
+                creator = new WMIWatcherCreator();
             else
-                createror = new EventLogWatcherCreator();
+                creator = new EventLogWatcherCreator();
             // Every creator gets the same log window in hours.
-            createror.ReadLogHours = ReadLogHours;
-            return createror;
+            creator.ReadLogHours = ReadLogHours;
+            return creator;
         }
 
 
@@ -35,12 +35,12 @@ namespace ALService.EventWatch.Factory
             {
                 try
                 {
-                    RegistryKey AL_Key = DB_Utils.GetOrCreateWorkedRegistryKey(
+                    RegistryKey key = DB_Utils.GetOrCreateWorkedRegistryKey(
                                 @"Ellavan\" + Resources.ProductCode,
                                     Registry.LocalMachine);
                     // The cast throws if the value is not a DWORD, which lands in the catch and
                     // returns true.
-                    int useWMI = (int)AL_Key.GetValue("UseWMI", 1);
+                    int useWMI = (int)key.GetValue("UseWMI", 1);
                     return useWMI != 0;
                 }
                 catch (Exception err)

@@ -21,7 +21,7 @@ namespace ALService.EventWatch.Factory
       TraceLog.Instance.TraceInformation(TraceSubsystem.Monitoring, "Init Domain watcher, server: {0}", server.Name);
 
       // ReadLogHours is passed by value, so later changes do not reach watchers already created.
-      EventWatcher ew = new global::ALService.EventWatch.EventWatcher(ReadLogHours)
+      EventWatcher watcher = new global::ALService.EventWatch.EventWatcher(ReadLogHours)
       {
         ServerState = server,
         LogName = "Security",
@@ -29,9 +29,9 @@ namespace ALService.EventWatch.Factory
       };
 
       // UnionWith merges duplicate IDs and keeps IDs already in the set.
-      ew.MonitoredEventIDs.UnionWith(DCSpy.EvArr);
+      watcher.MonitoredEventIDs.UnionWith(DCSpy.EvArr);
 
-      return ew;
+      return watcher;
     }
 
     public int ReadLogHours { get; set; }
