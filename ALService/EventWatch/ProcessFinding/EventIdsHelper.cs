@@ -254,10 +254,10 @@ namespace ALService.EventWatch.ProcessFinding
         /// <summary>
         /// Unparsable text becomes 0, which falls through to "". Types 6 and above 11 also give "".
         /// </summary>
-        private static string GetLogonType(string intView)
+        private static string GetLogonType(string logonTypeText)
         {
             int logonType = 0;
-            int.TryParse(intView, out logonType);
+            int.TryParse(logonTypeText, out logonType);
 
             switch (logonType)
             {
@@ -312,43 +312,43 @@ namespace ALService.EventWatch.ProcessFinding
         {
             string substatusString = insStrings[win2008_SubStatus];
 
-            uint substatusLong;
+            uint substatus;
             try
             {
                 if (!string.IsNullOrEmpty(substatusString))
                 {
-                    substatusLong = ParseHex(substatusString);
+                    substatus = ParseHex(substatusString);
 
-                    if (subStatusDictionary.ContainsKey(substatusLong))
+                    if (subStatusDictionary.ContainsKey(substatus))
                     {
-                        return subStatusDictionary[substatusLong];
+                        return subStatusDictionary[substatus];
                     }
                 }
             }
             catch
             { }
 
-            var st = insStrings[win2008_Reason];
-            if (st.StartsWith("%%"))
+            var reason = insStrings[win2008_Reason];
+            if (reason.StartsWith("%%"))
             {
-                return ReplacePercentReason(st);
+                return ReplacePercentReason(reason);
             }
-            return st;
+            return reason;
         }
 
         /// <summary>
         /// Unknown codes are traced and returned unchanged.
         /// </summary>
-        private static string ReplacePercentReason(string st)
+        private static string ReplacePercentReason(string reason)
         {
-            if (reasons.ContainsKey(st))
+            if (reasons.ContainsKey(reason))
             {
-                return reasons[st];
+                return reasons[reason];
             }
 
-            TraceLog.Instance.TraceWarning(TraceSubsystem.ProcessFinding, "Found unknown reason: {0}", st);
+            TraceLog.Instance.TraceWarning(TraceSubsystem.ProcessFinding, "Found unknown reason: {0}", reason);
 
-            return st;
+            return reason;
         }
     }
 }

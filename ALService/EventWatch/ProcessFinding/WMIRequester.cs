@@ -38,12 +38,12 @@ namespace ALService.EventWatch.ProcessFinding
         }
         private IEnumerable<EventInfo> GetObjects(ManagementObjectCollection collection)
         {
-            foreach (ManagementBaseObject el in collection)
+            foreach (ManagementBaseObject obj in collection)
             {
                 // Each WMI object is disposed once the caller moves to the next item.
-                using (el)
+                using (obj)
                 {
-                    yield return new EventInfo(el);
+                    yield return new EventInfo(obj);
                 }
             }
         }
@@ -93,10 +93,10 @@ namespace ALService.EventWatch.ProcessFinding
                 // The earliest matching record is taken as the logon failure behind this event.
                 uint minNumber = relevantEvents.Min(x => x.RecordNumber);
 
-                var firstOrDefault = relevantEvents.First(x => x.RecordNumber == minNumber);
-                result.FailLogonEventID = firstOrDefault.EventID;
-                result.FailLogonEventNumber = firstOrDefault.RecordNumber;
-                result.FailLogonInsertionStrings = firstOrDefault.ReplacementStrings;
+                var earliest = relevantEvents.First(x => x.RecordNumber == minNumber);
+                result.FailLogonEventID = earliest.EventID;
+                result.FailLogonEventNumber = earliest.RecordNumber;
+                result.FailLogonInsertionStrings = earliest.ReplacementStrings;
             }
         }
     }
