@@ -324,13 +324,13 @@ namespace ALService.EventWatch
         public IEventWatcher CreateEventWatcher(MonitoredServerState server)
         {
             // The creator can return null; no handler is attached in that case.
-            IEventWatcher ew = eventWatcherFactory.GetEventWatcherCreator().CreateWatcher(server);
+            IEventWatcher watcher = eventWatcherFactory.GetEventWatcherCreator().CreateWatcher(server);
 
-            if (ew != null)
+            if (watcher != null)
             {
-                ew.EventArrived += OnEventWatcherEventArrived;
+                watcher.EventArrived += OnEventWatcherEventArrived;
             }
-            return ew;
+            return watcher;
         }
         
         public bool IsPDC(string compName)
@@ -366,8 +366,8 @@ namespace ALService.EventWatch
             {
                 // The logon failure handler needs a ProcessEventArgs so the event can go into the
                 // process-finding queue.
-                var pDea = new ProcessEventArgs(dea);
-                DCSpyPreAuthenticationFailed(pDea);
+                var processArgs = new ProcessEventArgs(dea);
+                DCSpyPreAuthenticationFailed(processArgs);
             }
             else if (EvAccUnlocked.Contains(dea.EventID))
             {

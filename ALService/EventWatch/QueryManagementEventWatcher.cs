@@ -107,8 +107,8 @@ namespace ALService.EventWatch
                 // Builds the event id part of the WHERE clause from DCSpy.EvArr; when it is empty
                 // the clause gets "()" in it.
                 string eventIdsQuery = "";
-                var dcspEvArr = DCSpy.EvArr;
-                var max = dcspEvArr.Length;
+                var evArr = DCSpy.EvArr;
+                var max = evArr.Length;
                 if (max > 0)
                 {
                     eventIdsQuery = GetFormatedEventIdQueryPart(0);
