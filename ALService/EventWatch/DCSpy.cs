@@ -29,7 +29,7 @@ namespace ALService.EventWatch
 
         public static readonly int[] EvNtlmWin2003LogonFailure = { 680, 681 };
         public static readonly long[] EvAccLockout = { 644L, 4740L };
-        public static readonly long[] EvKerberosLogonFailure = { 675L, 4771L };
+        public static readonly long[] EvKerberosLogonFailure = { KerberosWin2003LogonFailure, KerberosWin2008LogonFailure };
         /// <summary>
         /// Kerberos pre-authentication failure IDs, old (675) and new (4771) event log formats.
         /// </summary>
@@ -199,8 +199,7 @@ namespace ALService.EventWatch
                 try
                 {
                     RegistryKey regKey = DB_Utils.GetOrCreateWorkedRegistryKey("Ellavan\\" + Resources.ProductCode, Registry.LocalMachine);
-                    var value = (int) Registry.GetValue(regKey.Name, "LockoutStatusRefreshPeriod", 300);
-                    return value;
+                    return (int) Registry.GetValue(regKey.Name, "LockoutStatusRefreshPeriod", 300);
                 }
                 catch (Exception exc)
                 {
@@ -311,13 +310,13 @@ namespace ALService.EventWatch
         {
             using (var de = new DirectoryEntry(path))
             {
-                var SIDobj = de.Properties["objectsid"];
+                var objectSid = de.Properties["objectsid"];
 
                 // Falls back to a lookup by sAMAccountName when objectsid is not readable.
-                var _SID = (SIDobj.Count == 0) ? ALObj.GetSIDFromDirectoryEntryBySamAccountName(de) : new SecurityIdentifier((byte[])SIDobj[0], 0);
+                var sid = (objectSid.Count == 0) ? ALObj.GetSIDFromDirectoryEntryBySamAccountName(de) : new SecurityIdentifier((byte[])objectSid[0], 0);
                 lock (lockedAccounts)
                 {
-                    lockedAccounts.Remove(_SID);
+                    lockedAccounts.Remove(sid);
                 }
             }
         }
@@ -325,13 +324,13 @@ namespace ALService.EventWatch
         public IEventWatcher CreateEventWatcher(MonitoredServerState server)
         {
             // The creator can return null; no handler is attached in that case.
-            IEventWatcher ew = eventWatcherFactory.GetEventWatcherCreator().CreateWatcher(server);
+            IEventWatcher watcher = eventWatcherFactory.GetEventWatcherCreator().CreateWatcher(server);
 
-            if (ew != null)
+            if (watcher != null)
             {
-                ew.EventArrived += OnEventWatcherEventArrived;
+                watcher.EventArrived += OnEventWatcherEventArrived;
             }
-            return ew;
+            return watcher;
         }
         
         public bool IsPDC(string compName)
@@ -367,8 +366,8 @@ namespace ALService.EventWatch
             {
                 // The logon failure handler needs a ProcessEventArgs so the event can go into the
                 // process-finding queue.
-                var pDea = new ProcessEventArgs(dea);
-                DCSpyPreAuthenticationFailed(pDea);
+                var processArgs = new ProcessEventArgs(dea);
+                DCSpyPreAuthenticationFailed(processArgs);
             }
             else if (EvAccUnlocked.Contains(dea.EventID))
             {
@@ -447,20 +446,20 @@ namespace ALService.EventWatch
             if (!ILManager.Instance.Add(e))
                 return;
 
-            SecurityIdentifier _SID = e.Sid;
+            SecurityIdentifier sid = e.Sid;
 
             //remove account from list
             lock (lockedAccounts)
             {
                 // Removing the SID here lets the next lockout of this account notify again.
-                lockedAccounts.Remove(_SID);
+                lockedAccounts.Remove(sid);
             }
 
-            var tmp = ALInfo.Instance.GetALObj(_SID);
-            if (tmp != null)
+            var obj = ALInfo.Instance.GetALObj(sid);
+            if (obj != null)
             {
-                tmp.UpdateLockoutStatus();
-                tmp.UpdateBadPwdCount();
+                obj.UpdateLockoutStatus();
+                obj.UpdateBadPwdCount();
             }
         }
 
@@ -477,11 +476,11 @@ namespace ALService.EventWatch
                 return;
             }
 
-            var _SID = e.Sid;
+            var sid = e.Sid;
 
             // A temporary object re-checks the lockout status against the directory before any
             // state is stored.
-            using (var tmp = new ALObj(_SID))
+            using (var tmp = new ALObj(sid))
             {
                 tmp.DCName = e.DCName;
                 tmp.UpdateLockoutStatus();
@@ -489,7 +488,7 @@ namespace ALService.EventWatch
                 bool isNotificationDone;
                 lock (lockedAccounts)
                 {
-                    isNotificationDone = lockedAccounts.Contains(_SID);
+                    isNotificationDone = lockedAccounts.Contains(sid);
                 }
                 TraceLog.Instance.TraceInformation(TraceSubsystem.Extended, "tmp.Obj.isLocked = {0}, sid is already locked = {1}",isLocked, isNotificationDone);
 
@@ -501,7 +500,7 @@ namespace ALService.EventWatch
                 }
             }
 
-            var obj = ALInfo.Instance.GetOrAddALObjBySID(_SID.Value);
+            var obj = ALInfo.Instance.GetOrAddALObjBySID(sid.Value);
             // Assumes insertion string 1 holds the caller workstation name.
             obj.Workstation = e.InsertionStrings[1];
             obj.DCName = e.DCName;
@@ -521,7 +520,7 @@ namespace ALService.EventWatch
             {
                 // Once added, the same SID is not stored or mailed again until an unlock event or
                 // polling removes it.
-                lockedAccounts.Add(_SID);
+                lockedAccounts.Add(sid);
             }
 
             var notificationSettings = SettingsManager.Instance.GetNotificationsSettings();
