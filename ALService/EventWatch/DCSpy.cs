@@ -29,10 +29,10 @@ namespace ALService.EventWatch
 
         public static readonly int[] EvNtlmWin2003LogonFailure = { 680, 681 };
         public static readonly long[] EvAccLockout = { 644L, 4740L };
-        public static readonly long[] EvKerberosLogonFailure = { KerberosWin2003LogonFailure, KerberosWin2008LogonFailure };
         /// <summary>
         /// Kerberos pre-authentication failure IDs, old (675) and new (4771) event log formats.
         /// </summary>
+        public static readonly long[] EvKerberosLogonFailure = { KerberosWin2003LogonFailure, KerberosWin2008LogonFailure };
         public static readonly long[] EvNtlmLogonFailure = EvNtlmWin2003LogonFailure.Concat(new[] { NtlmWin2008LogonFailure }).Select(x => (long)x).ToArray();
         /// <summary>
         /// All logon failure IDs; OnEventWatcherEventArrived routes any of these to logonProcessor
