@@ -188,7 +188,7 @@ namespace ALTool {
                 SessionElemData element = listView.SelectedItem as SessionElemData;
                 if (element == null)
                     cancelButton.IsEnabled = false;
-                else if (element.FinishTime.HasValue && element.FinishTime.GetValueOrDefault() == default(DateTime) || !element.FinishTime.HasValue)
+                else if (element.FinishTime == default(DateTime) || !element.FinishTime.HasValue)
                     cancelButton.IsEnabled = true;
                 else
                     cancelButton.IsEnabled = false;

@@ -336,8 +336,7 @@ namespace ALTool
 			bool result;
 			// The collection is locked because it is also changed from service callbacks outside
 			// the UI thread.
-			Monitor.Enter(this.alObjsCollection);
-			try
+			lock (this.alObjsCollection)
 			{
 				ALObjData alObj = this.alObjsCollection.FirstOrDefault((ALObjData x) => x.Sid == sid);
 				if (alObj == null)
@@ -351,26 +350,16 @@ namespace ALTool
 					result = (this.alObjsCollection.Any((ALObjData x) => x.Sid == sid && !string.IsNullOrEmpty(x.Workstation)) && !this.ExaminingNow(alObj));
 				}
 			}
-			finally
-			{
-				Monitor.Exit(this.alObjsCollection);
-			}
 			return result;
 		}
 
 		internal bool IsUnlockAvailable(string sid)
 		{
 			bool result;
-			Monitor.Enter(this.alObjsCollection);
-			try
+			lock (this.alObjsCollection)
 			{
-				// GetValueOrDefault together with HasValue is true only when IsLockedOut is true.
 				// A null state counts as not locked.
-				result = this.alObjsCollection.Any((ALObjData x) => x.Sid == sid && x.IsLockedOut.GetValueOrDefault() && x.IsLockedOut.HasValue);
-			}
-			finally
-			{
-				Monitor.Exit(this.alObjsCollection);
+				result = this.alObjsCollection.Any((ALObjData x) => x.Sid == sid && x.IsLockedOut == true);
 			}
 			return result;
 		}
@@ -602,11 +591,11 @@ namespace ALTool
 				bool? isLockedOut = current.IsLockedOut;
 				// One dialog is shown per account. Cancelling skips only that account, not the
 				// rest.
-				bool? dialogResult = new WindowResetPassword(out classRPParams, fullName, isLockedOut.GetValueOrDefault() && isLockedOut.HasValue)
+				bool? dialogResult = new WindowResetPassword(out classRPParams, fullName, isLockedOut == true)
 				{
 					Owner = this
 				}.ShowDialog();
-				if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
+				if (dialogResult == true)
 				{
 					// The tasks are queued in this order: reset, then unlock, then expire at next
 					// logon.
@@ -714,7 +703,7 @@ namespace ALTool
 			this.menuItemViewDetails.IsEnabled = (this.menuItemDetails.IsEnabled = (this.detailsButton.IsEnabled = (withDetails.Count != 0)));
 			List<ALObjData> selected = this.listViewAccounts.SelectedItems.Cast<ALObjData>().ToList<ALObjData>();
 			this.menuItemExamine.IsEnabled = this.examineComboItem.IsEnabled;
-			this.menuItemUnlock.IsEnabled = selected.Any((ALObjData x) => x.IsLockedOut.GetValueOrDefault() && x.IsLockedOut.HasValue);
+			this.menuItemUnlock.IsEnabled = selected.Any((ALObjData x) => x.IsLockedOut == true);
 			bool anySelected = this.listViewAccounts.SelectedItems.Count != 0;
 			this.menuItemResetPwd.IsEnabled = anySelected;
 			this.buttonUnlock.IsEnabled = anySelected;
@@ -724,7 +713,7 @@ namespace ALTool
 			// Remove is unavailable while an examine tab is selected.
 			this.menuItemRemove.IsEnabled = (anySelected && !(this.tabControl.SelectedItem is ExamineTabItem));
 			// Unlock stays disabled unless at least one selected account is locked out.
-			if (anySelected && !this.listViewAccounts.SelectedItems.Cast<ALObjData>().Any((ALObjData x) => x.IsLockedOut.GetValueOrDefault() && x.IsLockedOut.HasValue))
+			if (anySelected && !this.listViewAccounts.SelectedItems.Cast<ALObjData>().Any((ALObjData x) => x.IsLockedOut == true))
 			{
 				this.buttonUnlock.IsEnabled = false;
 			}
@@ -735,7 +724,7 @@ namespace ALTool
 			this.menuItemDetails.IsEnabled = (this.menuItemViewDetails.IsEnabled = selectedUsers.Any(new Func<ALObjData, bool>(this.examinClient.HasDetails)));
 			// Examine is offered for any account with a non-zero lockout count.
 			this.menuItemExamine.IsEnabled = selectedUsers.Any((ALObjData x) => 0 != x.LockoutsCount);
-			this.menuItemUnlock.IsEnabled = selectedUsers.Any((ALObjData x) => x.IsLockedOut.GetValueOrDefault() && x.IsLockedOut.HasValue);
+			this.menuItemUnlock.IsEnabled = selectedUsers.Any((ALObjData x) => x.IsLockedOut == true);
 		}
 
 		public void StartRefreshing()
@@ -757,17 +746,11 @@ namespace ALTool
 			}
 			try
 			{
-				Timer refreshTimer;
-				// Monitor is reentrant, so this second Enter on the same timer object succeeds on
-				// the thread that already holds it. Each Enter is matched by its own Exit.
-				Monitor.Enter(refreshTimer = this.tmrAutorefresh);
-				try
+				// Monitor is reentrant, so this lock on the same timer object succeeds on the
+				// thread that already holds it.
+				lock (this.tmrAutorefresh)
 				{
 					this.aic.SubscribeOnALInfo();
-				}
-				finally
-				{
-					Monitor.Exit(refreshTimer);
 				}
 			}
 			catch (Exception ex)
@@ -893,7 +876,7 @@ namespace ALTool
 				};
 				bool? dialogResult = examineOnWindow.ShowDialog();
 				// Cancelling the prompt for one account also skips every account after it.
-				if (!dialogResult.GetValueOrDefault() || !dialogResult.HasValue)
+				if (dialogResult != true)
 				{
 					break;
 				}
@@ -1016,7 +999,7 @@ namespace ALTool
 			if (!locked)
 			{
 				(from x in this.alObjsCollection
-				where x.IsLockedOut.GetValueOrDefault() && x.IsLockedOut.HasValue
+				where x.IsLockedOut == true
 				select x).ToList<ALObjData>().ForEach(delegate(ALObjData x)
 				{
 					this.alObjsCollection.Remove(x);
@@ -1025,7 +1008,7 @@ namespace ALTool
 			if (!notLocked)
 			{
 				(from x in this.alObjsCollection
-				where !x.IsLockedOut.GetValueOrDefault() || !x.IsLockedOut.HasValue
+				where x.IsLockedOut != true
 				select x).ToList<ALObjData>().ForEach(delegate(ALObjData x)
 				{
 					this.alObjsCollection.Remove(x);
