@@ -180,60 +180,60 @@ namespace ALService.RemoteControl.Listeners.MSExchange
         {
             get
             {
-                int num;
-                ESB2010.FindFolderResponseMessageType type;
+                int i;
+                ESB2010.FindFolderResponseMessageType findResponse;
                 Dictionary<string, IExchangeMailFolder> dictionary = new Dictionary<string, IExchangeMailFolder>();
                 // Impersonation is set on the shared binding first so the folder requests run as
                 // the mailbox owner.
                 this.SetImpersonation();
-                ESB2010.DistinguishedFolderIdType type2 = new ESB2010.DistinguishedFolderIdType();
-                type2.Id = ESB2010.DistinguishedFolderIdNameType.msgfolderroot;
-                ESB2010.EmailAddressType type3 = new ESB2010.EmailAddressType();
-                type3.EmailAddress = this.PMail;
-                type2.Mailbox = type3;
+                ESB2010.DistinguishedFolderIdType rootFolderId = new ESB2010.DistinguishedFolderIdType();
+                rootFolderId.Id = ESB2010.DistinguishedFolderIdNameType.msgfolderroot;
+                ESB2010.EmailAddressType mailbox = new ESB2010.EmailAddressType();
+                mailbox.EmailAddress = this.PMail;
+                rootFolderId.Mailbox = mailbox;
                 ESB2010.FindFolderType request = new ESB2010.FindFolderType();
                 // Deep traversal collects every folder under the message root, keyed by folder id
                 // so duplicates collapse.
                 request.Traversal = ESB2010.FolderQueryTraversalType.Deep;
-                ESB2010.FolderResponseShapeType type5 = new ESB2010.FolderResponseShapeType();
-                type5.BaseShape = ESB2010.DefaultShapeNamesType.Default;
-                request.FolderShape = type5;
-                request.ParentFolderIds = new ESB2010.BaseFolderIdType[] { type2 };
+                ESB2010.FolderResponseShapeType folderShape = new ESB2010.FolderResponseShapeType();
+                folderShape.BaseShape = ESB2010.DefaultShapeNamesType.Default;
+                request.FolderShape = folderShape;
+                request.ParentFolderIds = new ESB2010.BaseFolderIdType[] { rootFolderId };
                 ESB2010.ResponseMessageType[] items = this.PParent.ESB.FindFolder(request).ResponseMessages.Items;
-                num = 0;
-                while (num < items.Length)
+                i = 0;
+                while (i < items.Length)
                 {
-                    if (items[num].ResponseClass == ESB2010.ResponseClassType.Error)
+                    if (items[i].ResponseClass == ESB2010.ResponseClassType.Error)
                     {
-                        throw new ExchSoap10Exception(items[num].MessageText, items[num].ResponseCode);
+                        throw new ExchSoap10Exception(items[i].MessageText, items[i].ResponseCode);
                     }
-                    type = (ESB2010.FindFolderResponseMessageType) items[num];
-                    foreach (ESB2010.BaseFolderType type6 in type.RootFolder.Folders)
+                    findResponse = (ESB2010.FindFolderResponseMessageType) items[i];
+                    foreach (ESB2010.BaseFolderType folder in findResponse.RootFolder.Folders)
                     {
-                        dictionary[type6.FolderId.Id] = new ExchSoap10Folder(this, type6);
+                        dictionary[folder.FolderId.Id] = new ExchSoap10Folder(this, folder);
                     }
-                    num++;
+                    i++;
                 }
                 // Well-known non-mail folders are fetched by id so they can be removed from the
                 // deep listing.
-                ESB2010.BaseFolderIdType[] baseFolderIds = new ESB2010.BaseFolderIdType[] { new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.calendar, Mailbox = type3 }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.contacts, Mailbox = type3 }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.deleteditems, Mailbox = type3 }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.drafts, Mailbox = type3 }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.journal, Mailbox = type3 }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.junkemail, Mailbox = type3 }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.notes, Mailbox = type3 }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.outbox, Mailbox = type3 }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.tasks, Mailbox = type3 } };
-                ESB2010.GetFolderType type7 = new ESB2010.GetFolderType();
-                type7.FolderIds = baseFolderIds;
-                ESB2010.FolderResponseShapeType type8 = new ESB2010.FolderResponseShapeType();
-                type8.BaseShape = ESB2010.DefaultShapeNamesType.Default;
-                type7.FolderShape = type8;
-                ESB2010.ResponseMessageType[] typeArray3 = this.PParent.ESB.GetFolder(type7).ResponseMessages.Items;
+                ESB2010.BaseFolderIdType[] baseFolderIds = new ESB2010.BaseFolderIdType[] { new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.calendar, Mailbox = mailbox }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.contacts, Mailbox = mailbox }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.deleteditems, Mailbox = mailbox }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.drafts, Mailbox = mailbox }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.journal, Mailbox = mailbox }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.junkemail, Mailbox = mailbox }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.notes, Mailbox = mailbox }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.outbox, Mailbox = mailbox }, new ESB2010.DistinguishedFolderIdType { Id = ESB2010.DistinguishedFolderIdNameType.tasks, Mailbox = mailbox } };
+                ESB2010.GetFolderType getFolderRequest = new ESB2010.GetFolderType();
+                getFolderRequest.FolderIds = baseFolderIds;
+                ESB2010.FolderResponseShapeType wellKnownShape = new ESB2010.FolderResponseShapeType();
+                wellKnownShape.BaseShape = ESB2010.DefaultShapeNamesType.Default;
+                getFolderRequest.FolderShape = wellKnownShape;
+                ESB2010.ResponseMessageType[] wellKnownResponses = this.PParent.ESB.GetFolder(getFolderRequest).ResponseMessages.Items;
                 try
                 {
-                    for (num = 0; num < typeArray3.Length; num++)
+                    for (i = 0; i < wellKnownResponses.Length; i++)
                     {
-                        ESB2010.FolderInfoResponseMessageType type9 = (ESB2010.FolderInfoResponseMessageType) typeArray3[num];
-                        if (type9.ResponseClass == ESB2010.ResponseClassType.Error)
+                        ESB2010.FolderInfoResponseMessageType folderResponse = (ESB2010.FolderInfoResponseMessageType) wellKnownResponses[i];
+                        if (folderResponse.ResponseClass == ESB2010.ResponseClassType.Error)
                         {
-                            throw new ExchSoap10Exception(type9.MessageText, type9.ResponseCode);
+                            throw new ExchSoap10Exception(folderResponse.MessageText, folderResponse.ResponseCode);
                         }
-                        ESB2010.BaseFolderType type10 = type9.Folders[0];
-                        dictionary.Remove(type10.FolderId.Id);
+                        ESB2010.BaseFolderType wellKnownFolder = folderResponse.Folders[0];
+                        dictionary.Remove(wellKnownFolder.FolderId.Id);
                     }
                     // Removed by key, which only matches when a folder id equals this literal
                     // text.
@@ -253,35 +253,35 @@ namespace ALService.RemoteControl.Listeners.MSExchange
         public IExchangeMailFolder GetInbox()
         {
             this.SetImpersonation();
-            ESB2010.DistinguishedFolderIdType type = new ESB2010.DistinguishedFolderIdType();
-            type.Id = ESB2010.DistinguishedFolderIdNameType.inbox;
-            ESB2010.EmailAddressType type2 = new ESB2010.EmailAddressType();
-            type2.EmailAddress = this.PMail;
-            type.Mailbox = type2;
+            ESB2010.DistinguishedFolderIdType inboxFolderId = new ESB2010.DistinguishedFolderIdType();
+            inboxFolderId.Id = ESB2010.DistinguishedFolderIdNameType.inbox;
+            ESB2010.EmailAddressType mailbox = new ESB2010.EmailAddressType();
+            mailbox.EmailAddress = this.PMail;
+            inboxFolderId.Mailbox = mailbox;
             ESB2010.GetFolderType request = new ESB2010.GetFolderType();
-            ESB2010.FolderResponseShapeType type4 = new ESB2010.FolderResponseShapeType();
-            type4.BaseShape = ESB2010.DefaultShapeNamesType.Default;
-            request.FolderShape = type4;
-            request.FolderIds = new ESB2010.BaseFolderIdType[] { type };
+            ESB2010.FolderResponseShapeType folderShape = new ESB2010.FolderResponseShapeType();
+            folderShape.BaseShape = ESB2010.DefaultShapeNamesType.Default;
+            request.FolderShape = folderShape;
+            request.FolderIds = new ESB2010.BaseFolderIdType[] { inboxFolderId };
             ESB2010.GetFolderResponseType response = this.PParent.ESB.GetFolder(request);
             // Only the first response message is checked, as one folder id was requested.
-            ESB2010.FolderInfoResponseMessageType type6 = (ESB2010.FolderInfoResponseMessageType) response.ResponseMessages.Items[0];
-            if ((type6.ResponseClass == ESB2010.ResponseClassType.Error) && (type6.ResponseClass == ESB2010.ResponseClassType.Error))
+            ESB2010.FolderInfoResponseMessageType folderResponse = (ESB2010.FolderInfoResponseMessageType) response.ResponseMessages.Items[0];
+            if ((folderResponse.ResponseClass == ESB2010.ResponseClassType.Error) && (folderResponse.ResponseClass == ESB2010.ResponseClassType.Error))
             {
-                throw new ExchSoap10Exception(type6.MessageText, type6.ResponseCode);
+                throw new ExchSoap10Exception(folderResponse.MessageText, folderResponse.ResponseCode);
             }
             // An empty folder list without an error response is also treated as failure, with
             // every response message collected into the text.
-            if (type6.Folders.Length == 0)
+            if (folderResponse.Folders.Length == 0)
             {
-                string str = "";
-                foreach (ESB2010.ResponseMessageType type7 in response.ResponseMessages.Items)
+                string messages = "";
+                foreach (ESB2010.ResponseMessageType message in response.ResponseMessages.Items)
                 {
-                    str = str + type7.MessageText + "\n";
+                    messages = messages + message.MessageText + "\n";
                 }
-                throw new ExchangeException(string.Format("Can not access inbox {0}: {1}", this.Name, str));
+                throw new ExchangeException(string.Format("Can not access inbox {0}: {1}", this.Name, messages));
             }
-            ESB2010.BaseFolderType folder = type6.Folders[0];
+            ESB2010.BaseFolderType folder = folderResponse.Folders[0];
             return new ExchSoap10Folder(this, folder);
         }
 
