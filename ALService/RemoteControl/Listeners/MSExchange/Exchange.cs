@@ -22,27 +22,27 @@ namespace ALService.RemoteControl.Listeners.MSExchange
         {
             PParent.SetImpersonation();
             var result = new List<MSExchangeUtils.IMailMessageStub>();
-            var fileInfoRequest = new ESB2010.FindItemType();
-            fileInfoRequest.ParentFolderIds = new ESB2010.BaseFolderIdType[] { PFolderType.FolderId };
-            fileInfoRequest.ItemShape = new ESB2010.ItemResponseShapeType();
-            fileInfoRequest.ItemShape.BaseShape = ESB2010.DefaultShapeNamesType.Default;
-            fileInfoRequest.Traversal = ESB2010.ItemQueryTraversalType.Shallow;
+            var findRequest = new ESB2010.FindItemType();
+            findRequest.ParentFolderIds = new ESB2010.BaseFolderIdType[] { PFolderType.FolderId };
+            findRequest.ItemShape = new ESB2010.ItemResponseShapeType();
+            findRequest.ItemShape.BaseShape = ESB2010.DefaultShapeNamesType.Default;
+            findRequest.Traversal = ESB2010.ItemQueryTraversalType.Shallow;
             // Construct paging settings
-            ESB2010.IndexedPageViewType pagingTypeObj = new ESB2010.IndexedPageViewType();
-            pagingTypeObj.BasePoint = ESB2010.IndexBasePointType.Beginning;
-            pagingTypeObj.MaxEntriesReturned = (int)pageSize;
-            pagingTypeObj.MaxEntriesReturnedSpecified = true;
-            pagingTypeObj.Offset = page * (int)pageSize;
-            if (pageSize > 0) fileInfoRequest.Item = pagingTypeObj;
+            ESB2010.IndexedPageViewType paging = new ESB2010.IndexedPageViewType();
+            paging.BasePoint = ESB2010.IndexBasePointType.Beginning;
+            paging.MaxEntriesReturned = pageSize;
+            paging.MaxEntriesReturnedSpecified = true;
+            paging.Offset = page * pageSize;
+            if (pageSize > 0) findRequest.Item = paging;
             //
-            var fileInfoResponse = ((Exchange2010ClientAccess) Mailbox.Server).ESB.FindItem(fileInfoRequest);
-            var fileInfoMessage = fileInfoResponse.ResponseMessages.Items[0] as ESB2010.FindItemResponseMessageType;
-            if (fileInfoMessage.ResponseClass == ESB2010.ResponseClassType.Error) throw new ExchSoap10Exception(fileInfoMessage.MessageText, fileInfoMessage.ResponseCode);
-            if (fileInfoMessage.RootFolder != null && ((ESB2010.ArrayOfRealItemsType)fileInfoMessage.RootFolder.Item).Items!=null)
-                foreach (ESB2010.ItemType Mss in ((ESB2010.ArrayOfRealItemsType)fileInfoMessage.RootFolder.Item).Items)
+            var findResponse = ((Exchange2010ClientAccess) Mailbox.Server).ESB.FindItem(findRequest);
+            var findMessage = findResponse.ResponseMessages.Items[0] as ESB2010.FindItemResponseMessageType;
+            if (findMessage.ResponseClass == ESB2010.ResponseClassType.Error) throw new ExchSoap10Exception(findMessage.MessageText, findMessage.ResponseCode);
+            if (findMessage.RootFolder != null && ((ESB2010.ArrayOfRealItemsType)findMessage.RootFolder.Item).Items!=null)
+                foreach (ESB2010.ItemType item in ((ESB2010.ArrayOfRealItemsType)findMessage.RootFolder.Item).Items)
                     try
                     {
-                        if (Mss is ESB2010.MessageType) result.Add(new ExchSoap10MailMessageStub(this,(Mss as ESB2010.MessageType).ItemId));
+                        if (item is ESB2010.MessageType) result.Add(new ExchSoap10MailMessageStub(this,(item as ESB2010.MessageType).ItemId));
                     }catch{}
             return result;
         }
@@ -54,11 +54,11 @@ namespace ALService.RemoteControl.Listeners.MSExchange
 
         public void CopyTo(ExchSoap10Folder fld)
         {
-            var MCR = new ESB2010.CopyItemType();
-            MCR.ItemIds = new ESB2010.ItemIdType[] { messageID };
-            MCR.ToFolderId = new ESB2010.TargetFolderIdType();
-            MCR.ToFolderId.Item = fld.PFolderType.FolderId;
-            ((Exchange2010ClientAccess)PParent.Mailbox.Server).ESB.CopyItem(MCR);
+            var copyRequest = new ESB2010.CopyItemType();
+            copyRequest.ItemIds = new ESB2010.ItemIdType[] { messageID };
+            copyRequest.ToFolderId = new ESB2010.TargetFolderIdType();
+            copyRequest.ToFolderId.Item = fld.PFolderType.FolderId;
+            ((Exchange2010ClientAccess)PParent.Mailbox.Server).ESB.CopyItem(copyRequest);
         }
 
         public ExchSoap10MailMessageStub(ExchSoap10Folder ParentFLD, ESB2010.ItemIdType message)
@@ -76,11 +76,11 @@ namespace ALService.RemoteControl.Listeners.MSExchange
             emailMessageRequest.ItemShape.BodyType = ESB2010.BodyTypeResponseType.Text;
             emailMessageRequest.ItemShape.BodyTypeSpecified = true;
             // Add the AdditionalProperties to get MimeContent
-            ESB2010.PathToUnindexedFieldType pathToSubject = new ESB2010.PathToUnindexedFieldType();
+            ESB2010.PathToUnindexedFieldType pathToMimeContent = new ESB2010.PathToUnindexedFieldType();
             ESB2010.PathToUnindexedFieldType pathToItemBody = new ESB2010.PathToUnindexedFieldType();
-            pathToSubject.FieldURI = ESB2010.UnindexedFieldURIType.itemMimeContent;
+            pathToMimeContent.FieldURI = ESB2010.UnindexedFieldURIType.itemMimeContent;
             pathToItemBody.FieldURI = ESB2010.UnindexedFieldURIType.itemBody;
-            emailMessageRequest.ItemShape.AdditionalProperties = new ESB2010.PathToUnindexedFieldType[] { pathToSubject, pathToItemBody };
+            emailMessageRequest.ItemShape.AdditionalProperties = new ESB2010.PathToUnindexedFieldType[] { pathToMimeContent, pathToItemBody };
             var emailMessageResponse = ((Exchange2010ClientAccess)PParent.Mailbox.Server).ESB.GetItem(emailMessageRequest);
             var emailMessage = (ESB2010.ItemInfoResponseMessageType)emailMessageResponse.ResponseMessages.Items[0];
             if (emailMessage.ResponseClass == ESB2010.ResponseClassType.Error) throw new ExchSoap10Exception(emailMessage.MessageText, emailMessage.ResponseCode);
@@ -113,21 +113,21 @@ namespace ALService.RemoteControl.Listeners.MSExchange
             request.MessageDisposition = ESB2010.MessageDispositionType.SaveOnly;
             request.MessageDispositionSpecified = true;
             var response = ((Exchange2010ClientAccess)PParent.Mailbox.Server).ESB.UpdateItem(request);
-            var rmt = response.ResponseMessages.Items[0];
-            if (rmt.ResponseClass != ESB2010.ResponseClassType.Success)
-                throw new ExchSoap10Exception(rmt.MessageText, rmt.ResponseCode);
+            var responseMessage = response.ResponseMessages.Items[0];
+            if (responseMessage.ResponseClass != ESB2010.ResponseClassType.Success)
+                throw new ExchSoap10Exception(responseMessage.MessageText, responseMessage.ResponseCode);
         }
         public void Delete()
         {
             ((ExchSoap10MailBox)PParent.Mailbox).SetImpersonation();
-            var delIT = new ESB2010.DeleteItemType();
-            delIT.ItemIds = new ESB2010.BaseItemIdType[] { this.messageID };
-            ((Exchange2010ClientAccess)PParent.Mailbox.Server).ESB.DeleteItem(delIT);
+            var deleteRequest = new ESB2010.DeleteItemType();
+            deleteRequest.ItemIds = new ESB2010.BaseItemIdType[] { this.messageID };
+            ((Exchange2010ClientAccess)PParent.Mailbox.Server).ESB.DeleteItem(deleteRequest);
         }
         private System.IO.Stream GetStream(ESB2010.MessageType messageData)
         {
-            var mimeStr = Base64Processor.DecodeToByteArray(messageData.MimeContent.Value);
-            return new System.IO.MemoryStream(mimeStr, false);
+            var mimeBytes = Base64Processor.DecodeToByteArray(messageData.MimeContent.Value);
+            return new System.IO.MemoryStream(mimeBytes, false);
         }
     }
 }
