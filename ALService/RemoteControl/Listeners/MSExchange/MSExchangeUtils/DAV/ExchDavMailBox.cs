@@ -47,31 +47,31 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
             var uri = new Uri(pParent.CoockieStringUri());
             var cookies = new CookieContainer();
 
-            var hwr = pParent.GetBrowserRequest(uri);
-            hwr.CookieContainer = cookies;
-            hwr.KeepAlive = true;
+            var request = pParent.GetBrowserRequest(uri);
+            request.CookieContainer = cookies;
+            request.KeepAlive = true;
             // Redirects are not followed so the caller can read the 302 Location header itself.
-            hwr.AllowAutoRedirect = false;
-            hwr.Method = "POST";
-            hwr.ContentType = "application/x-www-form-urlencoded";
+            request.AllowAutoRedirect = false;
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
 
-            hwr.Headers.Add(HttpRequestHeader.Pragma, "no-cache");
-            hwr.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
+            request.Headers.Add(HttpRequestHeader.Pragma, "no-cache");
+            request.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
 
             var bytes = GetPostDataForCookies();
 
-            hwr.ContentLength = bytes.Length;
-            Stream os = hwr.GetRequestStream();
-            os.Write(bytes, 0, bytes.Length);
-            os.Close();
+            request.ContentLength = bytes.Length;
+            Stream requestStream = request.GetRequestStream();
+            requestStream.Write(bytes, 0, bytes.Length);
+            requestStream.Close();
 
-            var hwr1 = (HttpWebResponse)hwr.GetResponse();
-            string str = cookies.GetCookieHeader(uri);
+            var response = (HttpWebResponse)request.GetResponse();
+            string cookieHeader = cookies.GetCookieHeader(uri);
             // The cookies are copied onto the bare scheme-and-host URI so they are sent to every
             // path on the server, not only to the login path.
-            cookies.SetCookies(new Uri(uri.Scheme + @"://" + uri.DnsSafeHost), str);
+            cookies.SetCookies(new Uri(uri.Scheme + @"://" + uri.DnsSafeHost), cookieHeader);
             pCookies = cookies;
-            return hwr1;
+            return response;
         }
         public virtual CookieContainer CachedCoockies
         {
@@ -79,40 +79,40 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
             // trip rather than a cached value.
             get
             {
-                var hwr = GetCookies();
-                hwr.Close();
+                var response = GetCookies();
+                response.Close();
                 return pCookies;
             }
         }
         protected void Connect()
         {
 
-            HttpWebRequest hwr = null;
+            HttpWebRequest request = null;
             if (((ExchDavServer)pParent.Server).UseFormBased)
             {
-                var hwr1 = GetCookies();
-                hwr1.Close();
+                var loginResponse = GetCookies();
+                loginResponse.Close();
                 // Only a 302 from the login sets up the follow-up request; any other status leaves
-                // hwr null, so GetResponse below throws.
-                if (hwr1.StatusCode == HttpStatusCode.Found)
+                // request null, so GetResponse below throws.
+                if (loginResponse.StatusCode == HttpStatusCode.Found)
                 {
-                    string str = hwr1.Headers["Location"];
-                    var maiuri1 = new Uri(str);
-                    hwr = pParent.GetBrowserRequest(maiuri1);
+                    string location = loginResponse.Headers["Location"];
+                    var redirectUri = new Uri(location);
+                    request = pParent.GetBrowserRequest(redirectUri);
                     // The follow-up request to the redirect target carries the session cookies
                     // from a new login.
-                    hwr.CookieContainer = CachedCoockies;
+                    request.CookieContainer = CachedCoockies;
                 }
             }
             else
             {
-                var maiuri2 = new Uri(MailBoxUri());
-                hwr = pParent.GetBrowserRequest(maiuri2);
+                var mailboxUri = new Uri(MailBoxUri());
+                request = pParent.GetBrowserRequest(mailboxUri);
             }
 
-            var hwr2 = (HttpWebResponse)hwr.GetResponse();
+            var response = (HttpWebResponse)request.GetResponse();
 
-            hwr2.Close();
+            response.Close();
         }
 
         public HttpWebResponse GetResponse(string query, string method)
