@@ -28,7 +28,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
 
         public override List<IMailMessageStub> GetMessages(int page, int pageSize)
         {
-            var _return = new List<IMailMessageStub>();
+            var stubs = new List<IMailMessageStub>();
             string query =
                 @"<?xml version='1.0'?><g:searchrequest xmlns:g='DAV:'><g:sql>" +
                 "SELECT \"urn:schemas:httpmail:subject\" FROM SCOPE('DEEP TRAVERSAL OF \"" +
@@ -60,18 +60,18 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
                 // abort the listing.
                 try
                 {
-                    string hr = x.SelectSingleNode("a:href", nmspcm).InnerText;
+                    string href = x.SelectSingleNode("a:href", nmspcm).InnerText;
                     string subj = null;
-                    XmlNode xn = x.SelectSingleNode("a:propstat/a:prop/b:subject", nmspcm);
+                    XmlNode subjectNode = x.SelectSingleNode("a:propstat/a:prop/b:subject", nmspcm);
                     // A missing subject property leaves subj null.
-                    if (xn != null)
-                        subj = xn.InnerText;
-                    _return.Add(new ExchDavMailMessageStub(hr, this, subj));
+                    if (subjectNode != null)
+                        subj = subjectNode.InnerText;
+                    stubs.Add(new ExchDavMailMessageStub(href, this, subj));
                 }
                 catch { }
             }
 
-            return _return;
+            return stubs;
         }
 
         public string ListToString(List<string> data)

@@ -109,12 +109,12 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
                 "</a:prop>" +
                 "</a:set>" +
                 "</a:propertyupdate>";
-            using (HttpWebResponse hwr = ((ExchDavMailBox)pParent.Mailbox).GetResponseToUri(body, "PROPPATCH", pPath))
+            using (HttpWebResponse response = ((ExchDavMailBox)pParent.Mailbox).GetResponseToUri(body, "PROPPATCH", pPath))
             {
-                StreamReader sr = new StreamReader(hwr.GetResponseStream());
+                StreamReader sr = new StreamReader(response.GetResponseStream());
                 // The response body is read in full and discarded.
                 sr.ReadToEnd();
-                hwr.Close();
+                response.Close();
             }
         }
     }
