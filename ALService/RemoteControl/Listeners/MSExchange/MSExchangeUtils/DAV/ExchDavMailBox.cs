@@ -152,7 +152,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
             hr.Headers.Set("Accept-encoding", "utf-8");
             hr.ContentType = "text/xml";
             // The timeout is 300000 ms, five minutes, for large SEARCH results.
-            hr.Timeout = 300000;
+            hr.Timeout = BaseExchangeServer.ConnectionTimeOut;
             hr.Method = method;
 
             if (!String.IsNullOrEmpty(query))

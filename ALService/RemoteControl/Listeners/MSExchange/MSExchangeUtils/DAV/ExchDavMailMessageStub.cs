@@ -75,7 +75,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
             objRequest.KeepAlive = false;
             objRequest.Method = "GET";
             // 300000 ms gives each download up to five minutes.
-            objRequest.Timeout = 300000;
+            objRequest.Timeout = BaseExchangeServer.ConnectionTimeOut;
             if (((ExchDavServer)((ExchDavClientAccess)pParent.Mailbox.Server).Server).UseFormBased)
                 objRequest.CookieContainer = ((ExchDavMailBox)pParent.Mailbox).CachedCoockies;
 
