@@ -182,10 +182,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 		{
 			get
 			{
-				object tr = GetPropertyValue("SerialNumber");
-				if (tr != null)
+				object value = GetPropertyValue("SerialNumber");
+				if (value != null)
 				{
-					return tr.ToString();					
+					return value.ToString();					
 				}
 				return null;
 			}
@@ -195,10 +195,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
         {
             get
             {
-                object tr = GetPropertyValue("msExchServerSite");
-                if (tr == null)
+                object value = GetPropertyValue("msExchServerSite");
+                if (value == null)
                     return null;
-                return tr.ToString();
+                return value.ToString();
             }
         }
 
@@ -360,14 +360,14 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			ser.Filter = "(distinguishedName=" + EscapeLdapFilterValue(dn) + ")";
 			ser.PropertiesToLoad.Add("maxPWDAge");
 			SearchResult dm = ser.FindOne();
-			Int64 timeToLeave;
+			Int64 maxAgeTicks;
 			try
 			{
-                timeToLeave = (Int64)(dm.Properties["maxPWDAge"][0]);
+                maxAgeTicks = (Int64)(dm.Properties["maxPWDAge"][0]);
                 // maxPWDAge is stored as a negative count of 100-ns intervals, and the TimeSpan
                 // tick is also 100 ns. Math.Abs turns -36288000000000 into a 42-day span. Math.Abs
                 // throws on Int64.MinValue, which lands in the catch below and gives null.
-                return TimeSpan.FromTicks(Math.Abs(timeToLeave));
+                return TimeSpan.FromTicks(Math.Abs(maxAgeTicks));
                 
             }
 			catch(Exception e)
@@ -388,8 +388,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			SearchResult dm = ser.FindOne();
 			// Fails with an exception if pwdLastSet is absent or the search found nothing.
 			// IsPasswordExpired catches it, GetPasswordDaysLeft does not.
-			Int64 timeToLeave = (Int64)(dm.Properties["pwdLastSet"][0]);
-			DateTime dt = DateTime.FromBinary(timeToLeave);
+			Int64 pwdLastSetTicks = (Int64)(dm.Properties["pwdLastSet"][0]);
+			DateTime dt = DateTime.FromBinary(pwdLastSetTicks);
 			// FromBinary treats the value as ticks since year 1, while pwdLastSet counts 100-ns
 			// intervals since 1601, so 1600 years are added. A pwdLastSet of zero yields the start
 			// of 1601.
@@ -553,12 +553,12 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 
 		public override bool Equals(object obj)
 		{
-			ADNavigator adn2 = obj as ADNavigator;
-			if (adn2 == null)
+			ADNavigator other = obj as ADNavigator;
+			if (other == null)
 				return false;
 			// Equality is a case-insensitive DN comparison, and GetHashCode hashes the DN the same
 			// way.
-			return(string.Compare(adn2.dn,this.dn,true) == 0);			
+			return(string.Compare(other.dn,this.dn,true) == 0);			
 		}
 
 		public override string ToString()
@@ -747,14 +747,14 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 
 		public ADNavigator GetParentExchangeServer()
 		{
-			ADNavigator temp = this;
+			ADNavigator current = this;
 			// Walks up through parents until an Exchange server object is found. With no such
 			// ancestor, GetParent eventually fails at the root.
-			while(!temp.IsExchangeServer())
+			while(!current.IsExchangeServer())
 			{
-				temp = temp.GetParent();
+				current = current.GetParent();
 			}
-			return temp;
+			return current;
 
 		}
 
@@ -1024,10 +1024,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			bool res = true;
 			try
 			{
-				DirectoryEntry OU = new DirectoryEntry("LDAP://" + path);
+				DirectoryEntry entry = new DirectoryEntry("LDAP://" + path);
 				// The bind is lazy, so reading Properties is what actually contacts the directory.
 				// Any failure means the path does not exist.
-				if (!OU.Properties.Contains("distinguishedName"))
+				if (!entry.Properties.Contains("distinguishedName"))
 				{
 					res = false;
 				}
@@ -1045,10 +1045,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			string res = "";
 			try
 			{
-				DirectoryEntry OU = new DirectoryEntry("LDAP://" + path);
-				if (OU.Properties.Contains("distinguishedName"))
+				DirectoryEntry entry = new DirectoryEntry("LDAP://" + path);
+				if (entry.Properties.Contains("distinguishedName"))
 				{
-					res = OU.Properties["distinguishedName"][0].ToString();
+					res = entry.Properties["distinguishedName"][0].ToString();
 				}
 			}
 			catch (Exception e)
