@@ -42,7 +42,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange
                 foreach (ESB2010.ItemType item in ((ESB2010.ArrayOfRealItemsType)findMessage.RootFolder.Item).Items)
                     try
                     {
-                        if (item is ESB2010.MessageType) result.Add(new ExchSoap10MailMessageStub(this,(item as ESB2010.MessageType).ItemId));
+                        if (item is ESB2010.MessageType) result.Add(new ExchSoap10MailMessageStub(this,item.ItemId));
                     }catch{}
             return result;
         }

@@ -762,7 +762,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 		{
             // Throws NullReferenceException when objectClass is absent, because GetPropertyValues
             // returns null.
-            return ((PropertyValueCollection)GetPropertyValues("objectClass")).Cast<string>().Any(cName => String.Compare(cName, className, true) == 0);
+            return GetPropertyValues("objectClass").Cast<string>().Any(cName => String.Compare(cName, className, true) == 0);
 		}
 
 		/// <summary>
@@ -990,7 +990,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 		{
 			List<string> result = new List<string>();
             foreach (PropertyValueCollection objPropertyVals in
-                    GetExchangeOrganizationRecipientPolices().Select(adn => ((ADNavigator)adn).GetPropertyValues("gatewayProxy")))
+                    GetExchangeOrganizationRecipientPolices().Select(adn => adn.GetPropertyValues("gatewayProxy")))
             {
                 if (objPropertyVals == null)
                     continue;
