@@ -74,10 +74,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange
         /// </summary>
         public JournalUserState GetState()
         {
-            ADNavigator adnUseer = null;
+            ADNavigator user = null;
             try
             {
-                adnUseer = ADNavigator.User(pDomain, pUserName);
+                user = ADNavigator.User(pDomain, pUserName);
             }
             catch (Exception ex)
             {
@@ -85,23 +85,23 @@ namespace ALService.RemoteControl.Listeners.MSExchange
                 TraceLog.Instance.TraceWarning(TraceSubsystem.RemoteControl, ex);
             }
 
-            bool userExists = (adnUseer != null) && adnUseer.IsExists();
+            bool userExists = (user != null) && user.IsExists();
             bool userHasMail = false;
             if (userExists)
             {
-                userHasMail = adnUseer.HasMail;
+                userHasMail = user.HasMail;
             }
 
             if (!userExists)
                 return JournalUserState.NotExists;
             if (!userHasMail)
                 return JournalUserState.HasNoMailbox;
-            if (adnUseer.IsPasswordExpired())
+            if (user.IsPasswordExpired())
                 return JournalUserState.PasswordExpired;
 
             string errorMessage = "";
-            bool accExists = Win32SDK.CheckSchedTaskAccount(pDomain, pUserName, pPassword, ref errorMessage);
-            if (!accExists)
+            bool credentialsValid = Win32SDK.CheckSchedTaskAccount(pDomain, pUserName, pPassword, ref errorMessage);
+            if (!credentialsValid)
                 return JournalUserState.InvalidCredentials;
             return JournalUserState.Ok;
         }

@@ -32,14 +32,14 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
             if (CachedUser == null)
                 throw new ADNavigatorException("There is no such SID in domain.");
 
-            PropertyValueCollection PPVC = CachedUser.GetPropertyValues("memberOf");
+            PropertyValueCollection memberOf = CachedUser.GetPropertyValues("memberOf");
 
-            if (PPVC == null)
+            if (memberOf == null)
                 return;
 
-            foreach (object Group in PPVC)
+            foreach (object group in memberOf)
             {
-                CachedGroups.Add(Group.ToString());
+                CachedGroups.Add(group.ToString());
             }
 
             // Sorted case-insensitively so ReadACE can binary search with the same comparer.
