@@ -23,14 +23,14 @@ namespace ALService
                 unlockpassPattern = @"UNLOCK:[\s]*(?<password>[^\n^<^\s]*)";
             }
 
-            var accountRegex = new Regex(accountnamePattern, RegexOptions.IgnoreCase).Match(msg);
-            var unlockpassRegex = new Regex(unlockpassPattern, RegexOptions.IgnoreCase).Match(msg);
+            var accountMatch = new Regex(accountnamePattern, RegexOptions.IgnoreCase).Match(msg);
+            var unlockMatch = new Regex(unlockpassPattern, RegexOptions.IgnoreCase).Match(msg);
 
-            if (accountRegex.Success && unlockpassRegex.Success)
+            if (accountMatch.Success && unlockMatch.Success)
             {
                 // Surrounding dots, spaces and whitespace are trimmed, so "user." gives "user".
-                string accountName = accountRegex.Groups["account"].Value.Trim(new[] { '.', ' ', '\n', '\t' });
-                string unlock = unlockpassRegex.Groups["password"].Value.TrimEnd(System.Environment.NewLine.ToArray()).Trim();
+                string accountName = accountMatch.Groups["account"].Value.Trim(new[] { '.', ' ', '\n', '\t' });
+                string unlock = unlockMatch.Groups["password"].Value.TrimEnd(System.Environment.NewLine.ToArray()).Trim();
 
                 if (isHtml)
                 {
