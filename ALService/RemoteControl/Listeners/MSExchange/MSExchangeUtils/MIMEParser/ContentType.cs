@@ -14,22 +14,22 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 		public void ParseContentType(String val)
 		{
 			// Content-Type:text/plain; charset="Windows-1251"; _x000d_ format=flowed; _x000d_ x-avp="plain"
-			var sp = val.Split(new Char[] { ';' });
+			var parts = val.Split(new Char[] { ';' });
 
-			for (int i = 1; i < sp.Length; i++)
+			for (int i = 1; i < parts.Length; i++)
 			{
-				int ieq = sp[i].IndexOf('=');
+				int ieq = parts[i].IndexOf('=');
 				if (ieq > 0)
 				{
-					var n = sp[i].Substring(0, ieq).Trim(new Char[] { '\x9', '\xD', '\xA', ' ' }).ToLower();
-					var v = sp[i].Substring(ieq + 1).Trim(new Char[] { '\x9', '\xD', '\xA', ' ', '"' });
-					Headers[n] = MIMEMessageBodyContainer.DecodeString(v);
+					var name = parts[i].Substring(0, ieq).Trim(new Char[] { '\x9', '\xD', '\xA', ' ' }).ToLower();
+					var value = parts[i].Substring(ieq + 1).Trim(new Char[] { '\x9', '\xD', '\xA', ' ', '"' });
+					Headers[name] = MIMEMessageBodyContainer.DecodeString(value);
 				}
 			}
 
 			if (Headers.ContainsKey("name"))
 				Type = MIMEMessageContentType.Att;
-			else switch (sp[0].ToLower())
+			else switch (parts[0].ToLower())
 				{
 					case "multipart/related":
 						Type = MIMEMessageContentType.Relative;

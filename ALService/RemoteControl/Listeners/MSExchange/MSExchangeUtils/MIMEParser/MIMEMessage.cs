@@ -68,9 +68,9 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
                 {
                     case MIMEMessageContentType.Relative:
                     case MIMEMessageContentType.Alternative:
-                        List<MIMEMessageAttachment> mmae;
-                        Body = MIMEMessageBodyContainer.Extract(lines, mph, out mmae);
-                        foreach (var m in mmae)
+                        List<MIMEMessageAttachment> bodyAttachments;
+                        Body = MIMEMessageBodyContainer.Extract(lines, mph, out bodyAttachments);
+                        foreach (var m in bodyAttachments)
                         {
                             pAttachments.Add(m);
                         }
@@ -79,18 +79,18 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
                         if (mph == this) return;
                         break;
                     case MIMEMessageContentType.Att:
-                        MIMEMessageAttachment mma = MIMEMessageAttachment.Extract(lines, new MIMEMessageAttachmentHeader(mph));
-                        pAttachments.Add(mma);
-                        if (mma.ContentID != null && Body != null)
+                        MIMEMessageAttachment attachment = MIMEMessageAttachment.Extract(lines, new MIMEMessageAttachmentHeader(mph));
+                        pAttachments.Add(attachment);
+                        if (attachment.ContentID != null && Body != null)
                         {
                             // Attachments with a Content-ID are also registered with a body read
                             // before them so inline references can resolve them.
-                            Body.RegAttachment(mma);
+                            Body.RegAttachment(attachment);
                         }
                         break;
                     case MIMEMessageContentType.Message:
-                        MIMEMessage m1 = Extract(lines, mph, IsOfflineMode);
-                        pAttachments.Add(m1);
+                        MIMEMessage innerMessage = Extract(lines, mph, IsOfflineMode);
+                        pAttachments.Add(innerMessage);
                         break;
                     case MIMEMessageContentType.Text:
                         Body = MIMEMessageBodyContainer.Extract(lines, mph);
@@ -185,41 +185,41 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
             if (String.Compare(Subject, newSubject, true) == 0) return;
             base.SetSubject(newSubject);
 
-            var nw = new UnClosableStream();
+            var rebuilt = new UnClosableStream();
             pStream.Seek(0, SeekOrigin.Begin);
             // A one-byte-per-character encoding and CRLF line ends copy every other byte of the
             // message unchanged, 8-bit and binary data included.
             var raw = System.Text.Encoding.GetEncoding(28591);
-            var br = new StreamReader(pStream, raw, false);
-            var bw = new StreamWriter(nw, raw) { NewLine = "\r\n" };
+            var reader = new StreamReader(pStream, raw, false);
+            var writer = new StreamWriter(rebuilt, raw) { NewLine = "\r\n" };
 
-            while (!br.EndOfStream)
+            while (!reader.EndOfStream)
             {
-                var s = br.ReadLine();
+                var s = reader.ReadLine();
                 if (s.StartsWith("subject:", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // The new subject is written as an RFC 2047 encoded word, UTF-8 and Base64, so
                     // non-ASCII text survives in the header.
-                    var nn = "=?utf-8?B?" + MIMEMessageBase64Part.EncodeString(newSubject, System.Text.Encoding.UTF8) + "?=";
-                    bw.WriteLine("Subject: " + nn);
+                    var encodedSubject = "=?utf-8?B?" + MIMEMessageBase64Part.EncodeString(newSubject, System.Text.Encoding.UTF8) + "?=";
+                    writer.WriteLine("Subject: " + encodedSubject);
                     // Folded continuation lines of the old Subject header, those starting with a
                     // tab or space, are dropped; the first line that is not a continuation is kept.
                     do
                     {
-                        s = br.ReadLine();
+                        s = reader.ReadLine();
                     } while (s != null && (s.StartsWith("\t") || s.StartsWith(" ")));
-                    if (s != null) bw.WriteLine(s);
+                    if (s != null) writer.WriteLine(s);
                     break;
                 }
-                bw.WriteLine(s);
+                writer.WriteLine(s);
             }
             // Everything after the rewritten header is copied unchanged.
-            bw.Write(br.ReadToEnd());
-            bw.Close();
-            br.Close();
+            writer.Write(reader.ReadToEnd());
+            writer.Close();
+            reader.Close();
             // The rebuilt stream replaces the old one, so later calls to GetStream and Size
             // reflect the new subject.
-            pStream = nw;
+            pStream = rebuilt;
         }
      }
 }

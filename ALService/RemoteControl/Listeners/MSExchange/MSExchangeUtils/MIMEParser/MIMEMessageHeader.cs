@@ -62,28 +62,28 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 
         public static List<string> GetEmails(string s)
         {
-            var p = new Regex(@"[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            var _from = p.Matches(s);
-            var _fromc = new List<string>(_from.Count);
+            var emailRegex = new Regex(@"[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            var matches = emailRegex.Matches(s);
+            var emails = new List<string>(matches.Count);
 
 
-            foreach (Match f in _from)
+            foreach (Match f in matches)
             {
                 // The list is kept sorted case-insensitively so BinarySearch can reject addresses
                 // already collected in any letter case.
-                if (_fromc.BinarySearch(f.Value, new StringCIComparer()) < 0)
+                if (emails.BinarySearch(f.Value, new StringCIComparer()) < 0)
                 {
-                    if (!_fromc.Contains(f.Value))
+                    if (!emails.Contains(f.Value))
                     {
-                        _fromc.Add(f.Value);
+                        emails.Add(f.Value);
                     }
 
                     // Re-sorting after each add keeps the binary search valid for the next match.
-                    _fromc.Sort(new StringCIComparer());
+                    emails.Sort(new StringCIComparer());
                 }
             }
 
-            return _fromc;
+            return emails;
         }
 
         protected override void LoadFromLines(MIMEDocumentStreamReader lines, MIMEPartHeader parentHd)
@@ -101,13 +101,13 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 
         private void ParseReceived(string val)
         {
-            string[] strArr = val.Split(';');
+            string[] parts = val.Split(';');
 
             DateTime date;
 
             // Only a value with exactly one ';' (route info; date) yields a date; anything else
             // leaves the Received time unchanged.
-            if ( strArr.Length == 2 && DateTime.TryParse(strArr[1], out date))
+            if ( parts.Length == 2 && DateTime.TryParse(parts[1], out date))
             {
                 recived = date;
             }

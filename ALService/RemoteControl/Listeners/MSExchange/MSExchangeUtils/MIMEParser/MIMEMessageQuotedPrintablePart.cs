@@ -43,10 +43,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 				}
 			}
 
-			var b = result.ToArray();
-			var c = new Char[dec.GetCharCount(b, 0, b.Length)];
-			dec.GetChars(b, 0, b.Length, c, 0);
-			return new String(c);
+			var bytes = result.ToArray();
+			var chars = new Char[dec.GetCharCount(bytes, 0, bytes.Length)];
+			dec.GetChars(bytes, 0, bytes.Length, chars, 0);
+			return new String(chars);
 		}
 
 		protected void LoadFromLines(MIMEDocumentStreamReader lines, MIMEPartHeader mph)
@@ -76,26 +76,26 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 		public static String DecodeString(String s, Encoding enc)
 		{
 			// The bytes are decoded together, so a multi-byte character is decoded whole.
-			var sb = new List<Byte>();
+			var bytes = new List<Byte>();
 			try
 			{
 				for (int i = 0; i < s.Length; i++)
 				{
 					if (s[i] == '=' && ((i != s.Length - 1)))
 					{
-						sb.Add(Convert.ToByte(s.Substring(i + 1, 2), 16));
+						bytes.Add(Convert.ToByte(s.Substring(i + 1, 2), 16));
 						i += 2;
 					}
 					else if (s[i] == '_')
 					{
-						sb.Add((Byte)' ');
+						bytes.Add((Byte)' ');
 					}
 					else if (s[i] != '=')
 					{
-						sb.Add((Byte)s[i]);
+						bytes.Add((Byte)s[i]);
 					}
 				}
-				return enc.GetString(sb.ToArray());
+				return enc.GetString(bytes.ToArray());
 			}
 			catch
 			{
