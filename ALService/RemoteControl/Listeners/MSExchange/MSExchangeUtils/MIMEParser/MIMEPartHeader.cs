@@ -82,7 +82,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
         protected virtual void LoadFromLines(MIMEDocumentStreamReader lines, MIMEPartHeader parentHd)
         {
             pParentHeader = parentHd;
-            bool flgEmpty = false;
+            bool pastBlankLine = false;
             string line;
             // A leading "--line" is the parent's boundary; "--b--" is the closing delimiter, which
             // yields "b".
@@ -110,16 +110,16 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 
             while (!lines.EOF)
             {
-                string data = lines.ReadLine();
+                string headerLine = lines.ReadLine();
                 // Folded header lines that start with a tab or space are joined onto the previous
                 // line with a space.
                 while (!lines.EOF && (lines.NextLineFirstChar == '\t' || lines.NextLineFirstChar == ' '))
                 {
-                    data = data + " " + lines.ReadLine().Trim('\t');
+                    headerLine = headerLine + " " + lines.ReadLine().Trim('\t');
                 }
 
-                string pb = Boundary;
-                if (data == "")
+                string boundary = Boundary;
+                if (headerLine == "")
                 {
                     // A blank line ends the header unless a boundary is known; in that case
                     // parsing continues but stops storing fields.
@@ -127,37 +127,37 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
                         break;
                     else
                     {
-                        flgEmpty = true;
+                        pastBlankLine = true;
                     }
 
                 }
                 // The next part's boundary is pushed back so that the following Extract reads it
                 // as that part's opening line.
-                if (pb != null && data == "--" + pb)
+                if (boundary != null && headerLine == "--" + boundary)
                 {
                     lines.GoBackToCachedString();
                     break;
                 }
-                if (data.StartsWith("--") && pb != null && data.Substring(2) == pb)
+                if (headerLine.StartsWith("--") && boundary != null && headerLine.Substring(2) == boundary)
                     break;
 
-                if (!flgEmpty)
+                if (!pastBlankLine)
                 {
-                    var index = data.IndexOf(':');
+                    var index = headerLine.IndexOf(':');
                     if (index < 0)
                     {
-                        this.data[data.ToLower()] = "";
+                        this.data[headerLine.ToLower()] = "";
                     }
                     else
                     {
                         var val = "";
                         // The value is kept only when the line holds at least two characters after
                         // the colon, so "X:a" stores an empty value.
-                        if (data.Length > index + 2)
+                        if (headerLine.Length > index + 2)
                         {
-                            val = data.Substring(index + 1).Trim();
+                            val = headerLine.Substring(index + 1).Trim();
                         }
-                        var key = data.Substring(0, index).ToLower();
+                        var key = headerLine.Substring(0, index).ToLower();
                         ParseNSave(key, val);
                     }
 
@@ -211,9 +211,9 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 
         static MIMEPartHeader()
         {
-            var encInf = System.Text.Encoding.GetEncodings();
-            SEncodingNames = new List<string>(encInf.Length);
-            foreach (var enc in encInf)
+            var encodings = System.Text.Encoding.GetEncodings();
+            SEncodingNames = new List<string>(encodings.Length);
+            foreach (var enc in encodings)
                 SEncodingNames.Add(enc.Name);
         }
 
@@ -223,8 +223,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
         /// </summary>
         protected static Encoding GetEncoding(string encodingNameInOtherCase)
         {
-            IEnumerable<string> encs = SEncodingNames.Where(enc => 0 == string.Compare(enc, encodingNameInOtherCase, true));
-            foreach(string enc in encs)
+            IEnumerable<string> matches = SEncodingNames.Where(enc => 0 == string.Compare(enc, encodingNameInOtherCase, true));
+            foreach(string enc in matches)
                 return System.Text.Encoding.GetEncoding(enc);
             return System.Text.Encoding.Default;
         }
