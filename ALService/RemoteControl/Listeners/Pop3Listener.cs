@@ -164,9 +164,7 @@ namespace ALService.RemoteControl.Listeners
 
                 var fromString = m.Groups["fromAddress"].Value;
                 var fromAddress = GetFromAddress(fromString);
-                var mailAddress = new MailAddress(fromAddress);
-
-                return mailAddress;
+                return new MailAddress(fromAddress);
             }
             catch (Exception ex)
             {
@@ -185,8 +183,7 @@ namespace ALService.RemoteControl.Listeners
             {
                 return "";
             }
-            var subject = m.Groups["subject"].Value;
-            return subject;
+            return m.Groups["subject"].Value;
         }
 
         protected static MailMessage ParseMessage(string message)

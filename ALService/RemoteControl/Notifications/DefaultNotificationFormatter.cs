@@ -25,13 +25,11 @@ namespace ALService.RemoteControl.Notifications
 
 			// Placeholder {0} is the newline, so for example the output is "Account Name: X",
 			// "Workstation: Y", "Time: Z" on three lines.
-			var body = string.Format("Account Name: {1}{0}Workstation: {2}{0}Time: {3}",
+			return string.Format("Account Name: {1}{0}Workstation: {2}{0}Time: {3}",
 				Environment.NewLine,
 				fullName,
 				objData.Workstation,
 				GetLockoutTime(objData));
-
-			return body;
 		}
 
 		public string GetNotificationBody(ALObj alobj, NotificationsSettings notificationSettings)
@@ -59,9 +57,7 @@ namespace ALService.RemoteControl.Notifications
 		{
 			var fullName = alobj.FullName;
 
-			var subject = string.Format("Account Locked Out: {0}", fullName);
-
-			return subject;
+			return string.Format("Account Locked Out: {0}", fullName);
 		}
 
 		protected virtual string GetWebDetailsText(ALObj alobj, string webLink)

@@ -40,8 +40,7 @@ namespace ALService.RemoteControl.Notifications
 						"Template for {0} not found, using default template",partName);
 					return defaultAction();
 				}
-				var ret=ParseTemplate(partText, alObj);
-				return ret;
+				return ParseTemplate(partText, alObj);
 			}
 			catch (Exception ex)
 			{
@@ -143,8 +142,7 @@ namespace ALService.RemoteControl.Notifications
 		{
 			var rawText = ApplyFileTemplateForPart(alobj, "WEB", () => base.GetWebDetailsText(alobj, webLink));
 			// The link is substituted after templating, so %Link% also works in the default text.
-			var text = Regex.Replace(rawText, linkVarRegex, m => ReplaceLink(m, webLink));
-			return text;
+			return Regex.Replace(rawText, linkVarRegex, m => ReplaceLink(m, webLink));
 		}
 		#endregion //Base class implementation
 	}

@@ -191,8 +191,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange
                 {
                     // Returns the text after the ncacn_ip_tcp: prefix of the first value that has
                     // it.
-                    string addr = s.Substring(@"ncacn_ip_tcp:".Length);
-                    return addr;
+                    return s.Substring(@"ncacn_ip_tcp:".Length);
                 }
             }
             TraceLog.Instance.TraceWarning(TraceSubsystem.RemoteControl,

@@ -99,8 +99,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			// given domain.
 			if(!CheckPath("CN=" + orgName + ",CN=Microsoft Exchange,CN=Services,CN=Configuration," + dn))
 				throw new ADNavigatorException(string.Format("Exchange organization {0} not found in domain {1}.", orgName, oneDomain));
-			ADNavigator exchOrg = new ADNavigator("CN=" + orgName + ",CN=Microsoft Exchange,CN=Services,CN=Configuration," + dn);
-			return exchOrg;
+			return new ADNavigator("CN=" + orgName + ",CN=Microsoft Exchange,CN=Services,CN=Configuration," + dn);
 		}
 
 		public static ADNavigator ExchangeServer(string oneDomain, string exchServerName)
@@ -120,8 +119,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			{
 				throw new ADNavigatorException(string.Format("There is no MS Exchange server {0} in the {1}.", exchServerName, oneDomain));
 			}
-			ADNavigator exchSrv = new ADNavigator(dn);
-			return exchSrv;
+			return new ADNavigator(dn);
 		}
 
 		public static ADNavigator ExchangeMailboxOwner(string domain, Guid mailboxGuid)
@@ -515,11 +513,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 
 		public ADNavigator HomeMDB()
 		{
-			ADNavigator adn = null;
 			object homeMDB = GetPropertyValue("HomeMDB");
 			if (homeMDB != null)
 				return new ADNavigator(homeMDB.ToString());			
-			return adn;
+			return null;
 		}
 
 		public Guid MailboxGuid
@@ -632,8 +629,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
                 de.RefreshCache(new string[] { "msExchRecipientDisplayType" });
                 if (de.Properties.Contains("msExchRecipientDisplayType"))
                 {
-                    int displayType = (int)de.Properties["msExchRecipientDisplayType"][0];
-                    return displayType;                    
+                    return (int)de.Properties["msExchRecipientDisplayType"][0];
                 }
                 return -1;                
 			}

@@ -165,9 +165,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
                 dataStream.Write(byteArray, 0, byteArray.Length);
                 dataStream.Close();
             }
-            var response = (HttpWebResponse)hr.GetResponse();
-
-            return response;
+            return (HttpWebResponse)hr.GetResponse();
         }
 
         public HttpWebResponse GetResponse(string query, string method, int rangeFrom, int rangeTo)

@@ -30,8 +30,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
             try
             {
                 byte[] ba = Base64Processor.DecodeToByteArray(s);
-                string si = enc.GetString(ba);
-                return si;
+                return enc.GetString(ba);
             }
             catch
             {
@@ -102,8 +101,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 
         public UnClosableStream DecodeToStream()
         {
-            UnClosableStream ms = new UnClosableStream(DecodeToByteArray());
-            return ms;
+            return new UnClosableStream(DecodeToByteArray());
         }
     }
 }

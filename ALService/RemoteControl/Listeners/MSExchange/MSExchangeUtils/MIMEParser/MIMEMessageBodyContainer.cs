@@ -97,9 +97,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 
         public bool IsBodyForamtPresent(BodyFormatType format)
             {
-            bool rslt = pData.ContainsKey(format);
-
-            return rslt;
+            return pData.ContainsKey(format);
             }
 
         /// <summary>

@@ -22,8 +22,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
 
         public MIMEMessage GetMessage(bool isOfline)
         {
-            var m = MIMEMessage.Extract(pLines, isOfline);
-            return m;
+            return MIMEMessage.Extract(pLines, isOfline);
         }
         #endregion
     }
