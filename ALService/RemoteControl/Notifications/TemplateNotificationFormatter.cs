@@ -71,15 +71,15 @@ namespace ALService.RemoteControl.Notifications
 			text = Regex.Replace(text, adPropertyRegex, m => ReplaceADProperties(m, alObj));
 			return text;
 		}
-		private string ReplaceVariables(Match match, ALObjData alObj)
+		private string ReplaceVariables(Match match, ALObjData objData)
 		{
 			Func<string, bool> isVar = (string var) => var.Equals(match.Groups["keyword"].Value, StringComparison.InvariantCultureIgnoreCase);
 			if (isVar("NTAccount"))
-				return alObj.FullName;
+				return objData.FullName;
 			if (isVar("WorkStation"))
-				return alObj.Workstation;
+				return objData.Workstation;
 			if (isVar("LockoutTime"))
-				return GetLockoutTime(alObj);
+				return GetLockoutTime(objData);
 			// Unknown keywords are left unchanged. That includes %Link%, which GetWebDetailsText
 			// replaces later.
 			return match.Value;
@@ -94,10 +94,10 @@ namespace ALService.RemoteControl.Notifications
 		{
 	        try
 	        {
-				object o = alObj.GetADProperty(match.Groups["keyword"].Value);
+				object value = alObj.GetADProperty(match.Groups["keyword"].Value);
 		        // A missing or unreadable AD property becomes an empty string and does not abort
 		        // the template.
-		        return o == null ? "" : o.ToString();
+		        return value == null ? "" : value.ToString();
 	        }
 	        catch (Exception ex)
 	        {

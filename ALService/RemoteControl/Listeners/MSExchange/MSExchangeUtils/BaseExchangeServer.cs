@@ -149,7 +149,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils
 		/// <param name="url">The URL.</param>
 		public static bool SendRequestForCheckHTTPS(string url)
 		{
-			bool checkFalse = false;
+			bool httpFailed = false;
 
 			// Replaces the process-wide certificate callback, which affects every HTTPS request
 			// made by this process.
@@ -181,10 +181,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils
 						errResp.Close();
 				}
 				// Any other failure, including a missing response, moves on to the https probe.
-				checkFalse = true;
+				httpFailed = true;
 			}
 
-			if (!checkFalse) return checkFalse;
+			if (!httpFailed) return httpFailed;
 
 			try
 			{

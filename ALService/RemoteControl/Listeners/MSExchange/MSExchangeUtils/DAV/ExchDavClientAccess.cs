@@ -12,7 +12,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
         /// <summary>
         /// Request timeout in milliseconds, 30 s.
         /// </summary>
-        private const int ConnectionTumeOut = 30000;
+        private const int ConnectionTimeOut = 30000;
 
         private readonly string pConnectionString;
 
@@ -52,26 +52,26 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
 
         public CredentialCache GetCredentials(Uri uri)
         {
-            CredentialCache cashe = new CredentialCache();
+            CredentialCache credentials = new CredentialCache();
             // Explicit credentials are offered for the Basic, NTLM and Digest schemes; Basic sends
             // the password on every request to this URI.
             if (!string.IsNullOrEmpty(PUserName))
             {
                 NetworkCredential myNetworkCredentials = new NetworkCredential(PUserName, PUserPassword, PUserDomain);
-                cashe.Add(uri, @"Basic", myNetworkCredentials);
-                cashe.Add(uri, @"NTLM", myNetworkCredentials);
-                cashe.Add(uri, @"Digest", myNetworkCredentials);
+                credentials.Add(uri, @"Basic", myNetworkCredentials);
+                credentials.Add(uri, @"NTLM", myNetworkCredentials);
+                credentials.Add(uri, @"Digest", myNetworkCredentials);
             }
             else
             {
                 NetworkCredential myNetworkCredentials = CredentialCache.DefaultNetworkCredentials;
                 // Default credentials are registered only for NTLM and Digest, never for Basic.
-                cashe.Add(uri, @"NTLM", myNetworkCredentials.GetCredential(uri, @"NTLM"));
-                cashe.Add(uri, @"Digest", myNetworkCredentials.GetCredential(uri, @"Digest"));
-                return cashe;
+                credentials.Add(uri, @"NTLM", myNetworkCredentials.GetCredential(uri, @"NTLM"));
+                credentials.Add(uri, @"Digest", myNetworkCredentials.GetCredential(uri, @"Digest"));
+                return credentials;
             }
              
-            return cashe;
+            return credentials;
         }
 
         public HttpWebRequest GetBrowserRequest(Uri myUri)
@@ -83,7 +83,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
             WebReq.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip,deflate");
             WebReq.KeepAlive = false;
             WebReq.Headers.Add(HttpRequestHeader.KeepAlive, @"300");
-            WebReq.Timeout = ConnectionTumeOut;
+            WebReq.Timeout = ConnectionTimeOut;
             WebReq.Headers.Add(HttpRequestHeader.AcceptLanguage, "en-us;q=0.7,en;q=0.3");
             // This second Accept-Encoding value is appended to the gzip,deflate value added above.
             WebReq.Headers.Add(HttpRequestHeader.AcceptEncoding, "utf-8;q=0.7,*;q=0.7");

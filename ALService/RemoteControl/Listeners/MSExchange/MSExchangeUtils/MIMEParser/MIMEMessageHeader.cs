@@ -10,7 +10,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
         private readonly bool offlineMode;
         private string subject = "";
         private DateTime date = DateTime.MinValue;
-        private DateTime recived = DateTime.MinValue;
+        private DateTime received = DateTime.MinValue;
         private string messageID = "";
 
         protected MIMEMessageHeader(bool isOfflineMode)
@@ -109,7 +109,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
             // leaves the Received time unchanged.
             if ( parts.Length == 2 && DateTime.TryParse(parts[1], out date))
             {
-                recived = date;
+                received = date;
             }
         }
 
@@ -127,7 +127,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.MIMEParse
             {
                 // The Received time takes precedence over the sender's Date header; both are
                 // returned in UTC.
-                return recived != DateTime.MinValue ? recived.ToUniversalTime() : date.ToUniversalTime();
+                return received != DateTime.MinValue ? received.ToUniversalTime() : date.ToUniversalTime();
             }
         }
 
