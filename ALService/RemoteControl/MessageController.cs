@@ -146,7 +146,7 @@ namespace ALService.RemoteControl
                 return;
             }
 
-            TaskStatuses statuses = WaiteCompliteTask(id);
+            TaskStatuses statuses = WaitForTaskEnd(id);
             if (statuses == TaskStatuses.Done)
             {
                 e.Respondent.Response(
@@ -168,7 +168,7 @@ namespace ALService.RemoteControl
         /// Polls once a second with no timeout; it returns only on Done or Error, so a task stuck
         /// in any other status blocks forever.
         /// </summary>
-        private TaskStatuses WaiteCompliteTask(int id)
+        private TaskStatuses WaitForTaskEnd(int id)
         {
             TaskStatuses taskStatuses;
 

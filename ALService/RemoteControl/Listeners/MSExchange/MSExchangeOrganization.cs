@@ -181,8 +181,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange
         }
         private string GetTCPIPAddress(ADNavigator adn)
         {
-            PropertyValueCollection pvc = adn.GetPropertyValues("networkAddress");
-            foreach (object obj in pvc)
+            PropertyValueCollection networkAddresses = adn.GetPropertyValues("networkAddress");
+            foreach (object obj in networkAddresses)
             {
                 // Each networkAddress value is cast to string, so a value of any other type
                 // throws.

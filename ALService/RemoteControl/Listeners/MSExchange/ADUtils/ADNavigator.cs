@@ -892,12 +892,12 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 		public ADNavigator GetObjectBySID(SecurityIdentifier SID)
 		{
 			ADNavigator res = null;
-			byte[] by = new byte[SID.BinaryLength];
-			SID.GetBinaryForm(by, 0);
+			byte[] sidBytes = new byte[SID.BinaryLength];
+			SID.GetBinaryForm(sidBytes, 0);
 			DirectorySearcher ser = new DirectorySearcher(DE())
 			{
 				SearchScope = SearchScope.Subtree,
-				Filter = "(objectSid=" + BytesToString(by) + ")"
+				Filter = "(objectSid=" + BytesToString(sidBytes) + ")"
 			};
 			SearchResult dm = ser.FindOne();
 			if (dm != null)
@@ -921,12 +921,12 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 		public ADNavigator GetObjectByMailboxGuid(Guid mailboxGuid)
 		{
 			ADNavigator res = null;
-			byte[] by = mailboxGuid.ToByteArray();
+			byte[] guidBytes = mailboxGuid.ToByteArray();
 			
 			DirectorySearcher ser = new DirectorySearcher(DE())
 			{
 				SearchScope = SearchScope.Subtree,
-				Filter = "(msExchMailboxGuid=" + BytesToString(by) + ")"
+				Filter = "(msExchMailboxGuid=" + BytesToString(guidBytes) + ")"
 			};
 			SearchResult mailbox = ser.FindOne();
 			if (mailbox != null)
