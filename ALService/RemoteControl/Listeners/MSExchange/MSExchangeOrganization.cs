@@ -181,8 +181,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange
         }
         private string GetTCPIPAddress(ADNavigator adn)
         {
-            PropertyValueCollection pvc = adn.GetPropertyValues("networkAddress");
-            foreach (object obj in pvc)
+            PropertyValueCollection networkAddresses = adn.GetPropertyValues("networkAddress");
+            foreach (object obj in networkAddresses)
             {
                 // Each networkAddress value is cast to string, so a value of any other type
                 // throws.
@@ -191,8 +191,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange
                 {
                     // Returns the text after the ncacn_ip_tcp: prefix of the first value that has
                     // it.
-                    string addr = s.Substring(@"ncacn_ip_tcp:".Length);
-                    return addr;
+                    return s.Substring(@"ncacn_ip_tcp:".Length);
                 }
             }
             TraceLog.Instance.TraceWarning(TraceSubsystem.RemoteControl,

@@ -99,8 +99,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			// given domain.
 			if(!CheckPath("CN=" + orgName + ",CN=Microsoft Exchange,CN=Services,CN=Configuration," + dn))
 				throw new ADNavigatorException(string.Format("Exchange organization {0} not found in domain {1}.", orgName, oneDomain));
-			ADNavigator exchOrg = new ADNavigator("CN=" + orgName + ",CN=Microsoft Exchange,CN=Services,CN=Configuration," + dn);
-			return exchOrg;
+			return new ADNavigator("CN=" + orgName + ",CN=Microsoft Exchange,CN=Services,CN=Configuration," + dn);
 		}
 
 		public static ADNavigator ExchangeServer(string oneDomain, string exchServerName)
@@ -120,8 +119,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			{
 				throw new ADNavigatorException(string.Format("There is no MS Exchange server {0} in the {1}.", exchServerName, oneDomain));
 			}
-			ADNavigator exchSrv = new ADNavigator(dn);
-			return exchSrv;
+			return new ADNavigator(dn);
 		}
 
 		public static ADNavigator ExchangeMailboxOwner(string domain, Guid mailboxGuid)
@@ -182,10 +180,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 		{
 			get
 			{
-				object tr = GetPropertyValue("SerialNumber");
-				if (tr != null)
+				object value = GetPropertyValue("SerialNumber");
+				if (value != null)
 				{
-					return tr.ToString();					
+					return value.ToString();					
 				}
 				return null;
 			}
@@ -195,10 +193,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
         {
             get
             {
-                object tr = GetPropertyValue("msExchServerSite");
-                if (tr == null)
+                object value = GetPropertyValue("msExchServerSite");
+                if (value == null)
                     return null;
-                return tr.ToString();
+                return value.ToString();
             }
         }
 
@@ -360,14 +358,14 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			ser.Filter = "(distinguishedName=" + EscapeLdapFilterValue(dn) + ")";
 			ser.PropertiesToLoad.Add("maxPWDAge");
 			SearchResult dm = ser.FindOne();
-			Int64 timeToLeave;
+			Int64 maxAgeTicks;
 			try
 			{
-                timeToLeave = (Int64)(dm.Properties["maxPWDAge"][0]);
+                maxAgeTicks = (Int64)(dm.Properties["maxPWDAge"][0]);
                 // maxPWDAge is stored as a negative count of 100-ns intervals, and the TimeSpan
                 // tick is also 100 ns. Math.Abs turns -36288000000000 into a 42-day span. Math.Abs
                 // throws on Int64.MinValue, which lands in the catch below and gives null.
-                return TimeSpan.FromTicks(Math.Abs(timeToLeave));
+                return TimeSpan.FromTicks(Math.Abs(maxAgeTicks));
                 
             }
 			catch(Exception e)
@@ -388,8 +386,8 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			SearchResult dm = ser.FindOne();
 			// Fails with an exception if pwdLastSet is absent or the search found nothing.
 			// IsPasswordExpired catches it, GetPasswordDaysLeft does not.
-			Int64 timeToLeave = (Int64)(dm.Properties["pwdLastSet"][0]);
-			DateTime dt = DateTime.FromBinary(timeToLeave);
+			Int64 pwdLastSetTicks = (Int64)(dm.Properties["pwdLastSet"][0]);
+			DateTime dt = DateTime.FromBinary(pwdLastSetTicks);
 			// FromBinary treats the value as ticks since year 1, while pwdLastSet counts 100-ns
 			// intervals since 1601, so 1600 years are added. A pwdLastSet of zero yields the start
 			// of 1601.
@@ -515,11 +513,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 
 		public ADNavigator HomeMDB()
 		{
-			ADNavigator adn = null;
 			object homeMDB = GetPropertyValue("HomeMDB");
 			if (homeMDB != null)
 				return new ADNavigator(homeMDB.ToString());			
-			return adn;
+			return null;
 		}
 
 		public Guid MailboxGuid
@@ -553,12 +550,12 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 
 		public override bool Equals(object obj)
 		{
-			ADNavigator adn2 = obj as ADNavigator;
-			if (adn2 == null)
+			ADNavigator other = obj as ADNavigator;
+			if (other == null)
 				return false;
 			// Equality is a case-insensitive DN comparison, and GetHashCode hashes the DN the same
 			// way.
-			return(string.Compare(adn2.dn,this.dn,true) == 0);			
+			return(string.Compare(other.dn,this.dn,true) == 0);			
 		}
 
 		public override string ToString()
@@ -632,8 +629,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
                 de.RefreshCache(new string[] { "msExchRecipientDisplayType" });
                 if (de.Properties.Contains("msExchRecipientDisplayType"))
                 {
-                    int displayType = (int)de.Properties["msExchRecipientDisplayType"][0];
-                    return displayType;                    
+                    return (int)de.Properties["msExchRecipientDisplayType"][0];
                 }
                 return -1;                
 			}
@@ -747,14 +743,14 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 
 		public ADNavigator GetParentExchangeServer()
 		{
-			ADNavigator temp = this;
+			ADNavigator current = this;
 			// Walks up through parents until an Exchange server object is found. With no such
 			// ancestor, GetParent eventually fails at the root.
-			while(!temp.IsExchangeServer())
+			while(!current.IsExchangeServer())
 			{
-				temp = temp.GetParent();
+				current = current.GetParent();
 			}
-			return temp;
+			return current;
 
 		}
 
@@ -762,7 +758,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 		{
             // Throws NullReferenceException when objectClass is absent, because GetPropertyValues
             // returns null.
-            return ((PropertyValueCollection)GetPropertyValues("objectClass")).Cast<string>().Any(cName => String.Compare(cName, className, true) == 0);
+            return GetPropertyValues("objectClass").Cast<string>().Any(cName => String.Compare(cName, className, true) == 0);
 		}
 
 		/// <summary>
@@ -896,12 +892,12 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 		public ADNavigator GetObjectBySID(SecurityIdentifier SID)
 		{
 			ADNavigator res = null;
-			byte[] by = new byte[SID.BinaryLength];
-			SID.GetBinaryForm(by, 0);
+			byte[] sidBytes = new byte[SID.BinaryLength];
+			SID.GetBinaryForm(sidBytes, 0);
 			DirectorySearcher ser = new DirectorySearcher(DE())
 			{
 				SearchScope = SearchScope.Subtree,
-				Filter = "(objectSid=" + BytesToString(by) + ")"
+				Filter = "(objectSid=" + BytesToString(sidBytes) + ")"
 			};
 			SearchResult dm = ser.FindOne();
 			if (dm != null)
@@ -925,12 +921,12 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 		public ADNavigator GetObjectByMailboxGuid(Guid mailboxGuid)
 		{
 			ADNavigator res = null;
-			byte[] by = mailboxGuid.ToByteArray();
+			byte[] guidBytes = mailboxGuid.ToByteArray();
 			
 			DirectorySearcher ser = new DirectorySearcher(DE())
 			{
 				SearchScope = SearchScope.Subtree,
-				Filter = "(msExchMailboxGuid=" + BytesToString(by) + ")"
+				Filter = "(msExchMailboxGuid=" + BytesToString(guidBytes) + ")"
 			};
 			SearchResult mailbox = ser.FindOne();
 			if (mailbox != null)
@@ -990,7 +986,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 		{
 			List<string> result = new List<string>();
             foreach (PropertyValueCollection objPropertyVals in
-                    GetExchangeOrganizationRecipientPolices().Select(adn => ((ADNavigator)adn).GetPropertyValues("gatewayProxy")))
+                    GetExchangeOrganizationRecipientPolices().Select(adn => adn.GetPropertyValues("gatewayProxy")))
             {
                 if (objPropertyVals == null)
                     continue;
@@ -1024,10 +1020,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			bool res = true;
 			try
 			{
-				DirectoryEntry OU = new DirectoryEntry("LDAP://" + path);
+				DirectoryEntry entry = new DirectoryEntry("LDAP://" + path);
 				// The bind is lazy, so reading Properties is what actually contacts the directory.
 				// Any failure means the path does not exist.
-				if (!OU.Properties.Contains("distinguishedName"))
+				if (!entry.Properties.Contains("distinguishedName"))
 				{
 					res = false;
 				}
@@ -1045,10 +1041,10 @@ namespace ALService.RemoteControl.Listeners.MSExchange.ADUtils
 			string res = "";
 			try
 			{
-				DirectoryEntry OU = new DirectoryEntry("LDAP://" + path);
-				if (OU.Properties.Contains("distinguishedName"))
+				DirectoryEntry entry = new DirectoryEntry("LDAP://" + path);
+				if (entry.Properties.Contains("distinguishedName"))
 				{
-					res = OU.Properties["distinguishedName"][0].ToString();
+					res = entry.Properties["distinguishedName"][0].ToString();
 				}
 			}
 			catch (Exception e)

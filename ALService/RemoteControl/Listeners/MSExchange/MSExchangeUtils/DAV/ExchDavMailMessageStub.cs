@@ -75,7 +75,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
             objRequest.KeepAlive = false;
             objRequest.Method = "GET";
             // 300000 ms gives each download up to five minutes.
-            objRequest.Timeout = 300000;
+            objRequest.Timeout = BaseExchangeServer.ConnectionTimeOut;
             if (((ExchDavServer)((ExchDavClientAccess)pParent.Mailbox.Server).Server).UseFormBased)
                 objRequest.CookieContainer = ((ExchDavMailBox)pParent.Mailbox).CachedCoockies;
 
@@ -109,12 +109,12 @@ namespace ALService.RemoteControl.Listeners.MSExchange.MSExchangeUtils.DAV
                 "</a:prop>" +
                 "</a:set>" +
                 "</a:propertyupdate>";
-            using (HttpWebResponse hwr = ((ExchDavMailBox)pParent.Mailbox).GetResponseToUri(body, "PROPPATCH", pPath))
+            using (HttpWebResponse response = ((ExchDavMailBox)pParent.Mailbox).GetResponseToUri(body, "PROPPATCH", pPath))
             {
-                StreamReader sr = new StreamReader(hwr.GetResponseStream());
+                StreamReader sr = new StreamReader(response.GetResponseStream());
                 // The response body is read in full and discarded.
                 sr.ReadToEnd();
-                hwr.Close();
+                response.Close();
             }
         }
     }
