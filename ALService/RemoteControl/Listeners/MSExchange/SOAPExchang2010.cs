@@ -266,7 +266,7 @@ namespace ALService.RemoteControl.Listeners.MSExchange
             ESB2010.GetFolderResponseType response = this.PParent.ESB.GetFolder(request);
             // Only the first response message is checked, as one folder id was requested.
             ESB2010.FolderInfoResponseMessageType folderResponse = (ESB2010.FolderInfoResponseMessageType) response.ResponseMessages.Items[0];
-            if ((folderResponse.ResponseClass == ESB2010.ResponseClassType.Error) && (folderResponse.ResponseClass == ESB2010.ResponseClassType.Error))
+            if (folderResponse.ResponseClass == ESB2010.ResponseClassType.Error)
             {
                 throw new ExchSoap10Exception(folderResponse.MessageText, folderResponse.ResponseCode);
             }
