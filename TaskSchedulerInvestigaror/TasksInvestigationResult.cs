@@ -59,7 +59,7 @@ namespace TaskSchedulerInvestigaror
         private string CreateText(Task task)
         {
             // A default DateTime means the task has never run and is shown as "Never".
-            var lastruntime = (task.MostRecentRunTime == default(DateTime)) ? "Never" : task.MostRecentRunTime != default(DateTime) ? GetDateTimeFormat(task.MostRecentRunTime) : null;
+            var lastruntime = (task.MostRecentRunTime == default(DateTime)) ? "Never" : GetDateTimeFormat(task.MostRecentRunTime);
             return string.Format(Strings.TaskFounded, task.Name, lastruntime);
         }
 
